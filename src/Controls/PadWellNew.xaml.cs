@@ -1,0 +1,88 @@
+using PellaRa.BridaRa.View.Models.ViewModels;
+using PellaRa.BridaRa.View.Models.ViewModels.SpecialViewModel;
+using System.ComponentModel;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace PellaRa.BridaRa.View.UI.Controls
+{
+    /// <summary>
+    /// Interaction logic for PadWellNew.xaml
+    /// </summary>
+    public partial class PadWellNew : UserControl
+    {
+        public static readonly DependencyProperty WellDependency =
+            DependencyProperty.Register("WellDetail", typeof(AnalysisResultWellViewModel), typeof(PadWellNew)
+            , new PropertyMetadata(null, ContentChangedCallback)
+            , null);
+        private bool _isFristLoad = true;
+        public PadWellNew()
+        {
+            InitializeComponent();
+        }
+
+        private void Border_Loaded(object sender, RoutedEventArgs e)
+        {
+            // The handler is attached only once, on the first load with a well set. Loaded can
+            // fire again when the tile is put back into the tree, which would otherwise add
+            // duplicate handlers.
+            if (!_isFristLoad) 
+                return;
+            if (WellDetail == null)
+            {
+                return;
+            }
+            RegEvetns();
+            // When the well is still null, the flag stays true, so a later load can still attach
+            // the handler.
+            _isFristLoad = !_isFristLoad;
+        }
+
+        public AnalysisResultWellViewModel WellDetail
+        {
+            get { return (AnalysisResultWellViewModel)GetValue(WellDependency); }
+            set { SetValue(WellDependency, value); }
+        }
+
+        private static void ContentChangedCallback(DependencyObject property, DependencyPropertyChangedEventArgs args)
+        {
+            // The callback reads WellDetail.WellViewModel directly, so setting the property to
+            // null throws here.
+            var control = (PadWellNew)property;
+            control.setDataContext();
+        }
+
+        private void setDataContext()
+        {
+            txbWellName.Text = WellDetail.WellViewModel.WellName;
+            
+            // The sample panel is only shown here and never hidden, so a well changed to one
+            // without a sample ID keeps the earlier ID on screen.
+            if (WellDetail.WellViewModel.SampleId != string.Empty && WellDetail.WellViewModel.SampleId != null)
+            {
+                txbSampleId.Text = WellDetail.WellViewModel.SampleId;
+                stackPanelSample.Visibility = Visibility.Visible;
+            }
+        }
+
+        private void RegEvetns()
+        {
+            //重新绑定sample更改事件
+            WellDetail.WellViewModel.PropertyChanged += WellDetail_PropertyChanged;
+        }
+
+        private void WellDetail_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            // Any property change refreshes the sample line, and an empty or null ID hides it.
+            if (WellDetail.WellViewModel.SampleId != string.Empty && WellDetail.WellViewModel.SampleId != null)
+            {
+                txbSampleId.Text = WellDetail.WellViewModel.SampleId;
+                stackPanelSample.Visibility = Visibility.Visible;
+            }
+            else
+            {
+                stackPanelSample.Visibility = Visibility.Collapsed;
+            }
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace PellaRa.BridaRa.View.UI.Controls
+{
+    /// <summary>
+    /// Raised with the new selected value.
+    /// </summary>
+    public delegate void SelectionChanged(string value);
+}
