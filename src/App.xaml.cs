@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace PellaRa.BridaRa.View.UI
+{
+    public partial class App : Application
+    {
+    }
+}
