@@ -32,7 +32,7 @@ namespace PellaRa.BridaRa.View.UI.Windows
         public void InitDataSource()
         {
             var users = UserManager.Instance.QueryUser(null);
-            this._allUsers = users.Where(x => x.UserType != UserType.None).ToList();
+            this._allUsers = users.Where(x => x.UserType != (int)UserType.None).ToList();
 
             var list = _allUsers.Select(x => new ListItem { Name = x.UserName, Id = x.Id }).ToList();
             cmbUserNames.ItemsSource = list;
