@@ -13,13 +13,7 @@ namespace PellaRa.BridaRa.View.UI.Windows
     {
         public ObservableCollection<AppUserPermissionModel> PermList = null;
 
-        private PermissionItems[] arrs = { PermissionItems.PermissionExport, PermissionItems.导出结果数据 };
-
-        public UserManager_Add_W()
-        {
-            InitializeComponent();
-            InitDataSource();
-        }
+        private PermissionItems[] arrs = null;
 
         private void InitDataSource()
         {

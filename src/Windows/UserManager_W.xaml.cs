@@ -26,7 +26,7 @@ namespace PellaRa.BridaRa.View.UI.Windows
         /// </summary>
         private ObservableCollection<AppUserModel> userList;
 
-        private PermissionItems[] arrs = { PermissionItems.PermissionExport, PermissionItems.导出结果数据 };
+        private PermissionItems[] arrs;
 
         /// <summary>
         /// Loading waits for ContentRendered so the grid exists before ItemsSource is set.
@@ -159,7 +159,6 @@ namespace PellaRa.BridaRa.View.UI.Windows
         public UserManager_W()
         {
             InitializeComponent();
-            ContentRendered += UserManager_W_ContentRendered;
 
             userList = new ObservableCollection<AppUserModel>();
 
