@@ -15,12 +15,12 @@ namespace PellaRa.BridaRa.View.UI.Common
     public static class ComboBoxHelper
     {
         private static ILogger logger = LogManager.GetCurrentClassLogger();
-        public static void BindTargetSelectComboBox(ComboBox box, Experiment exper, bool includeAssay = true)
+        public static void BindTargetSelectComboBox(this ComboBox box, Experiment exper, bool includeAssay = true)
         {
             _BindTargetSelectComboBox(box, exper, includeAssay, false);
         }
 
-        public static void BindTargetSelectComboBoxForRun(ComboBox box, Experiment exper)
+        public static void BindTargetSelectComboBoxForRun(this ComboBox box, Experiment exper)
         {
             _BindTargetSelectComboBox(box, exper, true, true);
         }

@@ -102,7 +102,7 @@ namespace PellaRa.BridaRa.View.UI.Common
                 if (process.Id == currentProcess.Id)
                     continue;
 
-                if (moduleFileName == currentProcess.MainModule.FileName)
+                if (moduleFileName == process.MainModule.FileName)
                     return process;
             }
             return null;

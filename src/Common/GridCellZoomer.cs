@@ -56,8 +56,7 @@ public class GridCellZoomer
             foreach (var colInfo in position.Grid.ColumnDefinitions)
             {
                 // Columns are stored with RowIndex 0 and rows with ColumnIndex 0, so column 0 and
-                // row 0 share key (0,0); ZoomOut finds the column entry first, so row 0 gets
-                // column 0's width limits.
+                // row 0 share key (0,0); rows are added last, so ZoomOut takes the last match for a row.
                 position.GridLengths.Add(new GridLengthInfo(0, index++) { Length = colInfo.Width, MinLength = colInfo.MinWidth, MaxLength = colInfo.MaxWidth });
             }
 
@@ -125,7 +124,7 @@ public class GridCellZoomer
             index = 0;
             foreach (var colInfo in position.Grid.RowDefinitions)
             {
-                var item = position.GridLengths.First(x => x.RowIndex == index && x.ColumnIndex == 0);
+                var item = position.GridLengths.Last(x => x.RowIndex == index && x.ColumnIndex == 0);
                 colInfo.Height = item.Length;
                 colInfo.MinHeight = item.MinLength;
                 colInfo.MaxHeight = item.MaxLength;

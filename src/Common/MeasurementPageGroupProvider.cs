@@ -63,8 +63,7 @@ public class MeasurementPageGroupProvider : IPageGroupProvider
             pageGroup.GroupKey = "ALLGROUP";
         else
             pageGroup.GroupKey = pageGroup.GroupTitle + GroupIndexKeeper.NextIndex();
-        // No GroupName is set here, unlike the run group below and the setup group of the absolute
-        // provider.
+        pageGroup.GroupName = UIConsts.GroupName_ProgramSetting;
         pageGroup.Pages = new List<PageInfo>();
         PageInfo pageInfo = new PageInfo(pageGroup);
         pageInfo.PageUri = UIConsts.Uri_Setup_BaseInfoPage;

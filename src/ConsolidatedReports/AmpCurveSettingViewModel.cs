@@ -12,9 +12,8 @@ namespace PellaRa.BridaRa.View.UI.ConsolidatedReports
         public AmpGraphType GraphType
         {
             get { return _graphType; }
-            // Only "GraphTypeAsInt" is raised here, so bindings to the int form refresh whenever
-            // the enum changes through either property.
-            set { _graphType = value;OnPropertyChanged("GraphTypeAsInt"); }
+            // Both forms are raised, so bindings to either refresh whenever the enum changes.
+            set { _graphType = value;OnPropertyChanged("GraphType");OnPropertyChanged("GraphTypeAsInt"); }
         }
         /// <summary>
         /// Integer view of GraphType; the setter casts without range checks, so any int becomes an

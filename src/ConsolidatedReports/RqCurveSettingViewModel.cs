@@ -12,9 +12,7 @@ namespace PellaRa.BridaRa.View.UI.ConsolidatedReports
         public RqGraphType GraphType
         {
             get { return _graphType; }
-            // Only "GraphTypeAsInt" is raised, so bindings on the enum property itself are not
-            // notified.
-            set { _graphType = value;OnPropertyChanged("GraphTypeAsInt"); }
+            set { _graphType = value;OnPropertyChanged("GraphType");OnPropertyChanged("GraphTypeAsInt"); }
         }
         /// <summary>
         /// Integer view of GraphType; the setter casts any int to RqGraphType without range checks.
@@ -34,8 +32,7 @@ namespace PellaRa.BridaRa.View.UI.ConsolidatedReports
         private RqPlotType _plotType = RqPlotType.standard;
         public RqPlotType PlotType {
             get { return _plotType; }
-            // Raises only "PlotTypeAsInt", mirroring the graph type pair.
-            set { _plotType = value; OnPropertyChanged("PlotTypeAsInt"); }
+            set { _plotType = value; OnPropertyChanged("PlotType"); OnPropertyChanged("PlotTypeAsInt"); }
         }
         /// <summary>
         /// Integer view of PlotType; the setter routes through PlotType so the change notification

@@ -433,7 +433,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
             this.plotter.FitToView();
         }
 
-        void ctrlgtcsc_OnDisplayItemChanged(object sender, ChangedEventArgs<GraphDisplayInfo> e)
+        public void ctrlgtcsc_OnDisplayItemChanged(object sender, ChangedEventArgs<GraphDisplayInfo> e)
         {
             GraphDisplayInfo info = e.NewValue;
             if (info.IsDisplayAssay)

@@ -14,8 +14,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
     public class HeaderedControl : DockPanel
     {
         /// <summary>
-        /// The default Content is one static StackPanel shared by every instance, so its callback
-        /// does not run at construction; Init places that panel in the content border directly.
+        /// The default Content is one static StackPanel; Init gives each instance a panel of its own.
         /// </summary>
         public static readonly DependencyProperty ContentProperty =
             DependencyProperty.Register("Content", typeof(FrameworkElement), typeof(HeaderedControl), new
@@ -453,9 +452,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
             _contentWindowBorder = new Border();
             _contentWindowBorder.Margin = new Thickness(0.5, 0, 0.5, 0);
             _contentWindowBorder.Background =(Brush)GetResourceFromDefalutDictionary("PageBackPrimaryBackBrush");
-            // Adds the shared static StackPanel as this border's child; a visual can have only one
-            // parent, so a second instance doing the same throws.
-            _contentWindowBorder.Child = contentSp;
+            Content = new StackPanel();
 
             //创建添加了标题与脚注的外网格
             topGrid = CreateConentGrid();
@@ -560,7 +557,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
             return tempGrid;
         }
         /// <summary>
-        /// Static, so one StackPanel instance is shared by all HeaderedControls.
+        /// The property's default value only; no instance shows it.
         /// </summary>
         private static StackPanel contentSp = new StackPanel();
 

@@ -158,14 +158,14 @@ namespace PellaRa.BridaRa.View.UI.Controls
          	 	
 
         /// <summary>
-        /// Loads the minimum from Scale1.txt, a different file from the one mi_Click writes. A
+        /// Loads the minimum from Scale.txt, the file mi_Click writes. A
         /// missing or empty file, text that is not a number, or a value outside the allowed list
         /// resets the minimum to 0 and rewrites the file.
         /// </summary>
         public void setMaxScale()
         {
             string path = Directory.GetCurrentDirectory();
-            path += @"\Scale1.txt";
+            path += @"\Scale.txt";
             if (File.Exists(path))//存在
             {
                 string[] readValue = File.ReadAllLines(path);

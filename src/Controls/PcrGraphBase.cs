@@ -157,7 +157,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
 
         protected override void OnVerticalAxisChanged()
         {
-            base.OnHorizontalAxisChanged();
+            base.OnVerticalAxisChanged();
             showNegativeChanged();
         }
 

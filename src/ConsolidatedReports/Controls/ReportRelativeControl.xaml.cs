@@ -21,7 +21,7 @@ namespace PellaRa.BridaRa.View.UI.ConsolidatedReports.Controls
         public ReportRelativeControl()
         {
             InitializeComponent();
-            Common.Helper.RemoveSysControlsFromGraph(this.plotter);
+            Helper.RemoveSysControlsFromGraph(this.plotter);
             _graphHelper = new RelativeGraphHelper(plotter);
         }
 

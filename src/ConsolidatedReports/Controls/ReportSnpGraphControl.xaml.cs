@@ -62,7 +62,7 @@ namespace PellaRa.BridaRa.View.UI.ConsolidatedReports.Controls
         {
             InitializeComponent();
 
-            Common.Helper.RemoveSysControlsFromGraph(this.plotter);
+            Helper.RemoveSysControlsFromGraph(this.plotter);
         }
 
         /// <summary>
@@ -91,7 +91,7 @@ namespace PellaRa.BridaRa.View.UI.ConsolidatedReports.Controls
         
             markerDic.Clear();
 
-            Common.Helper.RemoveLineAndPointsFromGrahp(this.plotter);
+            Helper.RemoveLineAndPointsFromGrahp(this.plotter);
             
         }
 
