@@ -67,6 +67,7 @@ namespace PellaRa.BridaRa.View.UI.Windows
         {
             // Saving runs before the close because the Closing handler asks IsSettingsChanged, and
             // accepted changes no longer count as changed.
+            if (!ValidateBeforeSave()) return;
             SaveSettings();
 
             // With results, a true DialogResult tells the caller to act on ChangedSettingCategory.

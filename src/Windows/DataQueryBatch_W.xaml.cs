@@ -107,9 +107,11 @@ namespace PellaRa.BridaRa.View.UI.Windows
             TabItem tab = new TabItem();
             tab.Header = title;
             dq.Margin = new Thickness(10);
-            // Only the window's content moves into the tab. The Window objects stay alive as
-            // code-behind and are closed in BtnClose_Click.
-            tab.Content = dq.Content;
+            // Only the window's content moves into the tab (detached from the window first). The
+            // Window objects stay alive as code-behind and are closed in BtnClose_Click.
+            var content = dq.Content;
+            dq.Content = null;
+            tab.Content = content;
             ctrlTab.Items.Add(tab);
 
             return tab;

@@ -202,7 +202,7 @@ namespace PellaRa.BridaRa.View.UI.Windows
                             if (result.ContainsKey(colDef.Name))
                             {
                                 if (colDef.DataType == ColumnDataType.Enum)
-                                    row[colDef.Name] = $"{this.GetType().Name}.{result[colDef.Name]}";
+                                    row[colDef.Name] = I18nHelper.GetMessage($"{this.GetType().Name}.{result[colDef.Name]}");
                                 else
                                     row[colDef.Name] = colDef.Format(result[colDef.Name]);
                             }

@@ -104,6 +104,7 @@ namespace PellaRa.BridaRa.View.UI.Windows
             dataSource = dataSource.ToList();
             dataSource.RemoveAt(0);
             cmbDefaultJudgement.ItemsSource = dataSource;
+            dgAssays.ItemsSource = new List<_AssayViewModel>();
         }
 
         public NegativeJudgementSetting_W(DetectorCollection detectors)

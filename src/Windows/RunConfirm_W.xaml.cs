@@ -252,6 +252,7 @@ namespace PellaRa.BridaRa.View.UI.Windows
         {
             var setting = new GainSetting_W();
             setting.Gain = ExperimentViewModel.Experiment.Calibration.Gain;
+            setting.exper = ExperimentViewModel.Experiment;
             setting.CanEditGain = true;
             if (setting.ShowDialog() == true)
             {
@@ -307,7 +308,7 @@ namespace PellaRa.BridaRa.View.UI.Windows
                     ExperimentViewModel.Experiment.AutoGainTargetIntensities[item.Channel - 1] = item.Value;
                     // The button text is the only record of the chosen well. Anything other than
                     // the auto-select text must be a well name that GetWellIndex can resolve.
-                    ExperimentViewModel.Experiment.AutoGainWellIndexes[item.Channel - 1] = (short)(item.WellName == I18nHelper.GetMessage("Setup.AutoGain.AutoSelectWell")
+                    ExperimentViewModel.Experiment.Calibration.Gain.AutoGainWellIndexes[item.Channel - 1] = (short)(item.WellName == I18nHelper.GetMessage("Setup.AutoGain.AutoSelectWell")
                         ? -1
                         : experimentViewModel.Experiment.Plate.GetWellIndex(item.WellName));
                 }

@@ -165,8 +165,10 @@ namespace PellaRa.BridaRa.View.UI.Windows
         private void btnStopSearch_Click(object sender, RoutedEventArgs e)
         {
             // Blocks the UI thread until doSearch clears the token, that is until enumeration has
-            // seen the cancel flag and returned.
-            this._cancelSearch.Cancel = true;
+            // seen the cancel flag and returned. A search that has already ended has no token.
+            var cancel = this._cancelSearch;
+            if (cancel == null) return;
+            cancel.Cancel = true;
             while (this._cancelSearch != null) System.Threading.Thread.Sleep(10);
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using PellaRa.BridaRa.View.ViewModels;
@@ -14,6 +15,13 @@ namespace PellaRa.BridaRa.View.UI.Windows
         public ObservableCollection<AppUserPermissionModel> PermList = null;
 
         private PermissionItems[] arrs = null;
+
+        public UserManager_Add_W()
+        {
+            InitializeComponent();
+            arrs = Enum.GetValues(typeof(PermissionItems)).Cast<PermissionItems>().Where(x => x != PermissionItems.D00).Distinct().ToArray();
+            InitDataSource();
+        }
 
         private void InitDataSource()
         {

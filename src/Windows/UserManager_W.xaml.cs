@@ -161,6 +161,8 @@ namespace PellaRa.BridaRa.View.UI.Windows
             InitializeComponent();
 
             userList = new ObservableCollection<AppUserModel>();
+            arrs = Enum.GetValues(typeof(PermissionItems)).Cast<PermissionItems>().Where(x => x != PermissionItems.D00).Distinct().ToArray();
+            ContentRendered += UserManager_W_ContentRendered;
 
 
             // The Id values are what UserDisabledInt stores: 0 means enabled, and 1 to 3 are the

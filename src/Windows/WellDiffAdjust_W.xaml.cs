@@ -84,7 +84,7 @@ namespace PellaRa.BridaRa.View.UI.Windows
                     foreach (var filePath in filePaths)
                     {
                         //判断该实验是否已经在其中
-                        var searchCount = experList.Where(c => c.FileName.Equals(filePath)).Count();
+                        var searchCount = experList.Where(c => c.FilePath.Equals(filePath)).Count();
                         if (searchCount != 0) continue;
 
                         var experiment = ExperimentFileHelper.Load(filePath);
