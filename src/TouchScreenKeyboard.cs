@@ -74,6 +74,15 @@ namespace PellaRa.BridaRa.View.UI
             set { TouchScreenKeyboard._HeightTouchKeyboard = value; }
         }
 
+        /// <summary>
+        /// The edited control's text: read when the keypad opens, written back by OK (time values padded to "hh:mm").
+        /// </summary>
+        private static string TouchScreenText
+        {
+            get { return KeypadText.Get(_CurrentControl); }
+            set { KeypadText.Set(_CurrentControl, _CurrentControl is TimePicker || _CurrentControl is DateTimeUpDown ? ValueToCanBeParsed(value) : value); }
+        }
+
         private static int CursorPos
         {
             get { return _cursorPos; }
