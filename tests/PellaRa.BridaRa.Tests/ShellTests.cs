@@ -52,8 +52,12 @@ namespace PellaRa.BridaRa.Tests
                 for (; i < code.Length; i++)
                 {
                     var c = code[i];
-                    if (inString) { if (c == '\\') i++; else if (c == '"') inString = false; continue; }
-                    if (c == '"') inString = true;
+                    if (inString)
+                    {
+                        if (c == '\\') i++;
+                        else if (c == '"') inString = false;
+                    }
+                    else if (c == '"') inString = true;
                     else if (c == '(' || c == '[' || c == '{') depth++;
                     else if ((c == ')' || c == ']' || c == '}') && depth-- == 0) break;
                     else if (c == ',' && depth == 0) break;
