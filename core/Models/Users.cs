@@ -38,7 +38,7 @@ namespace PellaRa.BridaRa.Models
     {
         Success,
         UserNotExist,
-        WrongPassword,
+        PasswordError,
         UserDisabled
     }
 }

@@ -57,7 +57,7 @@ namespace PellaRa.BridaRa.Services
                 }
                 if (Hash(password, Convert.FromBase64String(row.Salt)) != row.Hash)
                 {
-                    return LoginResult.WrongPassword;
+                    return LoginResult.PasswordError;
                 }
                 if (row.Disabled)
                 {

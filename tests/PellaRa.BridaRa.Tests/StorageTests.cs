@@ -40,7 +40,7 @@ namespace PellaRa.BridaRa.Tests
             var users = UserManager.Instance;
             AddUser("off", "pw", UserType.Operator, disabled: true);
 
-            Assert.Equal(LoginResult.WrongPassword, users.Login("admin", "wrong", false));
+            Assert.Equal(LoginResult.PasswordError, users.Login("admin", "wrong", false));
             Assert.Equal(LoginResult.UserNotExist, users.Login("nobody", "123456", false));
             Assert.Equal(LoginResult.UserDisabled, users.Login("off", "pw", false));
             Assert.Null(users.LoginUser);
@@ -97,7 +97,7 @@ namespace PellaRa.BridaRa.Tests
 
             stored.PassWord = "new";
             users.UpdateUser(stored);
-            Assert.Equal(LoginResult.WrongPassword, users.Login("op", "pw", false));
+            Assert.Equal(LoginResult.PasswordError, users.Login("op", "pw", false));
             Assert.Equal(LoginResult.Success, users.Login("op", "new", false));
 
             users.Login("admin", "123456", false);

@@ -14,7 +14,7 @@ namespace PellaRa.BridaRa.View.ViewModels
         public AppUserModel(AppUser user)
         {
             appUser = user;
-            _userTypeNm = ((UserType)user.UserType).ToString();
+            _userTypeNm = I18nHelper.GetEnumText((UserType)user.UserType);
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
