@@ -1,5 +1,4 @@
 using PellaRa.BridaRa.Models;
-using PellaRa.BridaRa.Models.Serialize;
 using PellaRa.BridaRa.Services;
 using PellaRa.BridaRa.View.Commons.ExperimentBuild;
 using PellaRa.BridaRa.View.Models.Models;

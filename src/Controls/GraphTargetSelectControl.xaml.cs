@@ -10,7 +10,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using Microsoft.Windows.Controls;
-using PellaRa.BridaRa.Models.CommonModels;
 using PellaRa.BridaRa.Algorithms;
 using PellaRa.BridaRa.View.UI.Common;
 

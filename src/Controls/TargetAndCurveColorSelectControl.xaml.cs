@@ -6,7 +6,6 @@ using PellaRa.BridaRa.View.Models.ViewModels;
 using PellaRa.BridaRa.View.Models.Enums;
 using PellaRa.BridaRa.View.Models.Models;
 using PellaRa.BridaRa.Commons.Log;
-using PellaRa.BridaRa.Models.Exceptions;
 
 namespace PellaRa.BridaRa.View.UI.Controls
 {

@@ -12,7 +12,6 @@ using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using PellaRa.BridaRa.Ace.Utilities.I18N;
 using PellaRa.BridaRa.Models;
-using PellaRa.BridaRa.Models.Utils;
 using PellaRa.BridaRa.Services;
 using PellaRa.BridaRa.Services.ExperimentEditHelpers;
 using PellaRa.BridaRa.View.Commons;

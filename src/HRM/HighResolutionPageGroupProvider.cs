@@ -14,7 +14,6 @@ using PellaRa.BridaRa.Models;
 using PellaRa.BridaRa.View.Models.Models;
 using PellaRa.BridaRa.View.Models.ViewModels;
 using PellaRa.BridaRa.UIBase.UI;
-using PellaRa.BridaRa.Algs;
 
 namespace PellaRa.BridaRa.View.UI.HRM
 {

@@ -6,7 +6,6 @@ using PellaRa.BridaRa.View.Models.Configs;
 using PellaRa.BridaRa.View.UI.Base;
 using System;
 using Microsoft.Windows.Controls;
-using PellaRa.BridaRa.Models.Enums;
 using System.Linq;
 using System.Windows.Controls.Primitives;
 using CollectionViewSource = System.Windows.Data.CollectionViewSource;
