@@ -19,8 +19,10 @@ namespace PellaRa.BridaRa.Models
 
         public ExperimentProperty Experiment_Property { get; set; } = new ExperimentProperty();
         public Plate Plate { get; set; } = new Plate(PlateType.Pt96);
-        /// <summary>Copy of the plate kept by the target editor while it edits.</summary>
+        /// <summary>Plate and flag the target editor keeps while it edits (not written to files).</summary>
+        [XmlIgnore]
         public Plate plateBackupTwo { get; set; }
+        [XmlIgnore]
         public bool plateEditFlg { get; set; }
         public DetectorCollection Detector_Collection { get; set; } = new DetectorCollection();
         public DyeCollection Dye_Collection { get; set; } = new DyeCollection();
@@ -111,16 +113,17 @@ namespace PellaRa.BridaRa.Models
             return Plate.GetUsedAssays().Select(a => (byte)(a.ChannelIndex + 1)).Distinct().OrderBy(c => c).ToArray();
         }
 
-        /// <summary>1-based channels read during the run: the plate's channels and that of the passive reference dye.</summary>
+        /// <summary>1-based channels read during the run: those of the targets' dyes, of the plate and of the passive reference dye.</summary>
         public IEnumerable<int> GetSamplingChannels()
         {
-            var channels = GetPlateUsedChannels().Select(c => (int)c).ToList();
+            var channels = Detector_Collection.SelectMany(d => d.Assays).Select(a => a.Dye != null ? (int)a.Dye.Channel : a.ChannelIndex + 1)
+                .Concat(GetPlateUsedChannels().Select(c => (int)c)).ToList();
             var reference = Dye_Collection.FirstOrDefault(d => d.Name == Calibration.PassiveReferenceDyeName);
-            if (reference != null && !channels.Contains(reference.Channel))
+            if (reference != null)
             {
                 channels.Add(reference.Channel);
             }
-            return channels.OrderBy(c => c).ToList();
+            return channels.Distinct().OrderBy(c => c).ToList();
         }
 
         public string GetReferenceSampleId() => Analysis.Setting.RqSetting.ReferenceSampleId;
@@ -147,8 +150,12 @@ namespace PellaRa.BridaRa.Models
         /// <summary>The file lies in the user's archive folder (closed without asking to save).</summary>
         public bool IsArchivedExperiment()
         {
+            if (string.IsNullOrEmpty(FileName))
+            {
+                return false;
+            }
             var dir = AppHelper.UserConfig.ExperimentArchivedDirectory;
-            if (string.IsNullOrEmpty(FileName) || string.IsNullOrEmpty(dir))
+            if (string.IsNullOrEmpty(dir))
             {
                 return false;
             }
@@ -174,22 +181,19 @@ namespace PellaRa.BridaRa.Models
                     assay.Detector = detector;
                 }
             }
-            foreach (var plate in new[] { Plate, plateBackupTwo }.Where(p => p != null))
+            foreach (var group in Plate.Wells.SelectMany(w => w.Tasks))
             {
-                foreach (var group in plate.Wells.SelectMany(w => w.Tasks))
+                var detector = Detector_Collection.FirstOrDefault(d => d.Name == group.DetectorName);
+                foreach (var task in group.AssayTasks.Where(t => t.Assay != null))
                 {
-                    var detector = Detector_Collection.FirstOrDefault(d => d.Name == group.DetectorName);
-                    foreach (var task in group.AssayTasks.Where(t => t.Assay != null))
+                    var assay = detector?.Assays.FirstOrDefault(a => a.Name == task.Assay.Name && a.ChannelIndex == task.Assay.ChannelIndex);
+                    if (assay != null)
                     {
-                        var assay = detector?.Assays.FirstOrDefault(a => a.Name == task.Assay.Name && a.ChannelIndex == task.Assay.ChannelIndex);
-                        if (assay != null)
-                        {
-                            task.Assay = assay;
-                        }
-                        else if (detector != null)
-                        {
-                            task.Assay.Detector = detector;
-                        }
+                        task.Assay = assay;
+                    }
+                    else if (detector != null)
+                    {
+                        task.Assay.Detector = detector;
                     }
                 }
             }

@@ -56,7 +56,6 @@ namespace PellaRa.BridaRa.Services
             t.Report.SampleReports.Clear();
             t.Report.MeltSampleReports.Clear();
             t.Report.Custom1SampleReports.Clear();
-            t.plateBackupTwo = null;
             var wells = t.Plate.Wells;
             if (!contents.HasFlag(ExperTemplateContents.Sample))
             {

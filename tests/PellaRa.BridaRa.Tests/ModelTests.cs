@@ -125,8 +125,9 @@ namespace PellaRa.BridaRa.Tests
         {
             var exp = TestExperiments.Create();
             exp.Calibration.PassiveReferenceDyeName = "ROX";
+            exp.Detector_Collection.Add(new Detector { Name = "Unplaced", Assays = { new Assay { ChannelIndex = 4, Dye = new Dye { Name = "CY5", Channel = 5 } } } });
             Assert.Equal(new byte[] { 1, 2 }, exp.GetPlateUsedChannels());
-            Assert.Equal(new[] { 1, 2, 3 }, exp.GetSamplingChannels());
+            Assert.Equal(new[] { 1, 2, 3, 5 }, exp.GetSamplingChannels());
             Assert.Equal("IC", exp.GetAssay(13, 1).Detector.Name);
             Assert.Null(exp.GetAssay(2, 0));
             Assert.Single(exp.GetCtWcResults(exp.GetAssay(1, 0)));
