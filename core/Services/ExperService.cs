@@ -202,4 +202,25 @@ namespace PellaRa.BridaRa.Services
             }, args);
         }
     }
+
+    public static class ExperManagementHelper
+    {
+        // The record of a saved experiment (its path is set by the caller). withRunTimes: take the run's start and end.
+        public static ExperFileInfo SetExperFileInfo(Experiment exper, bool withRunTimes, string serialNo)
+        {
+            var now = DateTime.Now;
+            return new ExperFileInfo
+            {
+                ExperName = exper.Experiment_Property.Name,
+                ExperType = exper.Experiment_Property.ExperimentType.ToString(),
+                Purpose = string.IsNullOrEmpty(exper.Experiment_Property.Purpose) ? ExperimentPurpose.Normal : exper.Experiment_Property.Purpose,
+                Notes = exper.Experiment_Property.Properties.Get("Notes"),
+                SerialNo = serialNo,
+                StartTime = withRunTimes ? exper.RunInfo.StartTime : DateTime.MinValue,
+                EndTime = withRunTimes ? exper.RunInfo.EndTime : DateTime.MinValue,
+                CreateTime = now,
+                UpdateTime = now
+            };
+        }
+    }
 }

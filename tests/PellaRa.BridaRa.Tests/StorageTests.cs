@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.IO;
 using System.Linq;
 using PellaRa.BridaRa.Models;
 using PellaRa.BridaRa.Services;
+using PellaRa.BridaRa.Services.DataQuery;
 using Xunit;
 
 namespace PellaRa.BridaRa.Tests
@@ -162,6 +164,115 @@ namespace PellaRa.BridaRa.Tests
             Assert.Equal(1, service.DeleteExperData(update.ExperID, true));
             Assert.Empty(Query(true));
             Assert.Equal(0, service.DeleteExperData(update.ExperID, true));
+        }
+        private static Experiment Exper(string name, DateTime start, bool quantified, params (string Id, string SampleName, double Ct, string Age)[] wells)
+        {
+            var e = new Experiment();
+            e.Experiment_Property.Name = name;
+            e.RunInfo.StartTime = start;
+            e.Run_Program.Stages.Add(new RunStage { StageType = RunStageType.Cycling });
+            if (quantified) e.RawData.Add(new RawFlrData());
+            var target = new Detector { Name = "HBV" };
+            var assay = new Assay { Name = "HBV-FAM", Detector = target };
+            target.Assays.Add(assay);
+            e.Detector_Collection.Add(target);
+            for (short i = 0; i < wells.Length; i++)
+            {
+                e.Plate.Wells[i].SampleId = wells[i].Id;
+                e.Plate.Wells[i].Tasks.Add(new WellTask { DetectorName = "HBV", AssayTasks = { new AssayTask { Assay = assay } } });
+                var sample = new Sample(wells[i].Id) { SampleName = wells[i].SampleName };
+                sample.Properties.Set("Age", wells[i].Age);
+                e.Sample_Collection.Add(sample);
+                e.Analysis.Result.WcResults.Add(new CtWcResult { WellIndex = i, Ct = wells[i].Ct, Concentration = double.NaN });
+            }
+            return e;
+        }
+
+        private DataAccessor BuildRdb()
+        {
+            var accessor = new DataAccessor(Path.Combine(_dir, "q.rdb"));
+            new ExperToDbExporter(new List<Experiment>
+            {
+                Exper("covid run", new DateTime(2024, 3, 5, 10, 0, 0), true, ("S1", "Doe, J", 20, "40"), ("S2", "Roe", 30, "60")),
+                Exper("hbv", new DateTime(2024, 3, 6, 10, 0, 0), true, ("S3", "Poe", 25, "50")),
+                Exper("not run", new DateTime(2024, 3, 6), false, ("S4", "Moe", 22, "30"))
+            }, accessor).BatchExecute();
+            return accessor;
+        }
+
+        [Theory]
+        [InlineData(null, null, null, "S1,S2,S3")]
+        [InlineData("ExperName", "like", "cov", "S1,S2")]
+        [InlineData("SampleId", "=", "S3", "S3")]
+        [InlineData("Ct", ">", "20", "S2,S3")]
+        [InlineData("Ct", ">=", "20", "S1,S2,S3")]
+        [InlineData("Ct", "<", "25", "S1")]
+        [InlineData("Ct", "<=", "25", "S1,S3")]
+        [InlineData("Age", ">=", "50", "S2,S3")]
+        [InlineData("RunTime", "=", "2024-03-05", "S1,S2")]
+        [InlineData("RunTime", ">", "2024-03-05", "S3")]
+        [InlineData("RunTime", "<=", "2024-03-05", "S1,S2")]
+        public void Rdb_FromTwoExperiments_AnswersEachOperator(string column, string op, string value, string expected)
+        {
+            var conds = new List<QueryCond>();
+            if (column != null)
+            {
+                conds.Add(new QueryCond { Name = column, Operator = op, Value = column == "RunTime" ? (object)DateTime.Parse(value) : value });
+            }
+            var rows = BuildRdb().Query(conds).ToList();
+            Assert.Equal(expected, string.Join(",", rows.Select(r => r[KnownColumns.SampleId])));
+            Assert.DoesNotContain(rows, r => r.ContainsKey(ColumnHelper.Concentration));
+        }
+
+        [Fact]
+        public void Rdb_RowsCarryResultAndSampleColumns_AndUnknownColumnsAreRefused()
+        {
+            var accessor = BuildRdb();
+            var row = accessor.Query(new[] { new QueryCond { Name = "SampleId", Operator = "=", Value = "S2" } }).Single();
+            Assert.Equal("covid run", row["ExperName"]);
+            Assert.Equal("A2", row["Well"]);
+            Assert.Equal("HBV", row[KnownColumns.TestItem]);
+            Assert.Equal("Unknown", row["TaskType"]);
+            Assert.Equal("30", row["Ct"]);
+            Assert.Equal("2024-03-05 10:00:00", row["RunTime"]);
+            Assert.Equal("Roe", row[KnownColumns.SampleName]);
+            Assert.ThrowsAny<Exception>(() => accessor.Query(new[] { new QueryCond { Name = "NoSuchColumn", Operator = "=", Value = "x" } }));
+        }
+
+        [Fact]
+        public void QueryResult_ExportsToCsv()
+        {
+            var columns = new[] { "SampleId", "SampleName", "Ct" };
+            var table = new DataTable();
+            table.Columns.Add("_SeqNo", typeof(int));
+            foreach (var c in columns) table.Columns.Add(c);
+            foreach (var r in BuildRdb().Query(new[] { new QueryCond { Name = "ExperName", Operator = "like", Value = "covid" } }))
+            {
+                var row = table.NewRow();
+                row["_SeqNo"] = table.Rows.Count + 1;
+                foreach (var c in columns) row[c] = r[c];
+                table.Rows.Add(row);
+            }
+            var csv = Path.Combine(_dir, "q.csv");
+            SampleHelper.ExportQueryToCsv(table.DefaultView, csv, new List<string> { "#", "Sample ID", "Sample Name", "Ct" });
+            Assert.Equal(new[] { "#,Sample ID,Sample Name,Ct", "1,S1,\"Doe, J\",20", "2,S2,Roe,30" }, File.ReadAllLines(csv));
+        }
+
+        [Fact]
+        public void CustomColumns_KeepTheirNamesAndSurviveTheSettingFile()
+        {
+            ColumnHelper.SetCustomColumnsNew(new[] { "Ward" }, new[] { (int)ColumnDataType.String }, new int[0], new string[0]);
+            ColumnHelper.SetCustomColumnsNew(new[] { "Ward", "Bed" }, new[] { (int)ColumnDataType.String, (int)ColumnDataType.DateTime }, new[] { (int)ColumnDataType.Int32 }, new[] { "Age" });
+            ColumnHelper.ColumnSetting.SetColumnNames(ColumnHelper.Categoies.Sample, new[] { "SampleId", "Item01" });
+            AppHelper.ConfigFile.GetColumnSettingFile().Save(ColumnHelper.ColumnSetting);
+
+            var saved = AppHelper.ConfigFile.GetColumnSettingFile().Load();
+            var custom = saved.Columns.Where(c => c.IsCustom()).ToList();
+            Assert.Equal(new[] { "Item00:Ward:String", "Item01:Bed:DateTime" }, custom.Select(c => $"{c.Name}:{c.GetLocalizedName()}:{c.DataType}"));
+            Assert.Equal("Bed", saved.GetColumns(ColumnHelper.Categoies.Sample).Last().GetLocalizedName());
+
+            ColumnHelper.SetCustomColumnsNew(new[] { "Bed" }, new[] { (int)ColumnDataType.DateTime }, new int[0], new string[0]);
+            Assert.Equal("Item01", ColumnHelper.AllColumns.Single(c => c.IsCustom()).Name);
         }
     }
 }
