@@ -4,13 +4,9 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
-using PellaRa.BridaRa.Algorithms.TableModel;
 using PellaRa.BridaRa.Models;
 using PellaRa.BridaRa.Services;
 using PellaRa.BridaRa.Services.DataQuery;
-using PellaRa.BridaRa.Services.DataQuery.Import;
-using PellaRa.BridaRa.Services.DataQuery.Process;
-using PellaRa.BridaRa.Services.DataQuery.Util;
 using PellaRa.BridaRa.View.Commons.Util;
 using PellaRa.BridaRa.View.UI.Common;
 

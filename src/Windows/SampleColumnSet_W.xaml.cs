@@ -3,7 +3,6 @@ using PellaRa.BridaRa.Services;
 
 using MsgBoxHelper;
 
-using Services;
 
 using System;
 using System.Collections;

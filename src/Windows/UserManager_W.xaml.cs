@@ -1,7 +1,6 @@
 using PellaRa.BridaRa.Models;
 using PellaRa.BridaRa.Services;
 using PellaRa.BridaRa.View.Models.ViewModels;
-using PellaRa.BridaRa.View.Models.ViewModels.DesignTime;
 using PellaRa.BridaRa.View.ViewModels;
 using Microsoft.Win32;
 using System;
