@@ -81,7 +81,21 @@ namespace Instrument.Device
         public int Offset { get; set; }
         public byte[] Data { get; set; }
     }
-    public sealed class FirmwareEnd : Command { public uint Crc32 { get; set; } }
+    public sealed class FirmwareEnd : Command
+    {
+        public uint Crc32 { get; set; }
+
+        public static uint ComputeCrc32(byte[] data)
+        {
+            uint crc = 0xFFFFFFFF;
+            foreach (var b in data)
+            {
+                crc ^= b;
+                for (int i = 0; i < 8; i++) crc = (crc >> 1) ^ (0xEDB88320 & (uint)-(int)(crc & 1));
+            }
+            return ~crc;
+        }
+    }
     public sealed class FirmwareAbort : Command { }
 
     public class Reply

@@ -137,8 +137,8 @@ namespace Instrument.Device
                     case FirmwareEnd e:
                         if (state != DeviceState.Upgrading) return Fail("No upgrade in progress.");
                         state = DeviceState.Idle;
-                        if (imageReceived != image.Length || Crc32(image) != e.Crc32) return Fail("Firmware image check failed.");
-                        FirmwareVersion = "2.3." + (Crc32(image) % 1000);
+                        if (imageReceived != image.Length || FirmwareEnd.ComputeCrc32(image) != e.Crc32) return Fail("Firmware image check failed.");
+                        FirmwareVersion = "2.3." + (FirmwareEnd.ComputeCrc32(image) % 1000);
                         return new Reply();
                     case FirmwareAbort _:
                         if (state == DeviceState.Upgrading) state = DeviceState.Idle;
@@ -147,17 +147,6 @@ namespace Instrument.Device
                 }
                 return Fail("Unknown command.");
             }
-        }
-
-        public static uint Crc32(byte[] data)
-        {
-            uint crc = 0xFFFFFFFF;
-            foreach (var b in data)
-            {
-                crc ^= b;
-                for (int i = 0; i < 8; i++) crc = (crc >> 1) ^ (0xEDB88320 & (uint)-(int)(crc & 1));
-            }
-            return ~crc;
         }
 
         private static Reply Fail(string error) => new Reply { Ok = false, Error = error };
