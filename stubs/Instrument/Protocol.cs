@@ -27,6 +27,8 @@ namespace Instrument.Device
         public double Gradient { get; set; }
         /// <summary>Melt stages: read every Increment °C while ramping to Temperature.</summary>
         public double Increment { get; set; }
+        /// <summary>Cycling stages: °C added to Temperature at each further cycle (touchdown).</summary>
+        public double Ladder { get; set; }
     }
 
     public class StageSpec

@@ -213,10 +213,11 @@ namespace Instrument.Device
                                 }
                                 continue;
                             }
-                            double ramp = Math.Abs(step.Temperature - temp) / RampRate;
+                            double target = step.Temperature + step.Ladder * c;
+                            double ramp = Math.Abs(target - temp) / RampRate;
                             if (!Wait(ramp, stop)) return;
                             seconds += ramp;
-                            temp = step.Temperature;
+                            temp = target;
                             Emit(s, k, c, temp, new StepSpec { Gradient = step.Gradient }, melt);
                             if (!Wait(step.HoldSeconds, stop)) return;
                             seconds += step.HoldSeconds;
