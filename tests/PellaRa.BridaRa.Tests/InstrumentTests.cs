@@ -5,7 +5,9 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using Instrument.Device;
+using System.Linq;
 using PellaRa.BridaRa.Models;
+using PellaRa.BridaRa.Models.Protocol;
 using PellaRa.BridaRa.Services;
 using Xunit;
 
@@ -26,6 +28,107 @@ namespace PellaRa.BridaRa.Tests
         {
             PcrInstrument.Current.Connect(InstrumentAddress.CreateSerialAddress(Port));
             return PcrInstrument.Current;
+        }
+
+        /// <summary>FAM: standards of 1e6 and 1e3 copies (A1, A2), a well without sample (A3); VIC: a sample (A4).</summary>
+        private static Experiment SmallExperiment(int cycles)
+        {
+            var exp = new Experiment();
+            var fam = new Assay { Name = "FAM", ChannelIndex = 0 };
+            var vic = new Assay { Name = "VIC", ChannelIndex = 1 };
+            void Set(int well, Assay assay, AssayTaskType type, double quantity, string sample)
+            {
+                exp.Plate.Wells[well].SampleId = sample;
+                exp.Plate.Wells[well].Tasks.Add(new WellTask
+                {
+                    DetectorName = "T",
+                    AssayTasks = { new AssayTask { Assay = assay, TaskType = type, KnownConcentration = quantity, ChannelIndex = assay.ChannelIndex } },
+                });
+            }
+            Set(0, fam, AssayTaskType.Standard, 1e6, "S1");
+            Set(1, fam, AssayTaskType.Standard, 1e3, "S2");
+            Set(2, fam, AssayTaskType.Unknown, 0, null);
+            Set(3, vic, AssayTaskType.Unknown, 0, "X");
+            exp.Run_Program.Stages.Add(new RunStage { StageType = RunStageType.Holding, Steps = { new RunStep { Temperature = 95, HoldTime = 120 } } });
+            exp.Run_Program.Stages.Add(new RunStage
+            {
+                StageType = RunStageType.Cycling,
+                CycleCount = cycles,
+                Steps = { new RunStep { Temperature = 95, HoldTime = 10 }, new RunStep { Temperature = 60, HoldTime = 30, IsCollect = true } },
+            });
+            return exp;
+        }
+
+        private static int FirstCycleAbove(Experiment exp, int channel, int well, double rise)
+        {
+            var curve = exp.RawData.Select(r => r.Intensities[channel][well]).ToList();
+            return curve.FindIndex(v => v > curve[0] + rise);
+        }
+
+        [Fact]
+        public void RunFillsRawDataForEveryUsedWellAndCycle()
+        {
+            Connected();
+            var exp = SmallExperiment(40);
+            var controller = new RunExperimentController(exp);
+            controller.Run();
+
+            var context = controller.RunExperimentContext;
+            Assert.Equal(ExperimentStopReason.Completed, context.StopReason);
+            Assert.Equal(RunStatus.Completed, context.RunState);
+            Assert.False(context.IsRunning);
+            Assert.Null(PcrInstrument.Current.RunContext);
+            Assert.Equal(Enumerable.Range(0, 40), exp.RawData.Select(r => r.CycleIndex));
+            Assert.All(exp.RawData, r => Assert.True(r.StageIndex == 1 && new[] { r.Intensities[0][0], r.Intensities[0][1], r.Intensities[0][2], r.Intensities[1][3] }.All(v => v > 0)));
+            Assert.InRange(FirstCycleAbove(exp, 0, 0, 300), 10, 25);
+            Assert.True(FirstCycleAbove(exp, 0, 1, 300) > FirstCycleAbove(exp, 0, 0, 300) + 5);
+            Assert.Equal(-1, FirstCycleAbove(exp, 0, 2, 300));
+            Assert.Equal(PcrInstrument.Current.SerialNo, exp.RunInfo.SerialNo);
+            Assert.Equal(60, exp.RuntimeInfo.LeftTemp);
+            Assert.Contains(context.BlockTemperatures, t => t.Value == 95);
+        }
+
+        [Fact]
+        public async Task StopDuringRunEndsIt()
+        {
+            Connected();
+            SimulatedPorts.TimeScale = 2000;
+            var exp = SmallExperiment(40);
+            var controller = new RunExperimentController(exp);
+            var run = Task.Run(controller.Run);
+            Assert.True(SpinWait.SpinUntil(() => exp.RawData.Count > 0, 5000));
+            Assert.True(PcrInstrument.Current.IsBusy);
+            PcrInstrument.Current.RunContext.Controller.Stop(ExperimentStopReason.PowerOffAbort, true);
+            await run.WaitAsync(TimeSpan.FromSeconds(5));
+
+            Assert.Equal(ExperimentStopReason.PowerOffAbort, controller.RunExperimentContext.StopReason);
+            Assert.Equal(RunStatus.Stopped, controller.RunExperimentContext.RunState);
+            Assert.InRange(exp.RawData.Count, 1, 39);
+            PcrInstrument.Current.SetMustUpdateState();
+            Assert.False(PcrInstrument.Current.IsBusy);
+        }
+
+        [Fact]
+        public async Task WarningFaultKeepsRunGoingAndOtherFaultEndsIt()
+        {
+            Connected();
+            SimulatedPorts.TimeScale = 2000;
+            var exp = SmallExperiment(40);
+            var controller = new RunExperimentController(exp);
+            var run = Task.Run(controller.Run);
+            Assert.True(SpinWait.SpinUntil(() => exp.RawData.Count > 0, 5000));
+            var device = SimulatedPorts.Find(Port);
+            device.InjectFault(DeviceFault.LidOpen);
+            Assert.True(SpinWait.SpinUntil(() => PcrInstrument.Current.RunContext?.Falt == InstrumentFaltType.LidOpen, 5000));
+            Assert.True(InstrumentFaltHelper.IsWarning(PcrInstrument.Current.RunContext.Falt));
+            Assert.True(controller.RunExperimentContext.IsRunning);
+
+            device.InjectFault(DeviceFault.BlockOverTemperature);
+            await run.WaitAsync(TimeSpan.FromSeconds(5));
+            Assert.Equal(InstrumentFaltType.BlockOverTemperature, controller.RunExperimentContext.Falt);
+            Assert.False(InstrumentFaltHelper.IsWarning(controller.RunExperimentContext.Falt));
+            Assert.Equal(ExperimentStopReason.InstrumentFault, controller.RunExperimentContext.StopReason);
+            Assert.True(exp.RawData.Count < 40);
         }
 
         [Fact]
