@@ -80,6 +80,8 @@ namespace Instrument.Device
                         return new SettingReply { Values = (int[])s.Values?.Clone(), Text = s.Text };
                     case WriteSetting w:
                         if (state != DeviceState.Idle) return Busy();
+                        bool text = w.Id == SettingId.SerialNo || w.Id == SettingId.Calibration;
+                        if (text ? string.IsNullOrEmpty(w.Text) : w.Values == null) return Fail("No value for " + w.Id + ".");
                         Set(w.Id, (int[])w.Values?.Clone(), w.Text);
                         return new Reply();
                     case LoadRun l:
@@ -171,10 +173,14 @@ namespace Instrument.Device
         private void RunLoop(DeviceState kind, LoadRun run, ManualResetEvent stop)
         {
             double seconds = 0, temp = 25;
-            var gains = Enumerable.Range(0, ChannelCount).Select(ch =>
-                run.Gains != null && ch < run.Gains.Length && run.Gains[ch] > 0 ? run.Gains[ch] : settings[SettingId.Gain].Values[ch]).ToArray();
-            int[] scan;
-            lock (sync) scan = (int[])settings[SettingId.ScanMethod].Values.Clone();
+            int[] scan, own;
+            lock (sync)
+            {
+                scan = settings[SettingId.ScanMethod].Values;
+                own = settings[SettingId.Gain].Values;
+            }
+            var gains = Enumerable.Range(0, ChannelCount).Select(ch => run.Gains != null && ch < run.Gains.Length && run.Gains[ch] > 0 ? run.Gains[ch]
+                : ch < own.Length && own[ch] > 0 ? own[ch] : 100).ToArray();
             void Emit(int stage, int step, int cycle, double t, StepSpec spec, bool melt)
             {
                 var record = new RunRecord
@@ -262,7 +268,7 @@ namespace Instrument.Device
                 double scale = gains[ch] / 100.0;
                 for (int well = 0; well < WellCount; well++)
                 {
-                    if (scan[0] == 0 && (scan[1] & (1 << (well / RowLength))) == 0) continue;
+                    if (scan.Length > 1 && scan[0] == 0 && (scan[1] & (1 << (well / RowLength))) == 0) continue;
                     var spec = run.Wells.FirstOrDefault(w => w.Well == well && w.Channel == ch);
                     double background = 900 + 35 * ch + (well * 37) % 97;
                     double noise = 1 + ((Hash(well, ch, index) % 1000) - 500) / 100000.0;
