@@ -75,7 +75,7 @@ namespace PellaRa.BridaRa.Tests
 
             var context = controller.RunExperimentContext;
             Assert.Equal(ExperimentStopReason.Completed, context.StopReason);
-            Assert.Equal(RunStatus.Completed, context.RunState);
+            Assert.Equal(RunStatus.Completed, exp.RunState);
             Assert.False(context.IsRunning);
             Assert.Null(PcrInstrument.Current.RunContext);
             Assert.Equal(Enumerable.Range(0, 40), exp.RawData.Select(r => r.CycleIndex));
@@ -102,7 +102,7 @@ namespace PellaRa.BridaRa.Tests
             await run.WaitAsync(TimeSpan.FromSeconds(5));
 
             Assert.Equal(ExperimentStopReason.PowerOffAbort, controller.RunExperimentContext.StopReason);
-            Assert.Equal(RunStatus.Stopped, controller.RunExperimentContext.RunState);
+            Assert.Equal(RunStatus.Stopped, exp.RunState);
             Assert.InRange(exp.RawData.Count, 1, 39);
             PcrInstrument.Current.SetMustUpdateState();
             Assert.False(PcrInstrument.Current.IsBusy);

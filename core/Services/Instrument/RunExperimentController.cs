@@ -23,7 +23,6 @@ namespace PellaRa.BridaRa.Services
         public IExperimentRunController Controller { get; }
         public PcrInstrument Instrument => PcrInstrument.Current;
         public ExperimentStopReason StopReason { get; internal set; }
-        public RunStatus RunState { get; internal set; }
 
         /// <summary>Seconds since the start and °C, one point per report of the instrument.</summary>
         public List<TempTimeModel> TargetTemperatures { get; } = new List<TempTimeModel>();
@@ -132,7 +131,7 @@ namespace PellaRa.BridaRa.Services
                 experiment.RunInfo.SerialNo = instrument.SerialNo;
                 experiment.RunInfo.InstrumentVersion = instrument.InstFeature.Version;
                 experiment.RunInfo.StartTime = DateTime.Now;
-                context.RunState = RunStatus.Running;
+                experiment.RunState = RunStatus.Running;
                 context.IsRunning = true;
                 instrument.RunContext = context;
                 RunEnd end;
@@ -149,19 +148,19 @@ namespace PellaRa.BridaRa.Services
                 if (end == RunEnd.Completed)
                 {
                     context.StopReason = ExperimentStopReason.Completed;
-                    context.RunState = RunStatus.Completed;
+                    experiment.RunState = RunStatus.Completed;
                 }
                 else
                 {
                     if (!stopRequested) context.StopReason = ExperimentStopReason.InstrumentFault;
-                    context.RunState = RunStatus.Stopped;
+                    experiment.RunState = RunStatus.Stopped;
                 }
             }
             catch (Exception ex) when (ex is IOException || ex is InvalidOperationException)
             {
                 AppHelper.Logger.Error("The run failed: " + ex.Message);
                 context.StopReason = ExperimentStopReason.Exception;
-                context.RunState = RunStatus.Failed;
+                if (experiment.RunState == RunStatus.Running) experiment.RunState = RunStatus.Failed;
             }
             finally
             {
