@@ -119,11 +119,8 @@ namespace Instrument.Device
     {
         public string SerialNo { get; set; }
         public string FirmwareVersion { get; set; }
-        public string Model { get; set; }
         /// <summary>Hardware generation; 3 and 4 have five and six temperature zones.</summary>
         public int FeatureVersion { get; set; }
-        public int WellCount { get; set; }
-        public int ChannelCount { get; set; }
         public double RunMinutes { get; set; }
     }
 

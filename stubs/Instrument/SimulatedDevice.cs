@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text;
 using System.Threading;
 
 namespace Instrument.Device
@@ -42,9 +41,6 @@ namespace Instrument.Device
 
         public string FirmwareVersion { get; private set; } = "2.3.1";
 
-        /// <summary>The last file sent with <see cref="SendFile"/>.</summary>
-        public SendFile LastFile { get; private set; }
-
         /// <summary>For tests: a fault as the device's sensors would report it. Faults other than warnings end a run.</summary>
         public void InjectFault(DeviceFault value)
         {
@@ -72,8 +68,7 @@ namespace Instrument.Device
                     case GetInfo _:
                         return new InfoReply
                         {
-                            SerialNo = settings[SettingId.SerialNo].Text, FirmwareVersion = FirmwareVersion, Model = "QS-96",
-                            FeatureVersion = 4, WellCount = WellCount, ChannelCount = ChannelCount, RunMinutes = runSeconds / 60
+                            SerialNo = settings[SettingId.SerialNo].Text, FirmwareVersion = FirmwareVersion, FeatureVersion = 4, RunMinutes = runSeconds / 60
                         };
                     case ReadSetting r:
                         var s = settings[r.Id];
@@ -118,7 +113,7 @@ namespace Instrument.Device
                         };
                     case SendFile f:
                         if (state != DeviceState.Idle) return Busy();
-                        LastFile = f;
+                        if (f.Data == null || f.Data.Length == 0) return Fail("Empty file " + f.Name + ".");
                         return new Reply();
                     case FirmwareBegin b:
                         if (state != DeviceState.Idle) return Busy();

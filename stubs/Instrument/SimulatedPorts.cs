@@ -60,8 +60,6 @@ namespace Instrument.Device
 
         public string Name { get; }
 
-        public bool IsOpen => device != null;
-
         public Reply Send(Command command)
         {
             var d = device ?? throw new IOException("The port '" + Name + "' is closed.");

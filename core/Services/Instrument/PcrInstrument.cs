@@ -42,11 +42,7 @@ namespace PellaRa.BridaRa.Services
 
         public string FirmwareVersion => GetInfo()?.FirmwareVersion;
 
-        public string Model => GetInfo()?.Model;
-
         public double RunMinutes => GetInfo()?.RunMinutes ?? 0;
-
-        public int WellCount => GetInfo()?.WellCount ?? 0;
 
         public InstrumentFeature InstFeature { get; } = new InstrumentFeature();
 

@@ -4,7 +4,6 @@ namespace PellaRa.BridaRa.Services
     {
         None,
         Completed,
-        UserAbort,
         PowerOffAbort,
         InstrumentFault,
         Exception,
