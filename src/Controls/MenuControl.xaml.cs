@@ -49,7 +49,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
             while (menuConnect.Items.Count > 2)
                 menuConnect.Items.RemoveAt(2);
 
-            var ports = System.IO.Ports.SerialPort.GetPortNames().OrderBy(x => x).ToArray();
+            var ports = PellaRa.BridaRa.Services.InstrumentAddress.GetPortNames().OrderBy(x => x).ToArray();
             // The extra separator is added only when at least one port exists, so an empty port
             // list leaves no trailing separator.
             if (ports.Length != 0)

@@ -25,7 +25,7 @@ namespace PellaRa.BridaRa.View.UI.Windows
             InitializeComponent();
             // Ports are read and sorted once, when the window is built. A device plugged in later
             // appears only after reopening.
-            cmbPorts.ItemsSource = SerialPort.GetPortNames().OrderBy(x => x).ToArray();
+            cmbPorts.ItemsSource = InstrumentAddress.GetPortNames().OrderBy(x => x).ToArray();
 
             _timer = new DispatcherTimer();
             // The timer runs on the UI thread and polls the service. Progress and completion are

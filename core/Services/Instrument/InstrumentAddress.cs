@@ -23,7 +23,7 @@ namespace PellaRa.BridaRa.Services
         }
 
         /// <summary>The port names the program can reach an instrument on.</summary>
-        internal static string[] GetPortNames()
+        public static string[] GetPortNames()
         {
             Configure();
             return SimulatedPorts.PortNames;
