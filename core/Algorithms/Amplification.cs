@@ -130,6 +130,103 @@ namespace PellaRa.BridaRa.Algorithms
             return null;
         }
 
+        /// <summary>
+        /// Ct on the four-parameter logistic a + b / (1 + exp(-(cycle - c) / d)) fitted to the curve by Levenberg-Marquardt;
+        /// null when the fitted curve does not reach the threshold.
+        /// </summary>
+        public static double? FittedCt(double[] curve, double threshold)
+        {
+            int n = curve.Length;
+            if (n < 6)
+                return null;
+            double min = curve.Min(), max = curve.Max();
+            var p = new[] { min, max - min, Array.FindIndex(curve, v => v >= (min + max) / 2) + 1.0, 1.5 };
+            double lambda = 1e-3, sse = Sse(curve, p);
+            for (int iter = 0; iter < 300 && lambda < 1e12; iter++)
+            {
+                var jtj = new double[4, 4];
+                var jtr = new double[4];
+                for (int i = 0; i < n; i++)
+                {
+                    double x = i + 1, e = 1 / (1 + Math.Exp(-(x - p[2]) / p[3])), ds = p[1] * e * (1 - e) / p[3];
+                    var g = new[] { 1, e, -ds, -ds * (x - p[2]) / p[3] };
+                    var r = curve[i] - p[0] - p[1] * e;
+                    for (int a = 0; a < 4; a++)
+                    {
+                        jtr[a] += g[a] * r;
+                        for (int b = 0; b < 4; b++)
+                            jtj[a, b] += g[a] * g[b];
+                    }
+                }
+                for (int a = 0; a < 4; a++)
+                    jtj[a, a] *= 1 + lambda;
+                var step = Solve(jtj, jtr);
+                var q = step == null ? null : p.Select((v, k) => v + step[k]).ToArray();
+                var qs = q == null || q[3] <= 0.05 ? double.PositiveInfinity : Sse(curve, q);
+                if (qs >= sse)
+                {
+                    lambda *= 10;
+                    continue;
+                }
+                var settled = sse - qs <= 1e-12 * sse;
+                p = q;
+                sse = qs;
+                lambda /= 10;
+                if (settled)
+                    break;
+            }
+            if (p[1] <= 0 || threshold <= p[0] || threshold >= p[0] + p[1])
+                return null;
+            return p[2] - p[3] * Math.Log(p[1] / (threshold - p[0]) - 1);
+        }
+
+        private static double Sse(double[] curve, double[] p)
+        {
+            double sum = 0;
+            for (int i = 0; i < curve.Length; i++)
+            {
+                var r = curve[i] - p[0] - p[1] / (1 + Math.Exp(-(i + 1 - p[2]) / p[3]));
+                sum += r * r;
+            }
+            return sum;
+        }
+
+        private static double[] Solve(double[,] m, double[] v)
+        {
+            int n = v.Length;
+            var a = (double[,])m.Clone();
+            var b = (double[])v.Clone();
+            for (int col = 0; col < n; col++)
+            {
+                int pivot = col;
+                for (int r = col + 1; r < n; r++)
+                    if (Math.Abs(a[r, col]) > Math.Abs(a[pivot, col])) pivot = r;
+                if (Math.Abs(a[pivot, col]) < 1e-300)
+                    return null;
+                for (int k = 0; k < n; k++)
+                {
+                    var t = a[col, k]; a[col, k] = a[pivot, k]; a[pivot, k] = t;
+                }
+                var tb = b[col]; b[col] = b[pivot]; b[pivot] = tb;
+                for (int r = col + 1; r < n; r++)
+                {
+                    var f = a[r, col] / a[col, col];
+                    for (int k = col; k < n; k++)
+                        a[r, k] -= f * a[col, k];
+                    b[r] -= f * b[col];
+                }
+            }
+            var x = new double[n];
+            for (int r = n - 1; r >= 0; r--)
+            {
+                var sum = b[r];
+                for (int k = r + 1; k < n; k++)
+                    sum -= a[r, k] * x[k];
+                x[r] = sum / a[r, r];
+            }
+            return x;
+        }
+
         /// <summary>Centred moving average over 2 * half + 1 points (shrinking at the ends).</summary>
         public static double[] Smooth(double[] data, int half)
         {

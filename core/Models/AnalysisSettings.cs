@@ -18,6 +18,9 @@ namespace PellaRa.BridaRa.Models
     public class CtAnalysisSetting
     {
         public string AlgorithmName { get; set; }
+        /// <summary>0-based indexes of the cycling stages analysed together.</summary>
+        public int[] UsedStages { get; set; }
+        public bool IsSCurveFittingEnabled { get; set; }
         public CtAssayAnalysisSettingCollection AssaySettings { get; set; } = new CtAssayAnalysisSettingCollection();
     }
 
@@ -41,6 +44,10 @@ namespace PellaRa.BridaRa.Models
         public int ChannelIndex { get; set; }
         public double Threshold { get; set; }
         public bool AutomaticThreshold { get; set; } = true;
+        /// <summary>Baseline given to the assay's wells when their own settings are made.</summary>
+        public bool AutomaticBaseline { get; set; } = true;
+        public int BaselineStart { get; set; } = 3;
+        public int BaselineEnd { get; set; } = 15;
         public List<WellBaselineSetting> WellSettings { get; set; } = new List<WellBaselineSetting>();
     }
 

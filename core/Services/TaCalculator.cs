@@ -35,10 +35,10 @@ namespace PellaRa.BridaRa.Services
 
         public static TaCalculatedTemperature Calculate(string forwardPrimer, string reversePrimer)
         {
-            var forward = Tm(forwardPrimer, "forward");
-            var reverse = Tm(reversePrimer, "reverse");
+            var forward = Tm(forwardPrimer);
+            var reverse = Tm(reversePrimer);
             if (double.IsNaN(forward) && double.IsNaN(reverse))
-                throw new ApplicationException("Enter at least one primer sequence.");
+                throw new ApplicationException(I18nHelper.GetMessage("TaCalculator.NoPrimer"));
             var lower = double.IsNaN(forward) ? reverse : double.IsNaN(reverse) ? forward : Math.Min(forward, reverse);
             return new TaCalculatedTemperature
             {
@@ -49,15 +49,15 @@ namespace PellaRa.BridaRa.Services
             };
         }
 
-        private static double Tm(string primer, string which)
+        private static double Tm(string primer)
         {
             var seq = (primer ?? "").Trim().ToUpperInvariant();
             if (seq.Length == 0)
                 return double.NaN;
             if (seq.Any(c => "ACGT".IndexOf(c) < 0))
-                throw new ApplicationException($"The {which} primer may contain only the bases A, C, G and T.");
+                throw new ApplicationException(I18nHelper.GetMessage("TaCalculator.InvalidPrimer"));
             if (seq.Length < 2)
-                throw new ApplicationException($"The {which} primer is too short.");
+                throw new ApplicationException(I18nHelper.GetMessage("TaCalculator.PrimerTooShort"));
             int gc = seq.Count(c => c == 'G' || c == 'C');
             if (seq.Length < 14)
                 return 2 * (seq.Length - gc) + 4 * gc;
