@@ -421,7 +421,7 @@ namespace PellaRa.BridaRa.Services
             int stageIndex = hrm ? setting.HRMSetting.UsedStageIndex : setting.MeltSetting.UsedStageIndex;
             var reads = experiment.RawData.Where(r => r.StageIndex == stageIndex && r.Intensities != null).GroupBy(r => r.CycleIndex)
                 .OrderBy(g => g.Key).Select(g => g.Last()).ToList();
-            if (reads.Count < 3 || stageIndex >= experiment.Run_Program.Stages.Count)
+            if (reads.Count < 3 || stageIndex >= experiment.Run_Program.Stages.Count || experiment.Run_Program.Stages[stageIndex].StageType != RunStageType.Melting)
                 return;
             MeltRange(experiment.Run_Program.Stages[stageIndex], reads.Count, out double start, out double end);
             var temps = Melt.Temperatures(start, end, reads.Count);
