@@ -1,0 +1,212 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
+using Instrument.Device;
+using System.Linq;
+using PellaRa.BridaRa.Models;
+using PellaRa.BridaRa.Models.Protocol;
+using PellaRa.BridaRa.Services;
+using Xunit;
+
+namespace PellaRa.BridaRa.Tests
+{
+    public class InstrumentTests
+    {
+        private const string Port = "TESTCOM1";
+
+        public InstrumentTests()
+        {
+            SimulatedPorts.Configure(new[] { Port, "TESTCOM2" });
+            SimulatedPorts.TimeScale = 1e6;
+            SimulatedPorts.Find(Port).InjectFault(DeviceFault.None);
+        }
+
+        private static PcrInstrument Connected()
+        {
+            PcrInstrument.Current.Connect(InstrumentAddress.CreateSerialAddress(Port));
+            return PcrInstrument.Current;
+        }
+
+        /// <summary>FAM: standards of 1e6 and 1e3 copies (A1, A2), a well without sample (A3); VIC: a sample (A4).</summary>
+        private static Experiment SmallExperiment(int cycles)
+        {
+            var exp = new Experiment();
+            var fam = new Assay { Name = "FAM", ChannelIndex = 0 };
+            var vic = new Assay { Name = "VIC", ChannelIndex = 1 };
+            void Set(int well, Assay assay, AssayTaskType type, double quantity, string sample)
+            {
+                exp.Plate.Wells[well].SampleId = sample;
+                exp.Plate.Wells[well].Tasks.Add(new WellTask
+                {
+                    DetectorName = "T",
+                    AssayTasks = { new AssayTask { Assay = assay, TaskType = type, KnownConcentration = quantity, ChannelIndex = assay.ChannelIndex } },
+                });
+            }
+            Set(0, fam, AssayTaskType.Standard, 1e6, "S1");
+            Set(1, fam, AssayTaskType.Standard, 1e3, "S2");
+            Set(2, fam, AssayTaskType.Unknown, 0, null);
+            Set(3, vic, AssayTaskType.Unknown, 0, "X");
+            exp.Run_Program.Stages.Add(new RunStage { StageType = RunStageType.Holding, Steps = { new RunStep { Temperature = 95, HoldTime = 120 } } });
+            exp.Run_Program.Stages.Add(new RunStage
+            {
+                StageType = RunStageType.Cycling,
+                CycleCount = cycles,
+                Steps = { new RunStep { Temperature = 95, HoldTime = 10 }, new RunStep { Temperature = 60, HoldTime = 30, IsCollect = true } },
+            });
+            return exp;
+        }
+
+        private static int FirstCycleAbove(Experiment exp, int channel, int well, double rise)
+        {
+            var curve = exp.RawData.Select(r => r.Intensities[channel][well]).ToList();
+            return curve.FindIndex(v => v > curve[0] + rise);
+        }
+
+        [Fact]
+        public void RunFillsRawDataForEveryUsedWellAndCycle()
+        {
+            Connected();
+            var exp = SmallExperiment(40);
+            var controller = new RunExperimentController(exp);
+            controller.Run();
+
+            var context = controller.RunExperimentContext;
+            Assert.Equal(ExperimentStopReason.Completed, context.StopReason);
+            Assert.Equal(RunStatus.Completed, exp.RunState);
+            Assert.False(context.IsRunning);
+            Assert.Null(PcrInstrument.Current.RunContext);
+            Assert.Equal(Enumerable.Range(0, 40), exp.RawData.Select(r => r.CycleIndex));
+            Assert.All(exp.RawData, r => Assert.True(r.StageIndex == 1 && new[] { r.Intensities[0][0], r.Intensities[0][1], r.Intensities[0][2], r.Intensities[1][3] }.All(v => v > 0)));
+            Assert.InRange(FirstCycleAbove(exp, 0, 0, 300), 10, 25);
+            Assert.True(FirstCycleAbove(exp, 0, 1, 300) > FirstCycleAbove(exp, 0, 0, 300) + 5);
+            Assert.Equal(-1, FirstCycleAbove(exp, 0, 2, 300));
+            Assert.Equal(PcrInstrument.Current.SerialNo, exp.RunInfo.SerialNo);
+            Assert.Equal(60, exp.RuntimeInfo.LeftTemp);
+            Assert.Contains(context.BlockTemperatures, t => t.Value == 95);
+        }
+
+        [Fact]
+        public async Task StopDuringRunEndsIt()
+        {
+            Connected();
+            SimulatedPorts.TimeScale = 2000;
+            var exp = SmallExperiment(40);
+            var controller = new RunExperimentController(exp);
+            var run = Task.Run(controller.Run);
+            Assert.True(SpinWait.SpinUntil(() => exp.RawData.Count > 0, 5000));
+            Assert.True(PcrInstrument.Current.IsBusy);
+            PcrInstrument.Current.RunContext.Controller.Stop(ExperimentStopReason.PowerOffAbort, true);
+            await run.WaitAsync(TimeSpan.FromSeconds(5));
+
+            Assert.Equal(ExperimentStopReason.PowerOffAbort, controller.RunExperimentContext.StopReason);
+            Assert.Equal(RunStatus.Stopped, exp.RunState);
+            Assert.InRange(exp.RawData.Count, 1, 39);
+            PcrInstrument.Current.SetMustUpdateState();
+            Assert.False(PcrInstrument.Current.IsBusy);
+        }
+
+        [Fact]
+        public async Task WarningFaultKeepsRunGoingAndOtherFaultEndsIt()
+        {
+            Connected();
+            SimulatedPorts.TimeScale = 2000;
+            var exp = SmallExperiment(40);
+            var controller = new RunExperimentController(exp);
+            var run = Task.Run(controller.Run);
+            Assert.True(SpinWait.SpinUntil(() => exp.RawData.Count > 0, 5000));
+            var device = SimulatedPorts.Find(Port);
+            device.InjectFault(DeviceFault.LidOpen);
+            Assert.True(SpinWait.SpinUntil(() => PcrInstrument.Current.RunContext?.Falt == InstrumentFaltType.LidOpen, 5000));
+            Assert.True(InstrumentFaltHelper.IsWarning(PcrInstrument.Current.RunContext.Falt));
+            Assert.True(controller.RunExperimentContext.IsRunning);
+
+            device.InjectFault(DeviceFault.BlockOverTemperature);
+            await run.WaitAsync(TimeSpan.FromSeconds(5));
+            Assert.Equal(InstrumentFaltType.BlockOverTemperature, controller.RunExperimentContext.Falt);
+            Assert.False(InstrumentFaltHelper.IsWarning(controller.RunExperimentContext.Falt));
+            Assert.Equal(ExperimentStopReason.InstrumentFault, controller.RunExperimentContext.StopReason);
+            Assert.True(exp.RawData.Count < 40);
+        }
+
+        [Fact]
+        public void EnumeratesPortsAndConnectsToOne()
+        {
+            var found = new List<KeyValuePair<string, string>>();
+            PcrInstrument.EnumInstrument((serial, port) => found.Add(new KeyValuePair<string, string>(port, serial)), new CancelEventArgs());
+            var mine = found.Find(x => x.Key == Port);
+            Assert.NotNull(mine.Value);
+            Assert.Contains(found, x => x.Key == "TESTCOM2");
+
+            var instrument = Connected();
+            Assert.True(instrument.IsConnected);
+            Assert.False(instrument.IsBusy);
+            Assert.Equal(mine.Value, instrument.SerialNo);
+            Assert.Equal(4, instrument.InstFeature.Version);
+
+            Assert.Throws<IOException>(() => instrument.Connect(InstrumentAddress.CreateSerialAddress("NOSUCHPORT")));
+            Assert.Equal(Port, instrument.PortName);
+        }
+
+        [Fact]
+        public void EnumerationStopsWhenCancelled()
+        {
+            var cancel = new CancelEventArgs { Cancel = true };
+            int count = 0;
+            PcrInstrument.EnumInstrument((s, p) => count++, cancel);
+            Assert.Equal(0, count);
+        }
+
+        [Fact]
+        public void SettingWrittenReadsBack()
+        {
+            var instrument = Connected();
+            instrument.WriteSetting(new BuzzerAlarmSetting { IsAlarmEnabled = false, AlarmSeconds = 33 });
+            var proportions = new ProportionCollection { new ProportionSet(50, 25, 10, 5), new ProportionSet(40, 30, 20, 10) };
+            instrument.WriteSetting(proportions);
+
+            var alarm = instrument.ReadSetting<BuzzerAlarmSetting>();
+            Assert.False(alarm.IsAlarmEnabled);
+            Assert.Equal(33, alarm.AlarmSeconds);
+            var read = instrument.ReadSetting<ProportionCollection>();
+            Assert.Equal(2, read.Count);
+            Assert.Equal(new[] { 40, 30, 20, 10 }, new[] { read[1].F1, read[1].F2, read[1].F3, read[1].F4 });
+            Assert.Throws<ArgumentException>(() => instrument.ReadSetting<object>());
+        }
+
+        [Fact]
+        public async Task FirmwareUploadSucceedsAndCanBeAborted()
+        {
+            var file = Path.GetTempFileName();
+            try
+            {
+                File.WriteAllBytes(file, new byte[5000]);
+                var upgrade = new FirmwareUpgradeService(Port, file);
+                upgrade.Upgrade();
+                Assert.True(upgrade.IsFinished);
+                Assert.Null(upgrade.Error);
+                Assert.True(upgrade.IsUpgradeSuccess);
+                Assert.Equal(1.0, upgrade.Progress);
+
+                SimulatedPorts.TimeScale = 20;
+                File.WriteAllBytes(file, new byte[100 * 1024]);
+                var aborted = new FirmwareUpgradeService(Port, file);
+                var task = Task.Run(aborted.Upgrade);
+                SpinWait.SpinUntil(() => aborted.Progress > 0, 5000);
+                aborted.AbortUpgrade();
+                await task.WaitAsync(TimeSpan.FromSeconds(5));
+                Assert.True(aborted.IsFinished);
+                Assert.False(aborted.IsUpgradeSuccess);
+                Assert.Null(aborted.Error);
+                Assert.True(aborted.Progress < 1);
+                Assert.False(Connected().IsBusy);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+    }
+}
