@@ -222,8 +222,8 @@ namespace PellaRa.BridaRa.Models
         public SnpAnalysisDataKind DataKind { get; set; }
         /// <summary>0-based cycle read for the fluorescence data kind.</summary>
         public int CycleIndex { get; set; }
-        public int XCtThreshold { get; set; }
-        public int YCtThreshold { get; set; }
+        public double XCtThreshold { get; set; }
+        public double YCtThreshold { get; set; }
         public bool IsKeepManualCalls { get; set; }
     }
 }
