@@ -15,6 +15,9 @@ namespace PellaRa.BridaRa.View.UI
 
             if (doc.DocumentType == PcrDocumentType.多重模式) return;
 
+            // Study documents have no experiment pages or analysis settings to control.
+            if (doc.ExperimentViewModel == null) return;
+
             PcrNavigateController.ControlPagesWhenDocumentLoaded(doc);
            
             // Each call adds another subscription. Calling Initialize twice on one document makes

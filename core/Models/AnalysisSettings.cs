@@ -18,6 +18,9 @@ namespace PellaRa.BridaRa.Models
     public class CtAnalysisSetting
     {
         public string AlgorithmName { get; set; }
+        /// <summary>0-based indexes of the cycling stages analysed.</summary>
+        public int[] UsedStages { get; set; } = new int[0];
+        public bool IsSCurveFittingEnabled { get; set; }
         public CtAssayAnalysisSettingCollection AssaySettings { get; set; } = new CtAssayAnalysisSettingCollection();
     }
 

@@ -43,6 +43,8 @@ namespace PellaRa.BridaRa.Models
         public double? ReferenceCt { get; set; }
         public NegativeJudgementTargets Judgement { get; set; }
         public string PrintReferenceValue { get; set; }
+        /// <summary>Note kept with the assay in the target library.</summary>
+        public string Remark { get; set; }
 
         public string GetAssayName() => Name;
 

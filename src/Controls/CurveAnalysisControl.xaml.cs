@@ -774,7 +774,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
             if (experiment.Analysis.Setting.StdCurveSetting.IsUsedImportedSetting)
             {
                 int stdCount = 0;
-                RowWellViewModel rowWellViewModel = this.WellList.First().RowWells[0];
+                var rowWellViewModel = this.WellList.First().RowWells[0];
                 ExperimentViewModel experimentViewModel = rowWellViewModel.ExperimentViewModel;
                 int normalWellCount = experiment.GetWellCount();
                 ImportedStdCurveSetting importedSetting = experiment.Analysis.Setting.StdCurveSetting.ImportedSetting;

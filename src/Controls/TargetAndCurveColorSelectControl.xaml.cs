@@ -96,7 +96,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
             InitializeComponent();
             this.initDataSource();
             this.cmbCurveColorSelect.SelectionChanged += new SelectionChangedEventHandler(cmbCurveColorSelect_SelectionChanged);
-            this.ctrlTarget.OnTargetItemChanged += new Models.Events.Delegates.TwoArgDelegate<DetectorViewModel, string>(ctrlTarget_OnTargetItemChanged);
+            this.ctrlTarget.OnTargetItemChanged += ctrlTarget_OnTargetItemChanged;
             this.ctrlTarget.OnTargetSelectChanged += new GraphTargetSelectControl.TargetSelectChanged(ctrlTarget_OnTargetSelectChanged);
         }
 

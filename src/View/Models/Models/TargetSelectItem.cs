@@ -34,7 +34,7 @@ namespace PellaRa.BridaRa.View.Models.Models
         {
             Detectors = detectors;
             IsAll = true;
-            Text = I18nHelper.GetMessage("TargetSelect.All");
+            Text = I18nHelper.GetMessage("Analysis.Plot.AllTargets");
             Value = Text;
         }
 

@@ -84,10 +84,30 @@ namespace PellaRa.BridaRa.View.Models.ViewModels
                     var cell = SampleTable.Rows[i][dc] as SampleCell;
                     if (cell != null && cell.IsChanged)
                     {
-                        sample.Set(dc.ColumnName, cell.Value);
+                        SetValue(sample, cell.Column, cell.Value);
                         cell.IsChanged = false;
                     }
                 }
+            }
+        }
+
+        /// <summary>The reverse of Sample.Get: known columns are sample members, others its properties in stored form.</summary>
+        private static void SetValue(Sample sample, ColumnDef column, object value)
+        {
+            switch (column.Name)
+            {
+                case KnownColumns.SampleId:
+                    sample.SampleId = value as string;
+                    break;
+                case KnownColumns.SampleName:
+                    sample.SampleName = value as string;
+                    break;
+                case KnownColumns.Color:
+                    sample.RenderSetting.BackColor = value is System.Drawing.Color c ? c : System.Drawing.Color.Empty;
+                    break;
+                default:
+                    sample.Properties.Set(column.Name, column.AsString(value));
+                    break;
             }
         }
 

@@ -5,6 +5,7 @@ using System.Windows.Media;
 using PellaRa.BridaRa.Models;
 using PellaRa.BridaRa.Services;
 using PellaRa.BridaRa.View.Commons.Extension;
+using PellaRa.BridaRa.View.Commons.Util;
 using PellaRa.BridaRa.View.Models.Models;
 
 namespace PellaRa.BridaRa.View.Models.ViewModels
@@ -105,7 +106,7 @@ namespace PellaRa.BridaRa.View.Models.ViewModels
         public Color SampleColor => Sample?.RenderSetting?.GetBackColor() ?? Colors.Transparent;
 
         /// <summary>The colour the plate table gives this well.</summary>
-        public Color WellColor => ColorTables.GetWellColor(Well.WellIndex).ToMediaColor();
+        public Color WellColor => ColorTables.GetWellColor(Well.WellIndex).DrawingColor2MediaColor();
 
         public Color WellBackgroundColor => Well.Omit ? Colors.LightGray : Colors.White;
 

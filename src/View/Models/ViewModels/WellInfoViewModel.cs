@@ -2,6 +2,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using PellaRa.BridaRa.Models;
+using PellaRa.BridaRa.View.Models.Models;
 
 namespace PellaRa.BridaRa.View.Models.ViewModels
 {
@@ -56,25 +57,11 @@ namespace PellaRa.BridaRa.View.Models.ViewModels
             TemperatureList.Clear();
             var melt = result?.MeltResult?.AssayResults.SelectMany(a => a.WcResults)
                 .FirstOrDefault(m => m.WellIndex == well.WellIndex && m.ChannelIndex == assay.ChannelIndex);
-            if (melt?.Derivatives != null)
-                foreach (var t in FindPeaks(melt.Derivatives, melt.StartTemp, melt.EndTemp))
-                    TemperatureList.Add(t.ToString("0.0"));
+            if (melt != null)
+                foreach (var peak in melt.Peaks)
+                    TemperatureList.Add(peak.Temp.ToString("0.0"));
             ValidPeakCount = TemperatureList.Count;
         }
 
-        /// <summary>
-        /// Temperatures of the local maxima of the derivative curve that reach a fifth of its
-        /// highest value; the points are spread evenly from start to end temperature.
-        /// </summary>
-        private static double[] FindPeaks(double[] d, double startTemp, double endTemp)
-        {
-            if (d.Length < 3) return new double[0];
-            double max = d.Max();
-            if (!(max > 0)) return new double[0];
-            double step = (endTemp - startTemp) / (d.Length - 1);
-            return Enumerable.Range(1, d.Length - 2)
-                .Where(i => d[i] >= max / 5 && d[i] > d[i - 1] && d[i] >= d[i + 1])
-                .Select(i => startTemp + i * step).ToArray();
-        }
     }
 }

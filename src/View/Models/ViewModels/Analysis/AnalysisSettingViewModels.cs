@@ -67,11 +67,15 @@ namespace PellaRa.BridaRa.View.Models.ViewModels.Analysis
             this.setting = setting;
             automaticThreshold = setting.AutomaticThreshold;
             threshold = setting.Threshold;
-            automaticBaseline = setting.AutomaticBaseline;
-            baselineStart = setting.BaselineStart;
-            baselineEnd = setting.BaselineEnd;
+            var baseline = SavedBaseline;
+            automaticBaseline = baseline.AutoBaseline;
+            baselineStart = baseline.BaselineStart;
+            baselineEnd = baseline.BaselineEnd;
             DisplayName = setting.DetectorName;
         }
+
+        /// <summary>The assay's baseline is the one its wells share; the first well's stands for it.</summary>
+        private WellBaselineSetting SavedBaseline => setting.WellSettings.FirstOrDefault() ?? new WellBaselineSetting();
 
         public string DetectorName => setting.DetectorName;
         public int ChannelIndex => setting.ChannelIndex;
@@ -109,18 +113,27 @@ namespace PellaRa.BridaRa.View.Models.ViewModels.Analysis
 
         public bool HasChanged()
         {
-            return AutomaticThreshold != setting.AutomaticThreshold || Threshold != setting.Threshold
-                || AutomaticBaseline != setting.AutomaticBaseline || BaselineStart != setting.BaselineStart
-                || BaselineEnd != setting.BaselineEnd;
+            return AutomaticThreshold != setting.AutomaticThreshold || Threshold != setting.Threshold || BaselineChanged();
         }
 
+        /// <summary>Writes the threshold, and a changed baseline into every well of the assay.</summary>
         public void Save()
         {
             setting.AutomaticThreshold = AutomaticThreshold;
             setting.Threshold = Threshold;
-            setting.AutomaticBaseline = AutomaticBaseline;
-            setting.BaselineStart = BaselineStart;
-            setting.BaselineEnd = BaselineEnd;
+            if (!BaselineChanged()) return;
+            foreach (var well in setting.WellSettings)
+            {
+                well.AutoBaseline = AutomaticBaseline;
+                well.BaselineStart = BaselineStart;
+                well.BaselineEnd = BaselineEnd;
+            }
+        }
+
+        private bool BaselineChanged()
+        {
+            var saved = SavedBaseline;
+            return AutomaticBaseline != saved.AutoBaseline || BaselineStart != saved.BaselineStart || BaselineEnd != saved.BaselineEnd;
         }
     }
 
@@ -128,16 +141,16 @@ namespace PellaRa.BridaRa.View.Models.ViewModels.Analysis
     public class WellBaselineSettingViewModel : ViewModelBase
     {
         private readonly WellBaselineSetting setting;
-        private bool automaticBaseline;
-        private int baselineStart, baselineEnd;
+        private bool automaticBaseline, savedAuto;
+        private int baselineStart, baselineEnd, savedStart, savedEnd;
 
         public WellBaselineSettingViewModel(WellBaselineSetting setting, DetectorCtAnalysisSettingViewModel assaySetting)
         {
             this.setting = setting;
             AssaySettingViewModel = assaySetting;
-            automaticBaseline = setting.AutomaticBaseline;
-            baselineStart = setting.BaselineStart;
-            baselineEnd = setting.BaselineEnd;
+            automaticBaseline = savedAuto = setting.AutoBaseline;
+            baselineStart = savedStart = setting.BaselineStart;
+            baselineEnd = savedEnd = setting.BaselineEnd;
         }
 
         public DetectorCtAnalysisSettingViewModel AssaySettingViewModel { get; }
@@ -162,16 +175,19 @@ namespace PellaRa.BridaRa.View.Models.ViewModels.Analysis
             set { Set(ref baselineEnd, value); }
         }
 
+        /// <summary>Whether the row was edited since it was loaded or saved.</summary>
         public bool HasChanged()
         {
-            return AutomaticBaseline != setting.AutomaticBaseline || BaselineStart != setting.BaselineStart || BaselineEnd != setting.BaselineEnd;
+            return AutomaticBaseline != savedAuto || BaselineStart != savedStart || BaselineEnd != savedEnd;
         }
 
+        /// <summary>Writes the well's baseline when it was edited, so an unedited row keeps what the assay tab saved.</summary>
         public void Save()
         {
-            setting.AutomaticBaseline = AutomaticBaseline;
-            setting.BaselineStart = BaselineStart;
-            setting.BaselineEnd = BaselineEnd;
+            if (!HasChanged()) return;
+            setting.AutoBaseline = savedAuto = AutomaticBaseline;
+            setting.BaselineStart = savedStart = BaselineStart;
+            setting.BaselineEnd = savedEnd = BaselineEnd;
         }
     }
 
@@ -195,7 +211,8 @@ namespace PellaRa.BridaRa.View.Models.ViewModels.Analysis
                     .Assays.FirstOrDefault(a => a.ChannelIndex == used.ChannelIndex);
                 ImportedStdCurveUsedItemList.Add(new ImportedStdCurveUsedItem(used, assay?.GetDisplayString() ?? used.DetectorName));
             }
-            ComboxItemSourceList = imported.Assays.Select(a => new ImportedStdCurveAssayItem(a.AssayId, a.DisplayName)).ToList();
+            ComboxItemSourceList.AddRange(imported.Assays.Select(a => new ImportedStdCurveAssayItem(a.AssayId,
+                string.IsNullOrEmpty(a.AssayName) || a.AssayName == a.DetectorName ? a.DetectorName : a.DetectorName + "-" + a.AssayName)));
         }
 
         public bool IsUsedImportedSetting { get; set; }

@@ -1,0 +1,46 @@
+using System.Linq;
+using PellaRa.BridaRa.Models;
+using PellaRa.BridaRa.Services;
+using PellaRa.BridaRa.Services.ExperimentEditHelpers;
+using PellaRa.BridaRa.View.Models.ViewModels;
+
+namespace PellaRa.BridaRa.View.Controllers.DataProvider
+{
+    /// <summary>The view's entry to the file and analysis services.</summary>
+    public static partial class UIServiceDataProvider
+    {
+        public static void SaveExperiment(Experiment experiment, string path)
+        {
+            ExperimentDataProvider.SaveExperiment(experiment, path);
+        }
+
+        public static void SaveAndroidExperiment(Experiment experiment, string path)
+        {
+            ExperimentDataProvider.SaveAndroidExperiment(experiment, path);
+        }
+
+        public static string[] GetTemplateCategries()
+        {
+            return ExperimentDataProvider.GetTemplateCategries();
+        }
+
+        public static void SaveTemplate(string category, string path, Experiment experiment, ExperTemplateContents contents, bool forAndroid)
+        {
+            ExperimentDataProvider.SaveTemplate(category, path, experiment, contents, forAndroid);
+        }
+
+        /// <summary>
+        /// A new target for the experiment (not yet added to it): the first free "object" name, with
+        /// one assay in tube 1 on the lowest free dye channel.
+        /// </summary>
+        public static DetectorViewModel GetNewDetector(Experiment experiment)
+        {
+            string prefix = I18nHelper.GetMessage("SetupView.Target.Object");
+            int n = 1;
+            while (experiment.Detector_Collection.Any(d => d.Name == prefix + n)) n++;
+            var detector = new Detector { Name = prefix + n, TubeArrangement = "Horizontal" };
+            detector.Assays.Add(ExperimentEditor.CreateAssaybyTubeName(experiment, detector, I18nHelper.GetMessage("SetupView.Target.TubeName") + "1", false));
+            return new DetectorViewModel(detector);
+        }
+    }
+}
