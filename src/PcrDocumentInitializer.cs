@@ -1,6 +1,7 @@
 using PellaRa.BridaRa.View.Models.Enums;
 using PellaRa.BridaRa.View.Models.Events;
 using PellaRa.BridaRa.View.Models.Models;
+using PellaRa.BridaRa.View.UI.Common;
 using System.Windows;
 
 namespace PellaRa.BridaRa.View.UI

@@ -1,6 +1,5 @@
 using PellaRa.BridaRa.Models;
 using PellaRa.BridaRa.Services;
-using PellaRa.BridaRa.View.Commons.ExperimentBuild;
 using PellaRa.BridaRa.View.Models.Models;
 using PellaRa.BridaRa.View.UI;
 using System;

@@ -3,7 +3,6 @@ using System.Linq;
 
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
-using PellaRa.BridaRa.I18n;
 using PellaRa.BridaRa.MsgBoxHelper;
 using PellaRa.BridaRa.Models;
 using PellaRa.BridaRa.Services.ExperimentEditHelpers;

@@ -9,7 +9,6 @@ using PellaRa.BridaRa.View.Commons.Extension;
 using PellaRa.BridaRa.View.Models;
 using PellaRa.BridaRa.View.Models.ViewModels;
 using PellaRa.BridaRa.View.UI.Controls;
-using PellaRa.BridaRa.View.UI.Controls.Commons;
 using Microsoft.Research.DynamicDataDisplay;
 using Microsoft.Research.DynamicDataDisplay.Charts;
 using Microsoft.Research.DynamicDataDisplay.Charts.Axes;

@@ -13,7 +13,6 @@ using System.Windows.Media;
 using PellaRa.BridaRa.View.Models.Models;
 using Microsoft.Research.DynamicDataDisplay.Charts;
 using Microsoft.Research.DynamicDataDisplay.Charts.Navigation;
-using PellaRa.BridaRa.View.UI.Controls.DataServiceClient;
 using PellaRa.BridaRa.Models;
 
 namespace PellaRa.BridaRa.View.UI.ConsolidatedReports

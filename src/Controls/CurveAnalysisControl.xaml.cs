@@ -1,6 +1,5 @@
 using PellaRa.BridaRa.Models;
 using PellaRa.BridaRa.Services;
-using PellaRa.BridaRa.View.Commons.Converter;
 using PellaRa.BridaRa.View.Commons.Extension;
 using PellaRa.BridaRa.View.Commons.Util;
 using PellaRa.BridaRa.View.Controllers.DataProvider;

@@ -1,5 +1,3 @@
-using PellaRa.BridaRa.View.UI.Utils;
-using PellaRa.BridaRa.ViewModel;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Documents;

@@ -1,5 +1,4 @@
 using PellaRa.BridaRa.View.Models.ViewModels;
-using PellaRa.BridaRa.View.Models.ViewModels.SpecialViewModel;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;

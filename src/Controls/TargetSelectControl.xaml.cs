@@ -10,12 +10,10 @@ using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
-using PellaRa.BridaRa.Ace.Utilities.I18N;
 using PellaRa.BridaRa.Models;
 using PellaRa.BridaRa.Services;
 using PellaRa.BridaRa.Services.ExperimentEditHelpers;
 using PellaRa.BridaRa.View.Commons;
-using PellaRa.BridaRa.View.Commons.Extensions;
 using PellaRa.BridaRa.View.Commons.Util;
 using PellaRa.BridaRa.View.Models.ViewModels;
 

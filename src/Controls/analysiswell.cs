@@ -1,9 +1,6 @@
 using PellaRa.BridaRa.Models;
-using PellaRa.BridaRa.View.Commons.Converter;
 using PellaRa.BridaRa.View.Commons.Extension;
 using PellaRa.BridaRa.View.Commons.Util;
-using PellaRa.BridaRa.View.UI.Utils;
-using PellaRa.BridaRa.ViewModel;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

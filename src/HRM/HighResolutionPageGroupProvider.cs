@@ -7,13 +7,9 @@ using System.Windows.Documents;
 using PellaRa.BridaRa.Services;
 using PellaRa.BridaRa.View.UI.Common;
 using PellaRa.BridaRa.View.UI.Windows;
-using PellaRa.BridaRa.View.UI.BLL;
-using PellaRa.BridaRa.InformationManagement;
-using PellaRa.BridaRa.UIBase.Services;
 using PellaRa.BridaRa.Models;
 using PellaRa.BridaRa.View.Models.Models;
 using PellaRa.BridaRa.View.Models.ViewModels;
-using PellaRa.BridaRa.UIBase.UI;
 
 namespace PellaRa.BridaRa.View.UI.HRM
 {

@@ -1,7 +1,6 @@
 using PellaRa.BridaRa.View.Models.Models;
 using PellaRa.BridaRa.View.Models.ViewModels;
 using PellaRa.BridaRa.View.UI.Controls;
-using PellaRa.BridaRa.View.UI.UserLogControl;
 using Microsoft.Windows.Controls;
 using System;
 using System.Collections.Generic;
@@ -16,7 +15,6 @@ using Microsoft.Research.DynamicDataDisplay.DataSources;
 using PellaRa.BridaRa.View.Models;
 using PellaRa.BridaRa.View.UI.Common;
 using PellaRa.BridaRa.Models;
-using PellaRa.BridaRa.View.Commons.Helpers;
 
 namespace PellaRa.BridaRa.View.UI.ConsolidatedReports.Controls
 {

@@ -2,7 +2,6 @@ using PellaRa.BridaRa.Models;
 using PellaRa.BridaRa.View.Models.Models;
 using PellaRa.BridaRa.View.Models.ViewModels;
 using PellaRa.BridaRa.View.UI.Controls;
-using PellaRa.BridaRa.View.UI.UserLogControl;
 using Microsoft.Windows.Controls;
 using System;
 using System.Collections.Generic;

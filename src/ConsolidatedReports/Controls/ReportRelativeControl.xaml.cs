@@ -1,4 +1,3 @@
-using PellaRa.BridaRa.View.Models.Models.NonPersistent;
 using PellaRa.BridaRa.View.Models.Models;
 using PellaRa.BridaRa.View.Models.ViewModels;
 using PellaRa.BridaRa.View.UI.Common;

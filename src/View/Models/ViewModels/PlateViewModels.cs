@@ -98,12 +98,20 @@ namespace PellaRa.BridaRa.View.Models.ViewModels
             }
         }
 
-        public Sample Sample => string.IsNullOrEmpty(Well.SampleId) ? null
-            : ExperimentViewModel?.Experiment.Sample_Collection.FirstOrDefault(s => s.SampleId == Well.SampleId);
+        /// <summary>The well's sample, or null when it has none.</summary>
+        public SampleViewModel Sample
+        {
+            get
+            {
+                var sample = string.IsNullOrEmpty(Well.SampleId) ? null
+                    : ExperimentViewModel?.Experiment.Sample_Collection.FirstOrDefault(s => s.SampleId == Well.SampleId);
+                return sample == null ? null : new SampleViewModel(sample);
+            }
+        }
 
-        public string SampleName => Sample?.SampleName;
+        public string SampleName => Sample?.Sample.SampleName;
 
-        public Color SampleColor => Sample?.RenderSetting?.GetBackColor() ?? Colors.Transparent;
+        public Color SampleColor => Sample?.Color ?? Colors.Transparent;
 
         /// <summary>The colour the plate table gives this well.</summary>
         public Color WellColor => ColorTables.GetWellColor(Well.WellIndex).DrawingColor2MediaColor();
