@@ -31,10 +31,13 @@ namespace PellaRa.BridaRa.View.Controllers.DataProvider
 
         /// <summary>
         /// A new target for the experiment (not yet added to it): the first free "object" name, with
-        /// one assay in tube 1 on the lowest free dye channel.
+        /// one assay in tube 1 on the lowest free dye channel. An experiment without dyes first gets
+        /// the program's dyes.
         /// </summary>
         public static DetectorViewModel GetNewDetector(Experiment experiment)
         {
+            if (experiment.Dye_Collection.Count == 0)
+                experiment.Dye_Collection.AddRange(DyeHelper.UsedDyes.Select(d => new Dye { Name = d.Name, Channel = d.Channel }));
             string prefix = I18nHelper.GetMessage("SetupView.Target.Object");
             int n = 1;
             while (experiment.Detector_Collection.Any(d => d.Name == prefix + n)) n++;

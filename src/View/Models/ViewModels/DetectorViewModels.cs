@@ -10,13 +10,13 @@ namespace PellaRa.BridaRa.View.Models.ViewModels
     /// <summary>A target (detector) with the assay this view stands for (its first assay by default).</summary>
     public class DetectorViewModel : ViewModelBase
     {
-        public DetectorViewModel(Detector detector) : this(detector, detector.Assays.FirstOrDefault()) { }
+        public DetectorViewModel(Detector detector) : this(detector, detector?.Assays.FirstOrDefault()) { }
 
         public DetectorViewModel(Detector detector, Assay assay)
         {
             Detector = detector;
             Assay = assay;
-            Assays = new ObservableCollection<Assay>(detector.Assays);
+            Assays = new ObservableCollection<Assay>(detector?.Assays ?? new List<Assay>());
         }
 
         public Detector Detector { get; }

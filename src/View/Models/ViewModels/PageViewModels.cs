@@ -183,6 +183,10 @@ namespace PellaRa.BridaRa.View.Models.ViewModels
         public SampleViewModel Sample { get; }
         public string SampleId => Sample.SampleId;
 
+        /// <summary>The value and display paths the reference-sample combos name.</summary>
+        public string Id => SampleId;
+        public string Name => Sample.Sample.SampleName;
+
         public bool? IsChecked
         {
             get { return isChecked; }

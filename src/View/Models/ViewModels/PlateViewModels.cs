@@ -153,7 +153,7 @@ namespace PellaRa.BridaRa.View.Models.ViewModels
 
         private void LoadTargets()
         {
-            foreach (var task in Well.Tasks.SelectMany(t => t.AssayTasks))
+            foreach (var task in Well.Tasks.SelectMany(t => t.AssayTasks).Where(t => t.Assay != null))
             {
                 var target = new TargetSelectViewModel(Well, task);
                 target.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(TargetSelectViewModel.TaskType)) OnPropertyChanged("TaskName"); };
