@@ -1,6 +1,7 @@
 using PellaRa.BridaRa.View.Models.Enums;
 using PellaRa.BridaRa.View.Models.Events;
 using PellaRa.BridaRa.View.Models.Models;
+using PellaRa.BridaRa.View.UI.Common;
 using System.Windows;
 
 namespace PellaRa.BridaRa.View.UI
@@ -14,6 +15,9 @@ namespace PellaRa.BridaRa.View.UI
             if (doc.DocumentType == PcrDocumentType.Android模式) return;
 
             if (doc.DocumentType == PcrDocumentType.多重模式) return;
+
+            // Study documents have no experiment pages or analysis settings to control.
+            if (doc.ExperimentViewModel == null) return;
 
             PcrNavigateController.ControlPagesWhenDocumentLoaded(doc);
            
