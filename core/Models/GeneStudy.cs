@@ -6,6 +6,8 @@ namespace PellaRa.BridaRa.Models
     public class GeneStudyInfo
     {
         public string StudyName { get; set; }
+        /// <summary>The experiment files analysed together.</summary>
+        public List<string> ExperimentFiles { get; set; } = new List<string>();
         public RqAnalysisSetting RqSetting { get; set; } = new RqAnalysisSetting();
         public MergedExperiment MergedExperiment { get; set; } = new MergedExperiment();
     }

@@ -4,7 +4,7 @@ using PellaRa.BridaRa.Services;
 
 namespace PellaRa.BridaRa.View.Controllers.DataProvider
 {
-    // Forwards to the analysis services; kept out of the build until they are in (see View.UI.csproj).
+    // Forwards to the analysis services.
     public static partial class UIServiceDataProvider
     {
         /// <summary>Runs the whole analysis and writes the results into the experiment.</summary>
@@ -16,7 +16,7 @@ namespace PellaRa.BridaRa.View.Controllers.DataProvider
         /// <summary>The Ct algorithms offered for the experiment.</summary>
         public static IEnumerable<CtAnalysisAlgInfo> GetAlgorithmInfos(Experiment experiment)
         {
-            return AnalysisHelper.GetAlgorithmInfos(experiment);
+            return ServiceHelper.GetAnalysisService().GetAlgorithmInfos(experiment);
         }
     }
 }

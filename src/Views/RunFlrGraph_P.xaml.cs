@@ -1,0 +1,63 @@
+using System.Collections.ObjectModel;
+using System.Linq;
+using PellaRa.BridaRa.Models;
+
+namespace PellaRa.BridaRa.View.UI.Views
+{
+    /// <summary>Live fluorescence of the run: every reading of the experiment, one curve per well and channel with a target.</summary>
+    public partial class RunFlrGraph_P : PcrSubPage
+    {
+        private ObservableCollection<RawFlrData> readings;
+        private RunDataWatcher watcher;
+
+        public RunFlrGraph_P()
+        {
+            InitializeComponent();
+            flr.ShowRawData += (s, e) =>
+            {
+                Experiment.IsUseRawData = !Experiment.IsUseRawData;
+                flr.ExperimentViewModel = ExperimentViewModel;
+            };
+        }
+
+        public override void Reload()
+        {
+            if (watcher == null)
+            {
+                flr.ExperimentViewModel = ExperimentViewModel;
+                watcher = new RunDataWatcher(Document, Dispatcher, AddReadings);
+            }
+            // Targets may have changed since the curves were drawn, so they are drawn anew.
+            readings = new ObservableCollection<RawFlrData>(Experiment.RawData.ToList());
+            flr.RawFlrDataList = readings;
+            ShowStatus();
+        }
+
+        /// <summary>Draws the readings the run added since the last call.</summary>
+        private void AddReadings()
+        {
+            if (readings == null) return;
+            int from = readings.Count;
+            if (Experiment.RawData.Count < from)
+            {
+                Reload();
+                return;
+            }
+            foreach (var r in Experiment.RawData.Skip(from).ToList()) readings.Add(r);
+            if (readings.Count > from)
+            {
+                if (from == 0) flr.RawFlrDataList = readings;
+                else flr.UpdateGraph(from);
+            }
+            ShowStatus();
+        }
+
+        private void ShowStatus()
+        {
+            var info = Experiment.RuntimeInfo;
+            txtStatus.Text = Document.IsRunning
+                ? I18nHelper.GetMessage("RunView.StatusA", info.RunStage + 1, info.RunStep + 1, info.CycleCount)
+                : I18nHelper.GetMessage("RunView.ReadingsA", Experiment.RawData.Count);
+        }
+    }
+}
