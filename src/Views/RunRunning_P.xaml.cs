@@ -42,6 +42,8 @@ namespace PellaRa.BridaRa.View.UI.Views
         private void ShowState()
         {
             bool running = Document.IsRunning;
+            // When the run starts the live fluorescence is shown.
+            if (running && !faultTimer.IsEnabled) PcrNavigateController.ShowRunStartPage(Document);
             faultTimer.IsEnabled = running;
             if (running && warnings == null) warnings = new RunWarningMessageManager(Document);
             if (!running) warnings = null;

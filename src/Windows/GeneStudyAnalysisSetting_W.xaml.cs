@@ -63,7 +63,7 @@ namespace PellaRa.BridaRa.View.UI.Windows
             chkEndogenousControls.ItemsSource = rqDetectors;
             // Only the first stored endogenous control is shown as selected; the combo box allows
             // one control.
-            chkEndogenousControls.SelectedValue = rqSetting.EndogenousControlDetectors[0];
+            chkEndogenousControls.SelectedValue = rqSetting.EndogenousControlDetectors.FirstOrDefault();
 
             var rqReferenceSamples = new List<SampleSelectViewModel>();
             foreach (var d in _studyInfoViewModel.StudyInfo.MergedExperiment.Samples)
@@ -169,8 +169,9 @@ namespace PellaRa.BridaRa.View.UI.Windows
             {
                 item.IsEndogenousControl = false;
             }
-            // With no detector selected FirstOrDefault returns null and setting the flag throws.
-            items.FirstOrDefault(d => d.Name == (string)chkEndogenousControls.SelectedValue).IsEndogenousControl = true;
+            // With no detector selected no detector is the control.
+            var selected = items.FirstOrDefault(d => d.Name == (string)chkEndogenousControls.SelectedValue);
+            if (selected != null) selected.IsEndogenousControl = true;
             var detectors = items.Where(x => x.IsEndogenousControl).Select(x => x.Name).ToArray();
             return detectors;
         }
