@@ -43,7 +43,12 @@ namespace PellaRa.BridaRa.View.UI.Views
             btnClear.Content = I18nHelper.GetMessage("SetupView.SetupPlate.Clear");
             txtHint.Text = I18nHelper.GetMessage("SetupView.SetupPlate.MoveHint");
             plate.LoadingRow += (s, e) => e.Row.Header = ((PlateRow)e.Row.Item).Header;
-            targets4Quan.OnTargetCheckChanged += t => ApplyTarget(t.DetectorViewModel.Assay, t.IsChecked, t.TaskType, t.Quantity);
+            // Checking one row checks every row of its target, so all of them go onto the wells.
+            targets4Quan.OnTargetCheckChanged += t =>
+            {
+                foreach (var row in targets4Quan.DetectorList.Where(r => r.TargetName == t.TargetName).ToList())
+                    ApplyTarget(row.DetectorViewModel.Assay, row.IsChecked, row.TaskType, row.Quantity);
+            };
             targets4Quan.OnTargetTaskChanged += t => ApplyTarget(t.DetectorViewModel.Assay, t.IsChecked, t.TaskType, t.Quantity);
             targets4Quan.OnTargetQuantityChanged += t => ApplyTarget(t.DetectorViewModel.Assay, t.IsChecked, t.TaskType, t.Quantity);
             targets.OnTargetCheckChanged += ApplyDetector;
