@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
-using PellaRa.BridaRa.I18n;
 using PellaRa.BridaRa.Models;
 using PellaRa.BridaRa.View.Models.Models;
 using PellaRa.BridaRa.Services;

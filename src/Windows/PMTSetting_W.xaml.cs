@@ -95,9 +95,12 @@ namespace PellaRa.BridaRa.View.UI.Windows
         /// <param name="e"></param>
         private void btnCancel_Click(object sender, RoutedEventArgs e)
         {
-            // With no changes, Cancel does nothing and the window stays open. It closes from here
-            // only after the prompt.
-            if (this.PMTInfosViewModel.HasChanged())
+            // With no changes Cancel just closes; with changes the prompt decides.
+            if (!this.PMTInfosViewModel.HasChanged())
+            {
+                this.DialogResult = false;
+            }
+            else
             {
                 // Choosing Cancel in the prompt falls through both branches and leaves the window
                 // open.
@@ -111,8 +114,7 @@ namespace PellaRa.BridaRa.View.UI.Windows
                 }
                 else if (result == MsgBoxResult.No)
                 {
-                    this.PMTInfosViewModel.Save();
-                    this.DialogResult = true;
+                    this.DialogResult = false;
                     this.Close();
                 }
             }

@@ -1,7 +1,5 @@
 using PellaRa.BridaRa;
-using PellaRa.BridaRa.CommonHelper;
 using PellaRa.BridaRa.Models;
-using PellaRa.BridaRa.Services.Commands;
 using PellaRa.BridaRa.View.Models.ViewModels;
 using System;
 using System.Windows;

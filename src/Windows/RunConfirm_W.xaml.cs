@@ -396,7 +396,7 @@ namespace PellaRa.BridaRa.View.UI.Windows
             dlg.SelectedWellName = (string)button.Content;
             if (dlg.ShowDialog() == true)
             {
-                button.Content = dlg.SelectedWellName;
+                button.Content = ((GainAnFlrNamesValuePairViewModel)button.DataContext).WellName = dlg.SelectedWellName;
             }
         }
 

@@ -29,6 +29,9 @@ namespace PellaRa.BridaRa.Services
         public List<TempTimeModel> BlockTemperatures { get; } = new List<TempTimeModel>();
         public List<TempTimeModel> CoverTemperatures { get; } = new List<TempTimeModel>();
 
+        /// <summary>Held by the run thread while it adds readings to the experiment's RawData and to these lists; readers on other threads take it too.</summary>
+        public object SyncRoot { get; } = new object();
+
         /// <summary>Raised on the run thread after reports of the instrument were put into the experiment.</summary>
         public event EventHandler DataReceived;
 
@@ -182,31 +185,37 @@ namespace PellaRa.BridaRa.Services
         {
             if (records.Count == 0) return;
             var context = RunExperimentContext;
-            foreach (var r in records)
+            lock (context.SyncRoot)
             {
-                var info = experiment.RuntimeInfo;
-                info.RunStage = r.Stage;
-                info.RunStep = r.Step;
-                info.CycleCount = r.Cycle + 1;
-                var z = r.ZoneTemperatures;
-                info.LeftTemp = z[0];
-                info.MiddleTemp = z[1];
-                info.RightTemp = z[2];
-                info.Temp4 = z[3];
-                info.Temp5 = z[4];
-                info.Temp6 = z[5];
-                var stage = experiment.Run_Program.Stages[r.Stage];
-                var step = stage.Steps[r.Step];
-                bool cycling = stage.StageType == RunStageType.Cycling;
-                context.TargetTemperatures.Add(new TempTimeModel { Time = r.Seconds, Value = step.Temperature + (cycling ? (step.LadderSet ?? 0) * r.Cycle : 0) });
-                context.BlockTemperatures.Add(new TempTimeModel { Time = r.Seconds, Value = r.BlockTemperature });
-                context.CoverTemperatures.Add(new TempTimeModel { Time = r.Seconds, Value = r.CoverTemperature });
-                if (r.Intensities != null)
-                {
-                    experiment.RawData.Add(new RawFlrData { Intensities = r.Intensities, StageIndex = (byte)r.Stage, CycleIndex = r.Cycle });
-                }
+                foreach (var r in records) Apply(r);
             }
             context.RaiseDataReceived();
+        }
+
+        private void Apply(RunRecord r)
+        {
+            var context = RunExperimentContext;
+            var info = experiment.RuntimeInfo;
+            info.RunStage = r.Stage;
+            info.RunStep = r.Step;
+            info.CycleCount = r.Cycle + 1;
+            var z = r.ZoneTemperatures;
+            info.LeftTemp = z[0];
+            info.MiddleTemp = z[1];
+            info.RightTemp = z[2];
+            info.Temp4 = z[3];
+            info.Temp5 = z[4];
+            info.Temp6 = z[5];
+            var stage = experiment.Run_Program.Stages[r.Stage];
+            var step = stage.Steps[r.Step];
+            bool cycling = stage.StageType == RunStageType.Cycling;
+            context.TargetTemperatures.Add(new TempTimeModel { Time = r.Seconds, Value = step.Temperature + (cycling ? (step.LadderSet ?? 0) * r.Cycle : 0) });
+            context.BlockTemperatures.Add(new TempTimeModel { Time = r.Seconds, Value = r.BlockTemperature });
+            context.CoverTemperatures.Add(new TempTimeModel { Time = r.Seconds, Value = r.CoverTemperature });
+            if (r.Intensities != null)
+            {
+                experiment.RawData.Add(new RawFlrData { Intensities = r.Intensities, StageIndex = (byte)r.Stage, CycleIndex = r.Cycle });
+            }
         }
 
         /// <summary>The program, the plate's contents and the gains as the instrument takes them.</summary>
