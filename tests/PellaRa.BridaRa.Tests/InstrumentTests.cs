@@ -131,6 +131,38 @@ namespace PellaRa.BridaRa.Tests
             Assert.True(exp.RawData.Count < 40);
         }
 
+        private sealed class RecordingContext : SynchronizationContext
+        {
+            public readonly ManualResetEventSlim Posted = new ManualResetEventSlim();
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                Posted.Set();
+                base.Post(d, state);
+            }
+        }
+
+        [Fact]
+        public void DryingEndsOnTheCallersContext()
+        {
+            Connected();
+            var previous = SynchronizationContext.Current;
+            var ui = new RecordingContext();
+            var finished = new ManualResetEventSlim();
+            SynchronizationContext.SetSynchronizationContext(ui);
+            try
+            {
+                new RunExperimentController(SmallExperiment(1)).SendDry(finished.Set);
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(previous);
+            }
+            Assert.True(finished.Wait(TimeSpan.FromSeconds(10)));
+            Assert.True(ui.Posted.IsSet);
+            Assert.False(PcrInstrument.Current.IsBusy);
+        }
+
         [Fact]
         public void EnumeratesPortsAndConnectsToOne()
         {

@@ -84,10 +84,11 @@ namespace PellaRa.BridaRa.Services
             return instrument.IsConnected;
         }
 
-        /// <summary>Starts drying the instrument; onDryFinished is called on a worker thread when it ends.</summary>
+        /// <summary>Starts drying the instrument; onDryFinished is posted to the caller's synchronization context (the UI thread) when it ends.</summary>
         public void SendDry(Action onDryFinished)
         {
             PcrInstrument.Current.Send(new StartDry());
+            var caller = SynchronizationContext.Current;
             new Thread(() =>
             {
                 while (PcrInstrument.Current.IsConnected)
@@ -96,7 +97,8 @@ namespace PellaRa.BridaRa.Services
                     PcrInstrument.Current.SetMustUpdateState();
                     if (!PcrInstrument.Current.IsBusy) break;
                 }
-                onDryFinished?.Invoke();
+                if (caller != null) caller.Post(_ => onDryFinished?.Invoke(), null);
+                else onDryFinished?.Invoke();
             }) { IsBackground = true }.Start();
         }
 
