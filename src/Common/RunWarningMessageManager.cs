@@ -73,7 +73,7 @@ namespace PellaRa.BridaRa.View.UI.Common
                             {
                                 MessageManager.Instance.Message = null;
                                 //Stop
-                                PcrInstrument.Current.RunContext.Controller.Stop(ExperimentStopReason.PowerOffAbort, true);
+                                PcrInstrument.Current.RunContext?.Controller.Stop(ExperimentStopReason.PowerOffAbort, true);
                             }
                         },
                     };

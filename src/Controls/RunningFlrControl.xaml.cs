@@ -15,12 +15,9 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using System.Collections.ObjectModel;
-using PellaRa.BridaRa.View.Commons.Helper;
 using Microsoft.Research.DynamicDataDisplay.Common;
 using PellaRa.BridaRa.View.Models.Enums;
 using Microsoft.Research.DynamicDataDisplay;
-using PellaRa.BridaRa.View.Models.ViewModels.Enums;
-using PellaRa.BridaRa.View.Models.Models.Enums;
 using PellaRa.BridaRa.View.Models.Events.Delegates;
 
 namespace PellaRa.BridaRa.View.UI.Controls
