@@ -45,10 +45,10 @@ namespace PellaRa.BridaRa.Services
 
     public static class GainHelper
     {
-        /// <summary>The starting gains of a custom gain setting, one per channel.</summary>
+        /// <summary>The starting gains of a custom gain setting, one per channel slot of an experiment's gains (CaliGain.Gains).</summary>
         public static byte[] GetDefaultCustomGains()
         {
-            return Enumerable.Repeat(GainSettingConfig.DefaultGain, AppConsts.ChannelCount).ToArray();
+            return Enumerable.Repeat(GainSettingConfig.DefaultGain, Math.Max(AppConsts.ChannelCount, Models.Experiment.ChannelCapacity)).ToArray();
         }
     }
 
