@@ -131,6 +131,18 @@ namespace PellaRa.BridaRa.Tests
             Assert.True(exp.RawData.Count < 40);
         }
 
+        [Fact]
+        public void ReadingsHoldOneValuePerWellOfThePlate()
+        {
+            Connected();
+            var exp = SmallExperiment(2);
+            exp.Plate = new Plate(PlateType.Pt48);
+            new RunExperimentController(exp).Run();
+
+            Assert.Equal(2, exp.RawData.Count);
+            Assert.All(exp.RawData.SelectMany(r => r.Intensities), channel => Assert.Equal(48, channel.Length));
+        }
+
         private sealed class RecordingContext : SynchronizationContext
         {
             public readonly ManualResetEventSlim Posted = new ManualResetEventSlim();

@@ -216,7 +216,10 @@ namespace PellaRa.BridaRa.Services
             context.CoverTemperatures.Add(new TempTimeModel { Time = r.Seconds, Value = r.CoverTemperature });
             if (r.Intensities != null)
             {
-                experiment.RawData.Add(new RawFlrData { Intensities = r.Intensities, StageIndex = (byte)r.Stage, CycleIndex = r.Cycle });
+                // One value per well of the experiment's plate; an instrument block with more wells reads them too.
+                int wells = experiment.GetWellCount();
+                var intensities = r.Intensities.Select(c => c.Length > wells ? c.Take(wells).ToArray() : c).ToArray();
+                experiment.RawData.Add(new RawFlrData { Intensities = intensities, StageIndex = (byte)r.Stage, CycleIndex = r.Cycle });
             }
         }
 
