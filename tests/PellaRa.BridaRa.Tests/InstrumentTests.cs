@@ -217,6 +217,7 @@ namespace PellaRa.BridaRa.Tests
             var read = instrument.ReadSetting<ProportionCollection>();
             Assert.Equal(2, read.Count);
             Assert.Equal(new[] { 40, 30, 20, 10 }, new[] { read[1].F1, read[1].F2, read[1].F3, read[1].F4 });
+            Assert.Equal(8, instrument.ReadSetting<InstrumentGainSetting>().Gains.Length);
             Assert.Throws<ArgumentException>(() => instrument.ReadSetting<object>());
         }
 

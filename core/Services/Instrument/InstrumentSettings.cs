@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Instrument.Device;
 
@@ -52,7 +53,10 @@ namespace PellaRa.BridaRa.Services
         WriteSetting IInstrumentSetting.ToCommand() => new WriteSetting { Id = SettingId.ScanMethod, Values = new[] { IsScanAll ? 1 : 0, lines } };
     }
 
-    /// <summary>The instrument's own (reference) gain per channel, as the default PMT gain window edits it.</summary>
+    /// <summary>
+    /// The instrument's own (reference) gain per channel slot of an experiment (as the default PMT gain window edits all
+    /// eight); slots past the instrument's channels read as the default gain.
+    /// </summary>
     public class InstrumentGainSetting : IInstrumentSetting
     {
         public ushort[] Gains { get; set; } = new ushort[0];
@@ -61,7 +65,8 @@ namespace PellaRa.BridaRa.Services
 
         void IInstrumentSetting.Load(SettingReply reply)
         {
-            Gains = reply.Values.Select(v => (ushort)v).ToArray();
+            var own = reply.Values.Select(v => (ushort)v);
+            Gains = own.Concat(Enumerable.Repeat((ushort)AppConsts.DefaultGain, Math.Max(0, Models.Experiment.ChannelCapacity - reply.Values.Length))).ToArray();
         }
 
         WriteSetting IInstrumentSetting.ToCommand() => new WriteSetting { Id = SettingId.Gain, Values = Gains.Select(g => (int)g).ToArray() };
