@@ -13,6 +13,8 @@ using Xunit;
 
 namespace PellaRa.BridaRa.Tests
 {
+    /// <summary>Connecting keeps the calibration parameters in the program's data folder, which other tests switch.</summary>
+    [Collection("AppHelper.Config")]
     public class InstrumentTests
     {
         private const string Port = "TESTCOM1";
