@@ -6,28 +6,22 @@ using Microsoft.Research.DynamicDataDisplay.Charts.Navigation;
 
 namespace PellaRa.BridaRa.View.UI.Controls
 {
-    /// <summary>The plots' context menu: fit to view (item 0), zoom in/out, raw data; it brings the cursor-coordinate graph along.</summary>
+    /// <summary>
+    /// The plots' context menu, a plotter child: fit to view, zoom in/out (raised for the page) and the raw-data switch.
+    /// It also brings the cursor coordinates element to the plotter.
+    /// </summary>
     public class CustomContextMenu : ContextMenu, IPlotterElement
     {
-        private readonly MenuItem zoomIn, zoomOut, rawData;
+        private readonly MenuItem zoomInItem, zoomOutItem, rawDataItem;
+        private Plotter plotter;
 
         public CustomContextMenu()
         {
-            Items.Add(Item("GraphContextMenu.FitToView", (s, e) => FitToViewReqiured?.Invoke(this, EventArgs.Empty)));
-            zoomIn = Item("GraphContextMenu.ZoomIn", (s, e) => OnZoomIn?.Invoke(this, EventArgs.Empty));
-            zoomOut = Item("GraphContextMenu.ZoomOut", (s, e) => OnZoomOut?.Invoke(this, EventArgs.Empty));
-            rawData = Item("GraphContextMenu.RawData", (s, e) => ShowRawData?.Invoke(this, EventArgs.Empty));
-            rawData.IsCheckable = true;
-            Items.Add(zoomIn);
-            Items.Add(zoomOut);
-            Items.Add(rawData);
-        }
-
-        private static MenuItem Item(string key, RoutedEventHandler click)
-        {
-            var item = new MenuItem { Header = I18nHelper.GetMessage(key) };
-            item.Click += click;
-            return item;
+            AddItem("GraphContextMenu.FitToView", () => FitToViewReqiured?.Invoke(this, EventArgs.Empty));
+            zoomInItem = AddItem("GraphContextMenu.ZoomIn", () => OnZoomIn?.Invoke(this, EventArgs.Empty));
+            zoomOutItem = AddItem("GraphContextMenu.ZoomOut", () => OnZoomOut?.Invoke(this, EventArgs.Empty));
+            rawDataItem = AddItem("GraphContextMenu.RawData", () => ShowRawData?.Invoke(this, EventArgs.Empty));
+            rawDataItem.IsCheckable = true;
         }
 
         public event EventHandler<EventArgs> OnZoomIn;
@@ -39,21 +33,24 @@ namespace PellaRa.BridaRa.View.UI.Controls
 
         public bool ShowZoomMenuItems
         {
-            get { return zoomIn.Visibility == Visibility.Visible; }
-            set { zoomIn.Visibility = zoomOut.Visibility = value ? Visibility.Visible : Visibility.Collapsed; }
+            get => zoomInItem.Visibility == Visibility.Visible;
+            set => zoomInItem.Visibility = zoomOutItem.Visibility = value ? Visibility.Visible : Visibility.Collapsed;
         }
 
+        /// <summary>The raw-data item's check: the plot shows raw rather than corrected data.</summary>
         public bool IsUseRawData
         {
-            get { return rawData.IsChecked; }
-            set { rawData.IsChecked = value; }
+            get => rawDataItem.IsChecked;
+            set => rawDataItem.IsChecked = value;
         }
 
         public bool IsShowRawDataMenuItem
         {
-            get { return rawData.Visibility == Visibility.Visible; }
-            set { rawData.Visibility = value ? Visibility.Visible : Visibility.Collapsed; }
+            get => rawDataItem.Visibility == Visibility.Visible;
+            set => rawDataItem.Visibility = value ? Visibility.Visible : Visibility.Collapsed;
         }
+
+        Plotter IPlotterElement.Plotter => plotter;
 
         public object RemoveMenuItem(int index)
         {
@@ -67,26 +64,32 @@ namespace PellaRa.BridaRa.View.UI.Controls
             Items.Insert(index, item);
         }
 
-        /// <summary>Makes this menu the plotter's menu again (after something else replaced it).</summary>
-        public void ResetPlotterContextMenu(Plotter plotter)
+        /// <summary>Makes this the plotter's context menu again (after the items were changed).</summary>
+        public void ResetPlotterContextMenu(FrameworkElement plotterElement)
         {
-            plotter.ContextMenu = this;
+            plotterElement.ContextMenu = this;
         }
-
-        public Plotter Plotter { get; private set; }
 
         public void OnPlotterAttached(Plotter plotter)
         {
-            Plotter = plotter;
+            this.plotter = plotter;
             plotter.ContextMenu = this;
             plotter.Children.Add(CursorCoordinateGraph);
         }
 
         public void OnPlotterDetaching(Plotter plotter)
         {
-            if (plotter.ContextMenu == this) plotter.ContextMenu = null;
             plotter.Children.Remove(CursorCoordinateGraph);
-            Plotter = null;
+            if (plotter.ContextMenu == this) plotter.ContextMenu = null;
+            this.plotter = null;
+        }
+
+        private MenuItem AddItem(string key, Action click)
+        {
+            var item = new MenuItem { Header = I18nHelper.GetMessage(key) };
+            item.Click += (s, e) => click();
+            Items.Add(item);
+            return item;
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using PellaRa.BridaRa.Models;
@@ -28,7 +29,7 @@ namespace PellaRa.BridaRa.View.UI.Views
                 watcher = new RunDataWatcher(Document, Dispatcher, AddReadings);
             }
             // Targets may have changed since the curves were drawn, so they are drawn anew.
-            readings = new ObservableCollection<RawFlrData>(Experiment.RawData.ToList());
+            readings = new ObservableCollection<RawFlrData>(Readings());
             flr.RawFlrDataList = readings;
             ShowStatus();
         }
@@ -38,18 +39,27 @@ namespace PellaRa.BridaRa.View.UI.Views
         {
             if (readings == null) return;
             int from = readings.Count;
-            if (Experiment.RawData.Count < from)
+            var all = Readings();
+            if (all.Count < from)
             {
                 Reload();
                 return;
             }
-            foreach (var r in Experiment.RawData.Skip(from).ToList()) readings.Add(r);
+            foreach (var r in all.Skip(from)) readings.Add(r);
             if (readings.Count > from)
             {
                 if (from == 0) flr.RawFlrDataList = readings;
                 else flr.UpdateGraph(from);
             }
             ShowStatus();
+        }
+
+        /// <summary>The experiment's readings, taken under the run's lock while a run adds to them.</summary>
+        private List<RawFlrData> Readings()
+        {
+            var context = watcher?.Context;
+            if (context == null) return Experiment.RawData.ToList();
+            lock (context.SyncRoot) return Experiment.RawData.ToList();
         }
 
         private void ShowStatus()

@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Linq;
+using PellaRa.BridaRa.Models;
 
 namespace PellaRa.BridaRa.View.UI.Views
 {
@@ -27,8 +29,12 @@ namespace PellaRa.BridaRa.View.UI.Views
                 txtStatus.Text = I18nHelper.GetMessage("RunView.NoRun");
                 return;
             }
-            var cover = context.CoverTemperatures.ToList();
-            var block = context.BlockTemperatures.ToList();
+            List<TempTimeModel> cover, block;
+            lock (context.SyncRoot)
+            {
+                cover = context.CoverTemperatures.ToList();
+                block = context.BlockTemperatures.ToList();
+            }
             temperature.SetTemps(cover, block);
             temperature.FitToView();
             if (Document.IsRunning && Experiment.Run_Program.Stages.Count > Experiment.RuntimeInfo.RunStage) temperature.UpdateGradTemp(Experiment);
