@@ -133,6 +133,8 @@ namespace PellaRa.BridaRa.View.UI.Views
 
         private void btnShow_Click(object sender, RoutedEventArgs e)
         {
+            // The stage view picks its cycle template by the plate type kept in AppCommon.
+            AppCommon.PlateType = Experiment.Plate.PlateType;
             new ShowRunStage_W(ViewModel.Stages) { Owner = Application.Current.MainWindow }.ShowDialog();
         }
     }
