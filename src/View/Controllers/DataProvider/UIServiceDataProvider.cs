@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using PellaRa.BridaRa.Models;
 using PellaRa.BridaRa.Services;
@@ -7,7 +8,7 @@ using PellaRa.BridaRa.View.Models.ViewModels;
 namespace PellaRa.BridaRa.View.Controllers.DataProvider
 {
     /// <summary>The view's entry to the file and analysis services.</summary>
-    public static partial class UIServiceDataProvider
+    public static class UIServiceDataProvider
     {
         public static void SaveExperiment(Experiment experiment, string path)
         {
@@ -44,6 +45,18 @@ namespace PellaRa.BridaRa.View.Controllers.DataProvider
             var detector = new Detector { Name = prefix + n, TubeArrangement = "Horizontal" };
             detector.Assays.Add(ExperimentEditor.CreateAssaybyTubeName(experiment, detector, I18nHelper.GetMessage("SetupView.Target.TubeName") + "1", false));
             return new DetectorViewModel(detector);
+        }
+
+        /// <summary>Runs the whole analysis and writes the results into the experiment.</summary>
+        public static void Analyze(Experiment experiment)
+        {
+            ServiceHelper.GetAnalysisService().Analyze(experiment);
+        }
+
+        /// <summary>The Ct algorithms offered for the experiment.</summary>
+        public static IEnumerable<CtAnalysisAlgInfo> GetAlgorithmInfos(Experiment experiment)
+        {
+            return ServiceHelper.GetAnalysisService().GetAlgorithmInfos(experiment);
         }
     }
 }
