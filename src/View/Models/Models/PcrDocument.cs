@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using PellaRa.BridaRa.Models;
 using PellaRa.BridaRa.View.Models.Enums;
 using PellaRa.BridaRa.View.Models.ViewModels;
+using PellaRa.BridaRa.View.UI.Common;
 
 namespace PellaRa.BridaRa.View.Models.Models
 {
@@ -15,7 +16,7 @@ namespace PellaRa.BridaRa.View.Models.Models
     public class PcrDocument : ViewModelBase
     {
         private string title, filePath;
-        private bool isSelected, isRunning, closeAble = true;
+        private bool isSelected, closeAble = true;
         private Control mainPage;
         private PcrPageNavigator pcrPageNavigator;
 
@@ -52,11 +53,14 @@ namespace PellaRa.BridaRa.View.Models.Models
             set { Set(ref isSelected, value); }
         }
 
-        /// <summary>Whether the instrument is running this document's experiment (set by the run handling).</summary>
+        /// <summary>Whether the instrument is running this document's experiment.</summary>
         public bool IsRunning
         {
-            get { return isRunning; }
-            set { Set(ref isRunning, value); }
+            get
+            {
+                var manager = RunExperimentManager.Instance;
+                return manager.IsRunning && manager.OwnerDocument == this;
+            }
         }
 
         public bool CloseAble
