@@ -1,5 +1,7 @@
 using System;
 using PellaRa.BridaRa.Models;
+using PellaRa.BridaRa.Services;
+using PellaRa.BridaRa.View.UI.Common;
 using PellaRa.BridaRa.View.Models.ViewModels;
 
 namespace PellaRa.BridaRa.View.Models.Models
@@ -90,7 +92,6 @@ namespace PellaRa.BridaRa.View.Models.Models
     public class RunInfoViewModel : ViewModelBase
     {
         private readonly Experiment experiment;
-        private string message;
 
         public RunInfoViewModel(Experiment experiment)
         {
@@ -103,11 +104,17 @@ namespace PellaRa.BridaRa.View.Models.Models
         /// <summary>The program that ran, or the experiment's program before a run.</summary>
         public RunProgram Program => experiment.RunInfo?.Program ?? experiment.Run_Program;
 
-        /// <summary>Note about how the last run ended (set by the run handling).</summary>
+        /// <summary>How the experiment's last run ended, when it did not complete; null otherwise.</summary>
         public string Message
         {
-            get { return message; }
-            set { Set(ref message, value); }
+            get
+            {
+                var manager = RunExperimentManager.Instance;
+                var reason = manager.RunExperimentContext?.StopReason ?? ExperimentStopReason.None;
+                if (manager.OwnerDocument?.Experiment != experiment || reason == ExperimentStopReason.None || reason == ExperimentStopReason.Completed)
+                    return null;
+                return I18nHelper.GetEnumText(reason);
+            }
         }
     }
 }
