@@ -1,7 +1,5 @@
-using PellaRa.BridaRa.Mirco.Interfaces;
 using PellaRa.BridaRa.Models;
 using PellaRa.BridaRa.View.Models;
-using PellaRa.BridaRa.View.Models.Configs;
 using PellaRa.BridaRa.View.Models.ViewModels;
 using System;
 using System.Collections.Generic;
