@@ -6,6 +6,7 @@ using Xunit;
 
 namespace PellaRa.BridaRa.Tests
 {
+    [Collection("AppHelper.Config")]
     public class ViewModelsTests
     {
         [Fact]
