@@ -7,8 +7,7 @@ using PellaRa.BridaRa.View.UI.Common;
 namespace PellaRa.BridaRa.View.UI.Views
 {
     /// <summary>
-    /// Tells a run page, on the UI thread, when the run of its document starts, has new readings or ends; it keeps the
-    /// document's IsRunning in step with the run.
+    /// Tells a run page, on the UI thread, when the run of its document starts, has new readings or ends.
     /// </summary>
     internal sealed class RunDataWatcher
     {
@@ -43,7 +42,6 @@ namespace PellaRa.BridaRa.View.UI.Views
                 context = current;
                 if (context != null) context.DataReceived += Received;
             }
-            document.IsRunning = manager.IsRunning;
             onData();
         }
 
