@@ -55,7 +55,7 @@ namespace PellaRa.BridaRa.View.UI.Views
                 + (info.RunStage < stages.Count ? Math.Max(0, info.CycleCount - 1) * stages[info.RunStage].Steps.Count + info.RunStep : 0);
             progress.Value = running && total > 0 ? (double)done / total : Experiment.HasResult() ? 1 : 0;
             txtState.Text = running ? I18nHelper.GetMessage("RunView.StatusA", info.RunStage + 1, info.RunStep + 1, info.CycleCount)
-                : Experiment.HasResult() ? I18nHelper.GetMessage("RunView.Finished") : "";
+                : ExperimentViewModel.RunMonitorViewModel.RunInfoViewModel.Message ?? (Experiment.HasResult() ? I18nHelper.GetMessage("RunView.Finished") : "");
         }
 
         private void btnStart_Click(object sender, RoutedEventArgs e)
