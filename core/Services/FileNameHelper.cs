@@ -2,7 +2,7 @@ using System.IO;
 
 namespace PellaRa.BridaRa.Services
 {
-    public static class FileHelper
+    public static partial class FileHelper
     {
         /// <summary>The name with the characters a file name cannot hold replaced; empty for a blank name.</summary>
         public static string AsFileName(string name) => ExperimentFileHelper.AsFileName(name) ?? string.Empty;
@@ -19,14 +19,6 @@ namespace PellaRa.BridaRa.Services
                 candidate = Path.Combine(dir, $"{name} ({n}){ext}");
             }
             return candidate;
-        }
-
-        public static void Delete(string path)
-        {
-            if (File.Exists(path))
-            {
-                File.Delete(path);
-            }
         }
     }
 }
