@@ -1,9 +1,5 @@
-using PellaRa.PCR.Util;
-using PellaRa.BridaRa.Mirco.Interfaces;
 using PellaRa.BridaRa.Models;
 using PellaRa.BridaRa.View.Models;
-using PellaRa.BridaRa.View.Models.Configs;
-using PellaRa.BridaRa.View.UI.Base;
 using System;
 using Microsoft.Windows.Controls;
 using System.Linq;
@@ -12,8 +8,6 @@ using CollectionViewSource = System.Windows.Data.CollectionViewSource;
 using PellaRa.BridaRa.View.Models.ViewModels;
 using PellaRa.BridaRa.View.Services;
 using PellaRa.BridaRa.View.UI.Controls;
-using PellaRa.BridaRa.Mirco.Services.Interfaces;
-using PellaRa.BridaRa.View.UI.Controls.ChartControls;
 using System.Windows;
 using System.Windows.Input;
 

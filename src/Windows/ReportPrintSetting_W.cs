@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
-using PellaRa.BridaRa.Views;
 using System.Collections;
 using System.Drawing.Printing;
 
