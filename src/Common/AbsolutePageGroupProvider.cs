@@ -1,4 +1,5 @@
 using PellaRa.BridaRa.Models;
+using PellaRa.BridaRa.Services;
 using PellaRa.BridaRa.View.Models.Models;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,9 +13,10 @@ public class AbsolutePageGroupProvider : IPageGroupProvider
     private readonly PlateType plateType;
 
     /// <summary>
-    /// Read only when GetReport runs, so set it before calling GetPageGroups.
+    /// Read only when GetReport runs, so set it before calling GetPageGroups. Starts from the
+    /// program setting "Custom1ReportUsed".
     /// </summary>
-    public bool Custom1ReportUsed { get; set; }
+    public bool Custom1ReportUsed { get; set; } = AppHelper.Config.Setting.Properties.Get("Custom1ReportUsed") == "true";
 
     public AbsolutePageGroupProvider(PlateType plateType)
     {

@@ -6,7 +6,6 @@ using PellaRa.BridaRa.View.Models.Models;
 using PellaRa.BridaRa.View.Models.ViewModels;
 using PellaRa.BridaRa.View.UI.Common;
 using PellaRa.BridaRa.View.UI.Windows;
-using PellaRa.BridaRa.View.UI.Windows.ReportPrintSettings;
 using Microsoft.Windows.Controls;
 using MsgBoxHelper;
 using System;

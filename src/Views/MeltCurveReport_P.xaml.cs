@@ -120,7 +120,7 @@ namespace PellaRa.BridaRa.View.UI.Views
             get
             {
                 // This reads false when there is no melt setting. The setter below does not check
-                // MeltSetting for null, so it must exist before the checkbox is toggled.
+                // MeltSetting for null; Page_Loaded creates it before the checkbox can be toggled.
                 if (Experiment == null || Experiment.Report.MeltSetting == null) return false;
 
                 return Experiment.Report.MeltSetting.IsPrintOneAssayPerReport;
@@ -401,6 +401,8 @@ namespace PellaRa.BridaRa.View.UI.Views
             // This sets a process-wide flag on every load of this page. Other code reading
             // AppHelper reacts to the melt report being active.
             AppHelper.IsMeltReport = true;
+            if (Experiment.Report.MeltSetting == null)
+                Experiment.Report.MeltSetting = ReportConfigHelper.LoadSetting(ReportType.SnpReport, true);
 
             this.Reload();
         }
@@ -537,6 +539,7 @@ namespace PellaRa.BridaRa.View.UI.Views
                 {
                     this.btnPositiveNegativeSetting.Visibility = Visibility.Hidden;
                 }
+                initForSnp();
             }
         }
 

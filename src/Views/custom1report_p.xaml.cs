@@ -100,6 +100,7 @@ namespace PellaRa.BridaRa.View.UI.Views
         {
 
             InitializeComponent();
+            initDataGrid();
 
             // Every template switch is written back into the experiment's print setting, so the
             // next load of this page reselects it.
@@ -154,8 +155,8 @@ namespace PellaRa.BridaRa.View.UI.Views
         private void initTemplateCmb()
         {
             string currentTemplateName = null;
-            // PrintSetting dereferences Exper.Report.Custom1Setting without a null check, so this
-            // throws if Custom1Setting has not been created yet.
+            // PrintSetting dereferences Exper.Report.Custom1Setting without a null check;
+            // Page_Loaded creates it before the first Reload.
             if (this.Exper != null && this.PrintSetting.DefaultTemplateName != null)
             {
                 currentTemplateName = this.PrintSetting.DefaultTemplateName;
@@ -341,6 +342,8 @@ namespace PellaRa.BridaRa.View.UI.Views
             // This is a global flag, and it is reset here so that shared report code treats this
             // page as non-melt.
             AppHelper.IsMeltReport = false;
+            if (PrintSetting == null)
+                Exper.Report.Custom1Setting = ReportConfigHelper.LoadSetting(ReportType.Custom12016_Report, true);
             this.Reload();
         }
 

@@ -16,6 +16,9 @@ namespace PellaRa.BridaRa.View.Commons.Util
             return (T)parent;
         }
 
+        /// <summary>The first visual descendant of type T (depth first), or null.</summary>
+        public static T GetVisualChild<T>(this DependencyObject element) where T : DependencyObject => FindVisualChild<T>(element);
+
         /// <summary>The first visual descendant of type T (depth first) whose Name is <paramref name="name"/> when given; or null.</summary>
         internal static T FindVisualChild<T>(DependencyObject element, string name = null) where T : DependencyObject
         {
