@@ -180,8 +180,8 @@ namespace PellaRa.BridaRa.Models
     /// <summary>Melt curve of one well: points evenly spaced from StartTemp to EndTemp.</summary>
     public class MeltWcResult
     {
-        public int WellIndex { get; set; }
-        public int ChannelIndex { get; set; }
+        public short WellIndex { get; set; }
+        public byte ChannelIndex { get; set; }
         public double StartTemp { get; set; }
         public double EndTemp { get; set; }
         public double[] Intensities { get; set; }

@@ -13,6 +13,8 @@ using Xunit;
 
 namespace PellaRa.BridaRa.Tests
 {
+    /// <summary>Connecting keeps the calibration parameters in the program's data folder, which other tests switch.</summary>
+    [Collection("AppHelper.Config")]
     public class InstrumentTests
     {
         private const string Port = "TESTCOM1";
@@ -132,6 +134,50 @@ namespace PellaRa.BridaRa.Tests
         }
 
         [Fact]
+        public void ReadingsHoldOneValuePerWellOfThePlate()
+        {
+            Connected();
+            var exp = SmallExperiment(2);
+            exp.Plate = new Plate(PlateType.Pt48);
+            new RunExperimentController(exp).Run();
+
+            Assert.Equal(2, exp.RawData.Count);
+            Assert.All(exp.RawData.SelectMany(r => r.Intensities), channel => Assert.Equal(48, channel.Length));
+        }
+
+        private sealed class RecordingContext : SynchronizationContext
+        {
+            public readonly ManualResetEventSlim Posted = new ManualResetEventSlim();
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                Posted.Set();
+                base.Post(d, state);
+            }
+        }
+
+        [Fact]
+        public void DryingEndsOnTheCallersContext()
+        {
+            Connected();
+            var previous = SynchronizationContext.Current;
+            var ui = new RecordingContext();
+            var finished = new ManualResetEventSlim();
+            SynchronizationContext.SetSynchronizationContext(ui);
+            try
+            {
+                new RunExperimentController(SmallExperiment(1)).SendDry(finished.Set);
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(previous);
+            }
+            Assert.True(finished.Wait(TimeSpan.FromSeconds(10)));
+            Assert.True(ui.Posted.IsSet);
+            Assert.False(PcrInstrument.Current.IsBusy);
+        }
+
+        [Fact]
         public void EnumeratesPortsAndConnectsToOne()
         {
             var found = new List<KeyValuePair<string, string>>();
@@ -173,6 +219,7 @@ namespace PellaRa.BridaRa.Tests
             var read = instrument.ReadSetting<ProportionCollection>();
             Assert.Equal(2, read.Count);
             Assert.Equal(new[] { 40, 30, 20, 10 }, new[] { read[1].F1, read[1].F2, read[1].F3, read[1].F4 });
+            Assert.Equal(8, instrument.ReadSetting<InstrumentGainSetting>().Gains.Length);
             Assert.Throws<ArgumentException>(() => instrument.ReadSetting<object>());
         }
 

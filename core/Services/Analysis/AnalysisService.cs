@@ -444,7 +444,7 @@ namespace PellaRa.BridaRa.Services
                     }
                     assayResult.WcResults.Add(new MeltWcResult
                     {
-                        WellIndex = well.WellIndex, ChannelIndex = assay.ChannelIndex, StartTemp = start, EndTemp = end, Intensities = curve, Derivatives = derivative,
+                        WellIndex = well.WellIndex, ChannelIndex = (byte)assay.ChannelIndex, StartTemp = start, EndTemp = end, Intensities = curve, Derivatives = derivative,
                         Peaks = Melt.Peaks(temps, derivative).Select(p => new MeltPeakInfo { Temp = p.Temp, Derivative = p.Derivative }).ToList(),
                     });
                 }

@@ -29,6 +29,9 @@ namespace PellaRa.BridaRa.Services
         public List<TempTimeModel> BlockTemperatures { get; } = new List<TempTimeModel>();
         public List<TempTimeModel> CoverTemperatures { get; } = new List<TempTimeModel>();
 
+        /// <summary>Held by the run thread while it adds readings to the experiment's RawData and to these lists; readers on other threads take it too.</summary>
+        public object SyncRoot { get; } = new object();
+
         /// <summary>Raised on the run thread after reports of the instrument were put into the experiment.</summary>
         public event EventHandler DataReceived;
 
@@ -81,10 +84,11 @@ namespace PellaRa.BridaRa.Services
             return instrument.IsConnected;
         }
 
-        /// <summary>Starts drying the instrument; onDryFinished is called on a worker thread when it ends.</summary>
+        /// <summary>Starts drying the instrument; onDryFinished is posted to the caller's synchronization context (the UI thread) when it ends.</summary>
         public void SendDry(Action onDryFinished)
         {
             PcrInstrument.Current.Send(new StartDry());
+            var caller = SynchronizationContext.Current;
             new Thread(() =>
             {
                 while (PcrInstrument.Current.IsConnected)
@@ -93,7 +97,8 @@ namespace PellaRa.BridaRa.Services
                     PcrInstrument.Current.SetMustUpdateState();
                     if (!PcrInstrument.Current.IsBusy) break;
                 }
-                onDryFinished?.Invoke();
+                if (caller != null) caller.Post(_ => onDryFinished?.Invoke(), null);
+                else onDryFinished?.Invoke();
             }) { IsBackground = true }.Start();
         }
 
@@ -182,31 +187,40 @@ namespace PellaRa.BridaRa.Services
         {
             if (records.Count == 0) return;
             var context = RunExperimentContext;
-            foreach (var r in records)
+            lock (context.SyncRoot)
             {
-                var info = experiment.RuntimeInfo;
-                info.RunStage = r.Stage;
-                info.RunStep = r.Step;
-                info.CycleCount = r.Cycle + 1;
-                var z = r.ZoneTemperatures;
-                info.LeftTemp = z[0];
-                info.MiddleTemp = z[1];
-                info.RightTemp = z[2];
-                info.Temp4 = z[3];
-                info.Temp5 = z[4];
-                info.Temp6 = z[5];
-                var stage = experiment.Run_Program.Stages[r.Stage];
-                var step = stage.Steps[r.Step];
-                bool cycling = stage.StageType == RunStageType.Cycling;
-                context.TargetTemperatures.Add(new TempTimeModel { Time = r.Seconds, Value = step.Temperature + (cycling ? (step.LadderSet ?? 0) * r.Cycle : 0) });
-                context.BlockTemperatures.Add(new TempTimeModel { Time = r.Seconds, Value = r.BlockTemperature });
-                context.CoverTemperatures.Add(new TempTimeModel { Time = r.Seconds, Value = r.CoverTemperature });
-                if (r.Intensities != null)
-                {
-                    experiment.RawData.Add(new RawFlrData { Intensities = r.Intensities, StageIndex = (byte)r.Stage, CycleIndex = r.Cycle });
-                }
+                foreach (var r in records) Apply(r);
             }
             context.RaiseDataReceived();
+        }
+
+        private void Apply(RunRecord r)
+        {
+            var context = RunExperimentContext;
+            var info = experiment.RuntimeInfo;
+            info.RunStage = r.Stage;
+            info.RunStep = r.Step;
+            info.CycleCount = r.Cycle + 1;
+            var z = r.ZoneTemperatures;
+            info.LeftTemp = z[0];
+            info.MiddleTemp = z[1];
+            info.RightTemp = z[2];
+            info.Temp4 = z[3];
+            info.Temp5 = z[4];
+            info.Temp6 = z[5];
+            var stage = experiment.Run_Program.Stages[r.Stage];
+            var step = stage.Steps[r.Step];
+            bool cycling = stage.StageType == RunStageType.Cycling;
+            context.TargetTemperatures.Add(new TempTimeModel { Time = r.Seconds, Value = step.Temperature + (cycling ? (step.LadderSet ?? 0) * r.Cycle : 0) });
+            context.BlockTemperatures.Add(new TempTimeModel { Time = r.Seconds, Value = r.BlockTemperature });
+            context.CoverTemperatures.Add(new TempTimeModel { Time = r.Seconds, Value = r.CoverTemperature });
+            if (r.Intensities != null)
+            {
+                // One value per well of the experiment's plate; an instrument block with more wells reads them too.
+                int wells = experiment.GetWellCount();
+                var intensities = r.Intensities.Select(c => c.Length > wells ? c.Take(wells).ToArray() : c).ToArray();
+                experiment.RawData.Add(new RawFlrData { Intensities = intensities, StageIndex = (byte)r.Stage, CycleIndex = r.Cycle });
+            }
         }
 
         /// <summary>The program, the plate's contents and the gains as the instrument takes them.</summary>
