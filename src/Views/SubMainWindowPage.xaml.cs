@@ -29,10 +29,10 @@ namespace PellaRa.BridaRa.View.UI.Views
             { UIConsts.Uri_Analysis_HighMeltCurvePage, typeof(AnalysisHighMeltCurve_P) },
             { UIConsts.Uri_Analysis_AnalysisSnpPage, typeof(AnalysisSnp_P) },
             { UIConsts.Uri_Analysis_AnalysisRelativePage, typeof(AnalysisRelative_P) },
-            // { UIConsts.Uri_Report_ReportDesignPage, typeof(Inspection_P) },
+            { UIConsts.Uri_Report_ReportDesignPage, typeof(Inspection_P) },
             { UIConsts.Uri_Report_QcSummaryReportPage, typeof(QcSummaryReport_P) },
-            // { UIConsts.Uri_Report_MeltCurveReportPage, typeof(MeltCurveReport_P) },
-            // { UIConsts.Uri_Report_Custom1Page, typeof(Custom1Report_P) },
+            { UIConsts.Uri_Report_MeltCurveReportPage, typeof(MeltCurveReport_P) },
+            { UIConsts.Uri_Report_Custom1Page, typeof(Custom1Report_P) },
             { UIConsts.Uri_GeneStudy_SetupPage, typeof(GeneStudySetup_P) },
             { UIConsts.Uri_GeneStudy_AnalysisPage, typeof(GeneStudyAnalysis_P) },
         };
