@@ -1,8 +1,34 @@
 using System.Windows;
+using PellaRa.BridaRa.Services;
+using PellaRa.BridaRa.View.UI.Common;
+using PellaRa.BridaRa.View.UI.Views;
+using PellaRa.BridaRa.View.UI.Windows;
 
 namespace PellaRa.BridaRa.View.UI
 {
     public partial class App : Application
     {
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            base.OnStartup(e);
+            // A second start with a file hands the file to the running copy and ends here.
+            if (!FileAssociationHelper.ProcessBeforeStartup())
+            {
+                Shutdown();
+                return;
+            }
+            AppStartupService.SetCurrentThreadCulture();
+            DispatcherUnhandledException += (s, args) => UnhandledExceptionProcessor.ProcessException(args);
+
+            MsgBoxHelper.MsgBox.Instance = new CustomizeMsgBox();
+            WaitBoxHelper.WaitBox.Creator = () => new WaitBox_W();
+
+            ControlCreator.RegistryCreator<IHomePage>(() => new Home_P());
+            // TODO(app): the navigator and the auto-gain well picker, once their classes land.
+
+            var window = new MainWindow();
+            MainWindow = window;
+            window.Show();
+        }
     }
 }

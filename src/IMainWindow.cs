@@ -1,4 +1,3 @@
-using PellaRa.BridaRa.Resources.Properties;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;

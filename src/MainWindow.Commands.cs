@@ -1,0 +1,390 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows;
+using System.Windows.Input;
+using PellaRa.BridaRa.Models;
+using PellaRa.BridaRa.Services;
+using PellaRa.BridaRa.View.Commons.Util;
+using PellaRa.BridaRa.View.Models.Models;
+using PellaRa.BridaRa.View.UI.Common;
+using PellaRa.BridaRa.View.UI.Windows;
+using Cmd = PellaRa.BridaRa.View.UI.Common.ManagedDocumentCommands;
+
+namespace PellaRa.BridaRa.View.UI
+{
+    /// <summary>A kind of new experiment the New menus and the home page offer.</summary>
+    public class NewExperimentKind
+    {
+        public NewExperimentKind(ExperimentType type, string text, string purpose = ExperimentPurpose.Normal)
+        {
+            Type = type;
+            Text = text;
+            Purpose = purpose;
+        }
+
+        public ExperimentType Type { get; }
+        public string Text { get; }
+        public string Purpose { get; }
+    }
+
+    public partial class MainWindow
+    {
+        public static readonly NewExperimentKind[] NewExperimentKinds =
+        {
+            new NewExperimentKind(ExperimentType.Absolute, I18nHelper.GetMessage("ExperimentType.Absolute")),
+            new NewExperimentKind(ExperimentType.Relative, I18nHelper.GetMessage("ExperimentType.Relative")),
+            new NewExperimentKind(ExperimentType.SNP, I18nHelper.GetMessage("ExperimentType.SNP")),
+            new NewExperimentKind(ExperimentType.HighResolution, I18nHelper.GetMessage("ExperimentType.HighResolution")),
+            new NewExperimentKind(ExperimentType.Absolute, I18nHelper.GetMessage("CrosstalkCorrectionParameterMeasurement.Experiment.Name"),
+                ExperimentPurpose.CrosstalkCorrectionParameterMeasurement),
+        };
+
+        private void BindCommands()
+        {
+            // Files
+            Bind(Cmd.NewDocument, p => { if (p is NewExperimentKind kind) NewDocument(kind); else SelectHome(); });
+            Bind(Cmd.NewDocumentWithFile, p => NewDocumentWithFile());
+            Bind(Cmd.NewGeneStudy, p => Open(PcrDocumentHelper.OpenPcrDocument(new GeneStudyInfo { StudyName = NewName() }), null));
+            Bind(Cmd.Open, p => OpenFiles(OpenFilter()));
+            Bind(Cmd.OpenExperiment, p => OpenFiles(I18nHelper.GetMessage("PcrFileFilter.Experiment") + "|" + I18nHelper.GetMessage("PcrFileFilter.Android")));
+            Bind(Cmd.OpenTemplate, p => OpenFiles(I18nHelper.GetMessage("PcrFileFilter.Template")));
+            Bind(Cmd.SaveCurrent, p => CurrentDocument.Save(), HasFileDocument);
+            Bind(Cmd.SaveAs, p => CurrentDocument.SaveAs(DefaultFileName(CurrentDocument)), HasFileDocument);
+            Bind(Cmd.SaveAsAndroid, p => CurrentDocument.SaveAsAndroid(DefaultFileName(CurrentDocument)), HasExperiment);
+            Bind(Cmd.SaveAsTemplate, p => ShowDialog(new SaveTemplate_W(CurrentExperiment, false)), HasExperiment);
+            Bind(Cmd.SaveAsAndroidTemplate, p => ShowDialog(new SaveTemplate_W(CurrentExperiment, true)), HasExperiment);
+            Bind(Cmd.CloseTabCommand, p => CloseDocument(p as PcrDocument ?? CurrentDocument), () => CurrentDocument?.CloseAble == true);
+            Bind(Cmd.Exit, p => Close());
+            Bind(Cmd.FileInfo, p => ShowDialog(new FileInfo_W { Experiment = CurrentExperiment }), HasExperiment);
+            Bind(Cmd.ImportFileSetting, p => ImportFileSetting());
+            Bind(Cmd.ExportToExcelCommand, p => ExportToExcel(), HasExperiment);
+            Bind(Cmd.ExportToTextCommand, p => ExportToText(), HasExperiment);
+            Bind(Cmd.ExpManagement, p => ShowDialog(new ExperManagement_W(false)));
+            Bind(Cmd.ExpManagementDeleted, p => ShowDialog(new ExperManagement_W(true)));
+            Bind(Cmd.TemplateManagement, p => ShowDialog(new TemplateManagement_W()));
+
+            // Instrument
+            Bind(Cmd.Connect, p => { if (p is string port) ConnectInstrumentHelper.ConnectInstrument(port); else SearchAndConnect(); }, IsIdle);
+            Bind(Cmd.SearchInstrument, p => SearchAndConnect(), IsIdle);
+            Bind(Cmd.Disconnect, p => PcrInstrument.Current.Disconnect(), () => PcrInstrument.Current.IsConnected && !PcrInstrument.Current.IsBusy);
+            Bind(Cmd.InstrumentInformation, p => ShowInstrumentInformation(), IsConnected);
+            Bind(Cmd.BuzzerAlarmSetting, p => EditSetting<BuzzerAlarmSetting>(s => new InstrumentAlarmSetting_W { AlarmSetting = s }, w => w.AlarmSetting), IsConnected);
+            Bind(Cmd.SerialNo, p => EditSerialNo(), IsConnected);
+            Bind(Cmd.ScanMethod, p => EditSetting<View.Models.ScanMethod>(s => new ScanMethod_W { ScanMethod = s, IsCanEdit = true, RowCount = 8 }, w => w.ScanMethod), IsConnected);
+            Bind(Cmd.PMTInfo, p => EditSetting<PMTInfoCollection>(s => new PMTSetting_W { PMTInfoCollection = s, CanEdit = true }, null), IsConnected);
+            Bind(Cmd.CurrentInfo, p => EditSetting<CurrentCollection>(s => new CurrentSetting_W { CurrentCollection = s, CanEdit = true }, null), IsConnected);
+            Bind(Cmd.InnerStationAdjust, p => EditSetting<InnerStationCollection>(s => new InnerStationSetting_W { CurrentCollection = s, CanEdit = true }, null), IsConnected);
+            Bind(Cmd.ProportionSet, p => EditSetting<ProportionCollection>(s => new ProportionSetting_W { ProportionCollection = s, CanEdit = true }, null), IsConnected);
+            Bind(Cmd.ReferenceGainMeasurement, p => EditDefaultGain(), IsConnected);
+            Bind(Cmd.GainSetting, p => ShowDialog(new GainSetting_W { exper = CurrentExperiment, Gain = CurrentExperiment.Calibration.Gain, CanEditGain = !CurrentExperiment.HasResult() }), HasExperiment);
+            Bind(Cmd.InstrumentCalibrationParameter, p => ShowDialog(new InstrumentCalibrationParameter_W()));
+            Bind(Cmd.WellDiffMeasurement, p => ShowDialog(new WellDiffAdjust_W()));
+            Bind(Cmd.FirmwareUpgrade, p => ShowDialog(new FirmwareUpgrade_W()), IsIdle);
+            Bind(Cmd.AdjustXAxis, p => ShowDialog(new AdjustXAxis_W()));
+            Bind(Cmd.SystemMaintain, p =>
+            {
+                var password = AppHelper.Config.Setting.Properties.Get("SystemMaintainPassword") ?? "";
+                if (ShowDialog(new Password_W { VerifyPassword = x => x == password }) == true)
+                {
+                    menuControl.ShowSystemMaintainChildren();
+                }
+            });
+
+            // Setup
+            Bind(Cmd.TargetLibrary, p => ShowTargetLibrary(CurrentExperiment?.Experiment_Property.ExperimentType ?? ExperimentType.Absolute));
+            Bind(Cmd.AbsoluteTargetLibrary, p => ShowTargetLibrary(ExperimentType.Absolute));
+            Bind(Cmd.RelativeTargetLibrary, p => ShowTargetLibrary(ExperimentType.Relative));
+            Bind(Cmd.SnpTargetLibrary, p => ShowTargetLibrary(ExperimentType.SNP));
+            Bind(Cmd.HRMTargetLibrary, p => ShowTargetLibrary(ExperimentType.HighResolution));
+            Bind(Cmd.CustomizeDye, p => ShowDialog(new CustomizeDye_W { DyeColumns = DyeSettings.Load() }));
+            Bind(Cmd.SampleColumnSet, p => ShowDialog(new SampleColumnSet_W()));
+
+            // Analysis and reports
+            Bind(Cmd.AnalysisSettings, p => ShowAnalysisSettings(), () => CurrentDocument?.ExperimentViewModel != null || CurrentDocument?.StudyViewModel != null);
+            Bind(Cmd.Analyze, p => UIAnalysisHelper.Analyze(CurrentDocument, null, false), () => CurrentExperiment?.HasResult() == true);
+            Bind(Cmd.ReportPrintSetting, p => ShowDialog(new ReportPrintSetting_W()));
+            Bind(Cmd.DefaultNegativeJudgementSetting, p => ShowDialog(new DefaultNegativeJudgementSetting_W()));
+
+            // Data, users, tools
+            Bind(Cmd.DataQueryBatch, p => ShowDialog(new DataQueryBatch_W()));
+            Bind(Cmd.Log, p => ShowDialog(new LogQuery_W()));
+            Bind(Cmd.UserManager, p => ShowDialog(new UserManager_W()));
+            Bind(Cmd.UserManagement, p => ShowDialog(new UserManager_W()));
+            Bind(Cmd.UserEditPsw, p => ShowDialog(new UserManager_Edit_W { AppUser = UserManager.Instance.LoginUser }), () => UserManager.Instance.LoginUser != null);
+            Bind(Cmd.UserAutoTimeSet, p => ShowDialog(new UserManager_LogoutTime_W()));
+            Bind(Cmd.UserSwitch, p =>
+            {
+                UserManager.Instance.Logout();
+                ShowLogin();
+            });
+            Bind(Cmd.TaCalculator, p => ShowDialog(new TaCalculator_W()));
+            Bind(Cmd.About, p => ShowDialog(new About_W(AppHelper.Config.GetValidChannelCount())));
+        }
+
+        private void Bind(RoutedUICommand command, Action<object> execute, Func<bool> canExecute = null)
+        {
+            CommandBindings.Add(new CommandBinding(command, (s, e) => execute(e.Parameter), (s, e) => e.CanExecute = canExecute == null || canExecute()));
+        }
+
+        private bool? ShowDialog(Window window)
+        {
+            if (window.Owner == null)
+            {
+                window.Owner = this;
+            }
+            return window.ShowDialog();
+        }
+
+        private Experiment CurrentExperiment => CurrentDocument?.ExperimentViewModel?.Experiment;
+
+        private bool HasExperiment() => CurrentExperiment != null;
+
+        private bool HasFileDocument() => CurrentDocument?.ExperimentViewModel != null || CurrentDocument?.StudyViewModel != null;
+
+        private bool IsConnected() => PcrInstrument.Current.IsConnected;
+
+        private bool IsIdle() => !PcrInstrument.Current.IsBusy && !RunExperimentManager.Instance.IsRunning;
+
+        private static string NewName() => DateTime.Now.ToString("yyyyMMdd-HHmmss");
+
+        private void SelectHome()
+        {
+            AppCommon.PcrDocuments.First().IsSelected = true;
+        }
+
+        #region Documents
+
+        private Experiment NewExperiment(ExperimentType type, string purpose)
+        {
+            var exp = new Experiment();
+            exp.Experiment_Property.ExperimentType = type;
+            exp.Experiment_Property.Purpose = purpose;
+            exp.Experiment_Property.Name = NewName();
+            exp.Experiment_Property.UserName = UserManager.Instance.LoginUser?.UserName;
+            if (PcrInstrument.Current.IsConnected && PcrInstrument.Current.WellCount > 0)
+            {
+                exp.Plate = new Plate(PlateType.FromWellCount(PcrInstrument.Current.WellCount));
+            }
+            return exp;
+        }
+
+        private void NewDocument(NewExperimentKind kind)
+        {
+            Open(PcrDocumentHelper.OpenPcrDocument(NewExperiment(kind.Type, kind.Purpose)), null);
+        }
+
+        // A new experiment with the parts of an experiment or template file that the import setup chose (default: all).
+        private void NewDocumentWithFile()
+        {
+            var path = FileNameGetter.GetOpenFileName(I18nHelper.GetMessage("PcrFileFilter.Template") + "|" + I18nHelper.GetMessage("PcrFileFilter.Experiment"));
+            if (string.IsNullOrEmpty(path))
+            {
+                return;
+            }
+            var source = ExperimentFileHelper.Load(path);
+            var options = int.TryParse(AppHelper.UserConfig.GetValue("import_file_setup"), out var stored) ? (ImportFileSetupOptions)stored : ImportFileSetupOptions.All;
+            var exp = NewExperiment(source.Experiment_Property.ExperimentType, ExperimentPurpose.Normal);
+            if (options.HasFlag(ImportFileSetupOptions.Target))
+            {
+                exp.Detector_Collection = source.Detector_Collection;
+                exp.Dye_Collection = source.Dye_Collection;
+            }
+            if (options.HasFlag(ImportFileSetupOptions.Sample))
+            {
+                exp.Sample_Collection = source.Sample_Collection;
+            }
+            if (options.HasFlag(ImportFileSetupOptions.All))
+            {
+                exp.Plate = source.Plate;
+            }
+            if (options.HasFlag(ImportFileSetupOptions.Runmethod))
+            {
+                exp.Run_Program = source.Run_Program;
+            }
+            Open(PcrDocumentHelper.OpenPcrDocument(exp), null);
+        }
+
+        private void ImportFileSetting()
+        {
+            var window = new ImportFileSetup_W();
+            if (ShowDialog(window) == true)
+            {
+                AppHelper.UserConfig.Set("import_file_setup", ((int)window.ImportSetupOptions).ToString());
+            }
+        }
+
+        private static string OpenFilter()
+        {
+            return string.Join("|", new[]
+            {
+                I18nHelper.GetMessage("PcrFileFilter.Experiment"), I18nHelper.GetMessage("PcrFileFilter.Android"),
+                I18nHelper.GetMessage("PcrFileFilter.Template"), I18nHelper.GetMessage("StudyFileFilter")
+            });
+        }
+
+        private void OpenFiles(string filter)
+        {
+            foreach (var path in FileNameGetter.GetOpenFileNames(filter))
+            {
+                OpenFile(path);
+            }
+        }
+
+        /// <summary>Opens an experiment, tablet, template or gene-study file as a document (a template as a new experiment).</summary>
+        public void OpenFile(string path)
+        {
+            if (!File.Exists(path))
+            {
+                MsgBoxHelper.MsgBox.ShowError(I18nHelper.GetMessage("MainWindow.FileNotExist"));
+                return;
+            }
+            var open = AppCommon.PcrDocuments.FirstOrDefault(d => string.Equals(d.FilePath, path, StringComparison.OrdinalIgnoreCase));
+            if (open != null)
+            {
+                open.IsSelected = true;
+                return;
+            }
+            var ext = Path.GetExtension(path);
+            if (ext.Equals(I18nHelper.GetMessage("PcrFileExt.Study"), StringComparison.OrdinalIgnoreCase))
+            {
+                Open(PcrDocumentHelper.OpenPcrDocument(GeneStudyFileHelper.Load(path)), path);
+                return;
+            }
+            var exp = ExperimentFileHelper.Load(path);
+            if (ext.Equals(I18nHelper.GetMessage("PcrFileExt.Template"), StringComparison.OrdinalIgnoreCase)
+                || ext.Equals(I18nHelper.GetMessage("PcrFileExt.AndroidTemplate"), StringComparison.OrdinalIgnoreCase))
+            {
+                exp.FileName = null;
+                exp.Experiment_Property.Name = NewName();
+                exp.Experiment_Property.UserName = UserManager.Instance.LoginUser?.UserName;
+                Open(PcrDocumentHelper.OpenPcrDocument(exp), null);
+                return;
+            }
+            Open(PcrDocumentHelper.OpenPcrDocument(exp), path);
+        }
+
+        private void Open(PcrDocument doc, string path)
+        {
+            if (doc == null)
+            {
+                MsgBoxHelper.MsgBox.ShowWarning(I18nHelper.GetMessage("MainWindow.TooManyDocumentsA", UIConsts.MaxAvailableDocuments));
+                return;
+            }
+            doc.FilePath = path;
+            ResetDocumentPath();
+        }
+
+        private static string DefaultFileName(PcrDocument doc)
+        {
+            return doc.ExperimentViewModel != null
+                ? ExperimentFileHelper.GetSaveFileName(doc.Experiment)
+                : GeneStudyFileHelper.GetSaveFileName(doc.StudyViewModel.StudyInfo);
+        }
+
+        private void CloseDocument(PcrDocument doc)
+        {
+            if (doc != null && doc.CloseAble && doc.Close())
+            {
+                AppCommon.PcrDocuments.Remove(doc);
+            }
+        }
+
+        #endregion
+
+        #region Instrument
+
+        private void SearchAndConnect()
+        {
+            var window = new SearchInstrument_W();
+            if (ShowDialog(window) == true && !string.IsNullOrEmpty(window.SelectedPortName))
+            {
+                ConnectInstrumentHelper.ConnectInstrument(window.SelectedPortName);
+            }
+        }
+
+        // Reads a setting from the instrument, lets its window edit it and writes it back when the window gives one.
+        private void EditSetting<T>(Func<T, Window> createWindow, Func<Window, T> result) where T : new()
+        {
+            try
+            {
+                var window = createWindow(PcrInstrument.Current.ReadSetting<T>());
+                if (ShowDialog(window) == true && result != null)
+                {
+                    PcrInstrument.Current.WriteSetting(result(window));
+                }
+            }
+            catch (InvalidOperationException ex)
+            {
+                MsgBoxHelper.MsgBox.ShowError(ex.Message);
+            }
+        }
+
+        private void EditSerialNo()
+        {
+            var window = new SerialNo_W { SerialNo = PcrInstrument.Current.SerialNo };
+            if (ShowDialog(window) == true)
+            {
+                PcrInstrument.Current.WriteSerialNo(window.SerialNo);
+            }
+        }
+
+        private void EditDefaultGain()
+        {
+            var setting = PcrInstrument.Current.ReadSetting<InstrumentGainSetting>();
+            var window = new DefaultPMTGain { DefaultCoff = setting.Gains };
+            if (ShowDialog(window) == true)
+            {
+                setting.Gains = window.DefaultCoff;
+                PcrInstrument.Current.WriteSetting(setting);
+            }
+        }
+
+        #endregion
+
+        private void ShowTargetLibrary(ExperimentType type)
+        {
+            ShowDialog(new TargetLibrary_W("menu") { TargetLibraryEditor = new TargetLibraryEditor(type) });
+        }
+
+        private void ShowAnalysisSettings()
+        {
+            var doc = CurrentDocument;
+            if (doc.StudyViewModel != null)
+            {
+                ShowDialog(new GeneStudyAnalysisSetting_W { StudyInfoViewModel = doc.StudyViewModel });
+            }
+            else if (doc.Experiment.HasResult())
+            {
+                UIAnalysisHelper.ShowAnalysisSettings(doc);
+            }
+            else
+            {
+                UIAnalysisHelper.ShowAnalysisSettingsForNoResult(doc);
+            }
+        }
+
+        private void ExportToExcel()
+        {
+            var window = new ExperExportExcel_W { Experiment = CurrentExperiment };
+            if (ShowDialog(window) == true)
+            {
+                ExperExportHelper.ExportToExcel(CurrentExperiment, window);
+            }
+        }
+
+        private void ExportToText()
+        {
+            var window = new ExperExportText_W { Experiment = CurrentExperiment };
+            if (ShowDialog(window) == true)
+            {
+                ExperExportHelper.ExportToText(CurrentExperiment, window.ExportItems, window.ExportPath);
+            }
+        }
+
+        private void ArchiveFolder_Click(object sender, RoutedEventArgs e)
+        {
+            ShowDialog(new ExperimentArchivedDirectory_W());
+        }
+    }
+}
