@@ -1,6 +1,5 @@
 using PellaRa.BridaRa.Models;
 using PellaRa.BridaRa.Services;
-using PellaRa.BridaRa.View.Commons.Converter;
 using PellaRa.BridaRa.View.Commons.Extension;
 using PellaRa.BridaRa.View.Commons.Util;
 using PellaRa.BridaRa.View.Controllers.DataProvider;
@@ -774,7 +773,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
             if (experiment.Analysis.Setting.StdCurveSetting.IsUsedImportedSetting)
             {
                 int stdCount = 0;
-                RowWellViewModel rowWellViewModel = this.WellList.First().RowWells[0];
+                var rowWellViewModel = this.WellList.First().RowWells[0];
                 ExperimentViewModel experimentViewModel = rowWellViewModel.ExperimentViewModel;
                 int normalWellCount = experiment.GetWellCount();
                 ImportedStdCurveSetting importedSetting = experiment.Analysis.Setting.StdCurveSetting.ImportedSetting;
