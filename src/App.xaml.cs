@@ -1,5 +1,6 @@
 using System.Windows;
 using PellaRa.BridaRa.Services;
+using PellaRa.BridaRa.View.Models.Models;
 using PellaRa.BridaRa.View.UI.Common;
 using PellaRa.BridaRa.View.UI.Views;
 using PellaRa.BridaRa.View.UI.Windows;
@@ -20,11 +21,10 @@ namespace PellaRa.BridaRa.View.UI
             AppStartupService.SetCurrentThreadCulture();
             DispatcherUnhandledException += (s, args) => UnhandledExceptionProcessor.ProcessException(args);
 
-            MsgBoxHelper.MsgBox.Instance = new CustomizeMsgBox();
+            PellaRa.BridaRa.MsgBoxHelper.MsgBox.Instance = new CustomizeMsgBox();
             WaitBoxHelper.WaitBox.Creator = () => new WaitBox_W();
 
             ControlCreator.RegistryCreator<IHomePage>(() => new Home_P());
-            // TODO(app): the navigator and the auto-gain well picker, once their classes land.
 
             var window = new MainWindow();
             MainWindow = window;

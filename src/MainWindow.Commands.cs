@@ -8,6 +8,7 @@ using PellaRa.BridaRa.Services;
 using PellaRa.BridaRa.View.Commons.Util;
 using PellaRa.BridaRa.View.Models.Models;
 using PellaRa.BridaRa.View.UI.Common;
+using PellaRa.BridaRa.View.UI.ConsolidatedReports;
 using PellaRa.BridaRa.View.UI.Windows;
 using Cmd = PellaRa.BridaRa.View.UI.Common.ManagedDocumentCommands;
 
@@ -58,8 +59,8 @@ namespace PellaRa.BridaRa.View.UI
             Bind(Cmd.Exit, p => Close());
             Bind(Cmd.FileInfo, p => ShowDialog(new FileInfo_W { Experiment = CurrentExperiment }), HasExperiment);
             Bind(Cmd.ImportFileSetting, p => ImportFileSetting());
-            Bind(Cmd.ExportToExcelCommand, p => ExportToExcel(), HasExperiment);
-            Bind(Cmd.ExportToTextCommand, p => ExportToText(), HasExperiment);
+            Bind(Cmd.ExportToExcelCommand, p => ExperExportHandler.ExportToExcel(CurrentExperiment), HasExperiment);
+            Bind(Cmd.ExportToTextCommand, p => ExperExportHandler.ExportToText(CurrentExperiment), HasExperiment);
             Bind(Cmd.ExpManagement, p => ShowDialog(new ExperManagement_W(false)));
             Bind(Cmd.ExpManagementDeleted, p => ShowDialog(new ExperManagement_W(true)));
             Bind(Cmd.TemplateManagement, p => ShowDialog(new TemplateManagement_W()));
@@ -69,14 +70,24 @@ namespace PellaRa.BridaRa.View.UI
             Bind(Cmd.SearchInstrument, p => SearchAndConnect(), IsIdle);
             Bind(Cmd.Disconnect, p => PcrInstrument.Current.Disconnect(), () => PcrInstrument.Current.IsConnected && !PcrInstrument.Current.IsBusy);
             Bind(Cmd.InstrumentInformation, p => ShowInstrumentInformation(), IsConnected);
-            Bind(Cmd.BuzzerAlarmSetting, p => EditSetting<BuzzerAlarmSetting>(s => new InstrumentAlarmSetting_W { AlarmSetting = s }, w => w.AlarmSetting), IsConnected);
-            Bind(Cmd.SerialNo, p => EditSerialNo(), IsConnected);
-            Bind(Cmd.ScanMethod, p => EditSetting<View.Models.ScanMethod>(s => new ScanMethod_W { ScanMethod = s, IsCanEdit = true, RowCount = 8 }, w => w.ScanMethod), IsConnected);
-            Bind(Cmd.PMTInfo, p => EditSetting<PMTInfoCollection>(s => new PMTSetting_W { PMTInfoCollection = s, CanEdit = true }, null), IsConnected);
-            Bind(Cmd.CurrentInfo, p => EditSetting<CurrentCollection>(s => new CurrentSetting_W { CurrentCollection = s, CanEdit = true }, null), IsConnected);
-            Bind(Cmd.InnerStationAdjust, p => EditSetting<InnerStationCollection>(s => new InnerStationSetting_W { CurrentCollection = s, CanEdit = true }, null), IsConnected);
-            Bind(Cmd.ProportionSet, p => EditSetting<ProportionCollection>(s => new ProportionSetting_W { ProportionCollection = s, CanEdit = true }, null), IsConnected);
-            Bind(Cmd.ReferenceGainMeasurement, p => EditDefaultGain(), IsConnected);
+            Bind(Cmd.BuzzerAlarmSetting, p => EditSetting<BuzzerAlarmSetting>(s => new InstrumentAlarmSetting_W { AlarmSetting = s }, (s, w) => ((InstrumentAlarmSetting_W)w).AlarmSetting), IsConnected);
+            Bind(Cmd.SerialNo, p => Instrument(() =>
+            {
+                var window = new SerialNo_W { SerialNo = PcrInstrument.Current.SerialNo };
+                if (ShowDialog(window) == true)
+                {
+                    PcrInstrument.Current.WriteSerialNo(window.SerialNo);
+                }
+            }), IsConnected);
+            Bind(Cmd.ScanMethod, p => EditSetting<View.Models.ScanMethod>(s => new ScanMethod_W { ScanMethod = s, IsCanEdit = true, RowCount = PlateType.Pt96.RowCount }), IsConnected);
+            Bind(Cmd.PMTInfo, p => EditSetting<PMTInfoCollection>(s => new PMTSetting_W { PMTInfoCollection = s, CanEdit = true }), IsConnected);
+            Bind(Cmd.CurrentInfo, p => EditSetting<CurrentCollection>(s => new CurrentSetting_W { CurrentCollection = s, CanEdit = true }), IsConnected);
+            Bind(Cmd.InnerStationAdjust, p => EditSetting<InnerStationCollection>(s => new InnerStationSetting_W { CurrentCollection = s, CanEdit = true }), IsConnected);
+            Bind(Cmd.ProportionSet, p => EditSetting<ProportionCollection>(s => new ProportionSetting_W { ProportionCollection = s, CanEdit = true }), IsConnected);
+            // The instrument's own (reference) gains, edited in the 8-channel default gain window.
+            Bind(Cmd.ReferenceGainMeasurement, p => EditSetting<InstrumentGainSetting>(
+                s => new DefaultPMTGain { DefaultCoff = s.Gains.Concat(Enumerable.Repeat((ushort)100, 8)).Take(8).ToArray() },
+                (s, w) => new InstrumentGainSetting { Gains = ((DefaultPMTGain)w).DefaultCoff.Take(s.Gains.Length).ToArray() }), IsConnected);
             Bind(Cmd.GainSetting, p => ShowDialog(new GainSetting_W { exper = CurrentExperiment, Gain = CurrentExperiment.Calibration.Gain, CanEditGain = !CurrentExperiment.HasResult() }), HasExperiment);
             Bind(Cmd.InstrumentCalibrationParameter, p => ShowDialog(new InstrumentCalibrationParameter_W()));
             Bind(Cmd.WellDiffMeasurement, p => ShowDialog(new WellDiffAdjust_W()));
@@ -97,13 +108,18 @@ namespace PellaRa.BridaRa.View.UI
             Bind(Cmd.RelativeTargetLibrary, p => ShowTargetLibrary(ExperimentType.Relative));
             Bind(Cmd.SnpTargetLibrary, p => ShowTargetLibrary(ExperimentType.SNP));
             Bind(Cmd.HRMTargetLibrary, p => ShowTargetLibrary(ExperimentType.HighResolution));
-            Bind(Cmd.CustomizeDye, p => ShowDialog(new CustomizeDye_W { DyeColumns = DyeSettings.Load() }));
+            Bind(Cmd.CustomizeDye, p => ShowDialog(new CustomizeDye_W { DyeColumns = DyeHelper.UsedDyes }));
             Bind(Cmd.SampleColumnSet, p => ShowDialog(new SampleColumnSet_W()));
 
             // Analysis and reports
             Bind(Cmd.AnalysisSettings, p => ShowAnalysisSettings(), () => CurrentDocument?.ExperimentViewModel != null || CurrentDocument?.StudyViewModel != null);
             Bind(Cmd.Analyze, p => UIAnalysisHelper.Analyze(CurrentDocument, null, false), () => CurrentExperiment?.HasResult() == true);
-            Bind(Cmd.ReportPrintSetting, p => ShowDialog(new ReportPrintSetting_W()));
+            Bind(Cmd.ReportPrintSetting, p => ShowDialog(new ReportPrintSetting_W
+            {
+                ReportType = ReportConfigHelper.SnpOrAbsoluteReportType(CurrentExperiment?.Experiment_Property.ExperimentType ?? ExperimentType.Absolute)
+            }));
+            Bind(Cmd.NegativeJudgementSetting, p => NegativeJudgementSetting(), HasExperiment);
+            Bind(Cmd.ConsolidatedReports, p => ShowDialog(new ConsolidatedReport_W(CurrentDocument.ExperimentViewModel, CurrentDocument.FilePath)), HasExperiment);
             Bind(Cmd.DefaultNegativeJudgementSetting, p => ShowDialog(new DefaultNegativeJudgementSetting_W()));
 
             // Data, users, tools
@@ -162,10 +178,6 @@ namespace PellaRa.BridaRa.View.UI
             exp.Experiment_Property.Purpose = purpose;
             exp.Experiment_Property.Name = NewName();
             exp.Experiment_Property.UserName = UserManager.Instance.LoginUser?.UserName;
-            if (PcrInstrument.Current.IsConnected && PcrInstrument.Current.WellCount > 0)
-            {
-                exp.Plate = new Plate(PlateType.FromWellCount(PcrInstrument.Current.WellCount));
-            }
             return exp;
         }
 
@@ -303,40 +315,30 @@ namespace PellaRa.BridaRa.View.UI
             }
         }
 
-        // Reads a setting from the instrument, lets its window edit it and writes it back when the window gives one.
-        private void EditSetting<T>(Func<T, Window> createWindow, Func<Window, T> result) where T : new()
+        // Reads a setting from the instrument, lets its window edit it and writes back what the window gives (or the edited setting).
+        private void EditSetting<T>(Func<T, Window> createWindow, Func<T, Window, object> result = null) where T : new()
+        {
+            Instrument(() =>
+            {
+                var setting = PcrInstrument.Current.ReadSetting<T>();
+                var window = createWindow(setting);
+                if (ShowDialog(window) == true)
+                {
+                    PcrInstrument.Current.WriteSetting(result != null ? result(setting, window) : setting);
+                }
+            });
+        }
+
+        // Runs an exchange with the instrument; a refused or broken exchange is shown, not thrown.
+        private static void Instrument(Action exchange)
         {
             try
             {
-                var window = createWindow(PcrInstrument.Current.ReadSetting<T>());
-                if (ShowDialog(window) == true && result != null)
-                {
-                    PcrInstrument.Current.WriteSetting(result(window));
-                }
+                exchange();
             }
-            catch (InvalidOperationException ex)
+            catch (Exception ex) when (ex is InvalidOperationException || ex is IOException)
             {
                 MsgBoxHelper.MsgBox.ShowError(ex.Message);
-            }
-        }
-
-        private void EditSerialNo()
-        {
-            var window = new SerialNo_W { SerialNo = PcrInstrument.Current.SerialNo };
-            if (ShowDialog(window) == true)
-            {
-                PcrInstrument.Current.WriteSerialNo(window.SerialNo);
-            }
-        }
-
-        private void EditDefaultGain()
-        {
-            var setting = PcrInstrument.Current.ReadSetting<InstrumentGainSetting>();
-            var window = new DefaultPMTGain { DefaultCoff = setting.Gains };
-            if (ShowDialog(window) == true)
-            {
-                setting.Gains = window.DefaultCoff;
-                PcrInstrument.Current.WriteSetting(setting);
             }
         }
 
@@ -364,21 +366,15 @@ namespace PellaRa.BridaRa.View.UI
             }
         }
 
-        private void ExportToExcel()
+        // The negative judgement of the current experiment's assays, as the report pages edit it.
+        private void NegativeJudgementSetting()
         {
-            var window = new ExperExportExcel_W { Experiment = CurrentExperiment };
+            var exp = CurrentExperiment;
+            var window = new NegativeJudgementSetting_W(exp.Detector_Collection) { Detectors = exp.Detector_Collection };
+            window.DefaultJudgementSetting = exp.AnalysisSetting2.DefaultNegativeJudgementSetting ?? NegativeJudgementHelper.GetDefaultSetting();
             if (ShowDialog(window) == true)
             {
-                ExperExportHelper.ExportToExcel(CurrentExperiment, window);
-            }
-        }
-
-        private void ExportToText()
-        {
-            var window = new ExperExportText_W { Experiment = CurrentExperiment };
-            if (ShowDialog(window) == true)
-            {
-                ExperExportHelper.ExportToText(CurrentExperiment, window.ExportItems, window.ExportPath);
+                exp.AnalysisSetting2.DefaultNegativeJudgementSetting = window.DefaultJudgementSetting;
             }
         }
 
