@@ -7,6 +7,7 @@ using PellaRa.BridaRa.Models;
 using PellaRa.BridaRa.Services;
 using PellaRa.BridaRa.View.Commons.Util;
 using PellaRa.BridaRa.View.Models.Models;
+using PellaRa.BridaRa.View.Models.ViewModels;
 using PellaRa.BridaRa.View.UI.Common;
 using PellaRa.BridaRa.View.UI.ConsolidatedReports;
 using PellaRa.BridaRa.View.UI.Windows;

@@ -69,7 +69,8 @@ namespace PellaRa.BridaRa.View.UI
 
             InputManager.Current.PreProcessInput += (s, args) =>
             {
-                if (args.StagingItem.Input is MouseButtonEventArgs || args.StagingItem.Input is KeyEventArgs)
+                var input = args.StagingItem.Input;
+                if (input is MouseButtonEventArgs || input is MouseWheelEventArgs || input is KeyEventArgs)
                 {
                     _lastInput = DateTime.Now;
                 }
@@ -88,6 +89,7 @@ namespace PellaRa.BridaRa.View.UI
         {
             _login.InitDataSource();
             _layer.Show(_login.LayerName);
+            Dispatcher.BeginInvoke(new Action(() => _login.txtPassword.Focus()), DispatcherPriority.Input);
         }
 
         // Logs the user out after UserManager's logout time (minutes, 0 = never) without mouse or key input.
