@@ -126,10 +126,10 @@ namespace PellaRa.BridaRa.View.UI
             // Data, users, tools
             Bind(Cmd.DataQueryBatch, p => ShowDialog(new DataQueryBatch_W()));
             Bind(Cmd.Log, p => ShowDialog(new LogQuery_W()));
-            Bind(Cmd.UserManager, p => ShowDialog(new UserManager_W()));
-            Bind(Cmd.UserManagement, p => ShowDialog(new UserManager_W()));
+            Bind(Cmd.UserManager, p => ShowDialog(new UserManager_W()), IsAdministrator);
+            Bind(Cmd.UserManagement, p => ShowDialog(new UserManager_W()), IsAdministrator);
             Bind(Cmd.UserEditPsw, p => ShowDialog(new UserManager_Edit_W { AppUser = UserManager.Instance.LoginUser }), () => UserManager.Instance.LoginUser != null);
-            Bind(Cmd.UserAutoTimeSet, p => ShowDialog(new UserManager_LogoutTime_W()));
+            Bind(Cmd.UserAutoTimeSet, p => ShowDialog(new UserManager_LogoutTime_W()), IsAdministrator);
             Bind(Cmd.UserSwitch, p =>
             {
                 UserManager.Instance.Logout();
@@ -158,6 +158,13 @@ namespace PellaRa.BridaRa.View.UI
         private bool HasExperiment() => CurrentExperiment != null;
 
         private bool HasFileDocument() => CurrentDocument?.ExperimentViewModel != null || CurrentDocument?.StudyViewModel != null;
+
+        // User management is for administrators (the user list shows an administrator the operators to manage).
+        private static bool IsAdministrator()
+        {
+            var type = UserManager.Instance.LoginUser?.UserType;
+            return type == (int)UserType.Admin || type == (int)UserType.Stator;
+        }
 
         private bool IsConnected() => PcrInstrument.Current.IsConnected;
 
