@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Windows;
 using PellaRa.BridaRa.Services;
 using PellaRa.BridaRa.View.Models.Models;
@@ -25,6 +26,8 @@ namespace PellaRa.BridaRa.View.UI
             WaitBoxHelper.WaitBox.Creator = () => new WaitBox_W();
 
             ControlCreator.RegistryCreator<IHomePage>(() => new Home_P());
+            ControlCreator.RegistryCreator<ISubMainWindowPage>((groups, doc) => new SubMainWindowPage((ICollection<PageGroup>)groups, (PcrDocument)doc));
+            ControlCreator.RegistryCreator<ISelectAutoGainWellWindow>(() => new SelectAutoGainWell_W());
 
             var window = new MainWindow();
             MainWindow = window;

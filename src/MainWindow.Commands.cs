@@ -56,7 +56,9 @@ namespace PellaRa.BridaRa.View.UI
             Bind(Cmd.SaveAsAndroid, p => CurrentDocument.SaveAsAndroid(DefaultFileName(CurrentDocument)), HasExperiment);
             Bind(Cmd.SaveAsTemplate, p => ShowDialog(new SaveTemplate_W(CurrentExperiment, false)), HasExperiment);
             Bind(Cmd.SaveAsAndroidTemplate, p => ShowDialog(new SaveTemplate_W(CurrentExperiment, true)), HasExperiment);
-            Bind(Cmd.CloseTabCommand, p => CloseDocument(p as PcrDocument ?? CurrentDocument), () => CurrentDocument?.CloseAble == true);
+            // A tab's close button names its document; the menu item closes the document in front.
+            CommandBindings.Add(new CommandBinding(Cmd.CloseTabCommand, (s, e) => CloseDocument(e.Parameter as PcrDocument ?? CurrentDocument),
+                (s, e) => e.CanExecute = (e.Parameter as PcrDocument ?? CurrentDocument)?.CloseAble == true));
             Bind(Cmd.Exit, p => Close());
             Bind(Cmd.FileInfo, p => ShowDialog(new FileInfo_W { Experiment = CurrentExperiment }), HasExperiment);
             Bind(Cmd.ImportFileSetting, p => ImportFileSetting());
@@ -71,7 +73,7 @@ namespace PellaRa.BridaRa.View.UI
             Bind(Cmd.SearchInstrument, p => SearchAndConnect(), IsIdle);
             Bind(Cmd.Disconnect, p => PcrInstrument.Current.Disconnect(), () => PcrInstrument.Current.IsConnected && !PcrInstrument.Current.IsBusy);
             Bind(Cmd.InstrumentInformation, p => ShowInstrumentInformation(), IsConnected);
-            Bind(Cmd.BuzzerAlarmSetting, p => EditSetting<BuzzerAlarmSetting>(s => new InstrumentAlarmSetting_W { AlarmSetting = s }, (s, w) => ((InstrumentAlarmSetting_W)w).AlarmSetting), IsConnected);
+            Bind(Cmd.BuzzerAlarmSetting, p => EditSetting<BuzzerAlarmSetting>(s => new InstrumentAlarmSetting_W { AlarmSetting = s }, (s, w) => s), IsConnected);
             Bind(Cmd.SerialNo, p => Instrument(() =>
             {
                 var window = new SerialNo_W { SerialNo = PcrInstrument.Current.SerialNo };
@@ -80,15 +82,13 @@ namespace PellaRa.BridaRa.View.UI
                     PcrInstrument.Current.WriteSerialNo(window.SerialNo);
                 }
             }), IsConnected);
-            Bind(Cmd.ScanMethod, p => EditSetting<View.Models.ScanMethod>(s => new ScanMethod_W { ScanMethod = s, IsCanEdit = true, RowCount = PlateType.Pt96.RowCount }), IsConnected);
+            Bind(Cmd.ScanMethod, p => EditSetting<View.Models.ScanMethod>(s => new ScanMethod_W { ScanMethod = s }, (s, w) => s), IsConnected);
             Bind(Cmd.PMTInfo, p => EditSetting<PMTInfoCollection>(s => new PMTSetting_W { PMTInfoCollection = s, CanEdit = true }), IsConnected);
             Bind(Cmd.CurrentInfo, p => EditSetting<CurrentCollection>(s => new CurrentSetting_W { CurrentCollection = s, CanEdit = true }), IsConnected);
             Bind(Cmd.InnerStationAdjust, p => EditSetting<InnerStationCollection>(s => new InnerStationSetting_W { CurrentCollection = s, CanEdit = true }), IsConnected);
             Bind(Cmd.ProportionSet, p => EditSetting<ProportionCollection>(s => new ProportionSetting_W { ProportionCollection = s, CanEdit = true }), IsConnected);
-            // The instrument's own (reference) gains, edited in the 8-channel default gain window.
-            Bind(Cmd.ReferenceGainMeasurement, p => EditSetting<InstrumentGainSetting>(
-                s => new DefaultPMTGain { DefaultCoff = s.Gains.Concat(Enumerable.Repeat((ushort)100, 8)).Take(8).ToArray() },
-                (s, w) => new InstrumentGainSetting { Gains = ((DefaultPMTGain)w).DefaultCoff.Take(s.Gains.Length).ToArray() }), IsConnected);
+            // The instrument's own (reference) gains, edited in place by the default gain window.
+            Bind(Cmd.ReferenceGainMeasurement, p => EditSetting<InstrumentGainSetting>(s => new DefaultPMTGain { DefaultCoff = s.Gains }, (s, w) => s), IsConnected);
             Bind(Cmd.GainSetting, p => ShowDialog(new GainSetting_W { exper = CurrentExperiment, Gain = CurrentExperiment.Calibration.Gain, CanEditGain = !CurrentExperiment.HasResult() }), HasExperiment);
             Bind(Cmd.InstrumentCalibrationParameter, p => ShowDialog(new InstrumentCalibrationParameter_W()));
             Bind(Cmd.WellDiffMeasurement, p => ShowDialog(new WellDiffAdjust_W()));
@@ -323,16 +323,17 @@ namespace PellaRa.BridaRa.View.UI
             }
         }
 
-        // Reads a setting from the instrument, lets its window edit it and writes back what the window gives (or the edited setting).
+        // Reads a setting from the instrument and lets its window edit it; writes back what result gives (without result the window's
+        // rows write the setting themselves).
         private void EditSetting<T>(Func<T, Window> createWindow, Func<T, Window, object> result = null) where T : new()
         {
             Instrument(() =>
             {
                 var setting = PcrInstrument.Current.ReadSetting<T>();
                 var window = createWindow(setting);
-                if (ShowDialog(window) == true)
+                if (ShowDialog(window) == true && result != null)
                 {
-                    PcrInstrument.Current.WriteSetting(result != null ? result(setting, window) : setting);
+                    PcrInstrument.Current.WriteSetting(result(setting, window));
                 }
             });
         }
@@ -362,7 +363,10 @@ namespace PellaRa.BridaRa.View.UI
             var doc = CurrentDocument;
             if (doc.StudyViewModel != null)
             {
-                ShowDialog(new GeneStudyAnalysisSetting_W { StudyInfoViewModel = doc.StudyViewModel });
+                if (ShowDialog(new GeneStudyAnalysisSetting_W { StudyInfoViewModel = doc.StudyViewModel }) == true)
+                {
+                    ((doc.MainPage as ISubMainWindowPage)?.CurrentPage as IPcrSubPage)?.Reload();
+                }
             }
             else if (doc.Experiment.HasResult())
             {
