@@ -39,6 +39,7 @@ namespace PellaRa.BridaRa.View.UI
                 miNew.Items.Add(new MenuItem { Header = kind.Text, Command = ManagedDocumentCommands.NewDocument, CommandParameter = kind });
                 tbNew.Items.Add(new MenuItem { Header = kind.Text, Command = ManagedDocumentCommands.NewDocument, CommandParameter = kind });
             }
+            tbNew.AddHandler(MenuItem.ClickEvent, new RoutedEventHandler((s, e) => tbNew.IsSubmenuOpen = false));
             BindCommands();
 
             tabDocuments.ItemsSource = AppCommon.PcrDocuments;
@@ -244,8 +245,9 @@ namespace PellaRa.BridaRa.View.UI
 
         private void ToolbarMenu_HeaderClick(object sender, RoutedEventArgs e)
         {
+            // The toolbar button opens and closes its drop-down; choosing an item closes it.
             var menu = (ToolbarMenu)sender;
-            menu.IsSubmenuOpen = menu.HasItems;
+            menu.IsSubmenuOpen = menu.HasItems && !menu.IsSubmenuOpen;
         }
     }
 }
