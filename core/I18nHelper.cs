@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 
 namespace PellaRa.BridaRa
 {
@@ -20,7 +22,15 @@ namespace PellaRa.BridaRa
         /// <summary>Text of an enum member, key "EnumType.Member"; the member name when the table has none.</summary>
         public static string GetEnumText(Enum value)
         {
-            return Messages.TryGetValue(value.GetType().Name + "." + value, out var text) ? text : value.ToString();
+            var name = GetEnumName(value);
+            return Messages.TryGetValue(value.GetType().Name + "." + name, out var text) ? text : name;
+        }
+
+        /// <summary>The first declared name of the value: ToString picks any one of several names that share a value.</summary>
+        public static string GetEnumName(Enum value)
+        {
+            var field = value.GetType().GetFields(BindingFlags.Public | BindingFlags.Static).FirstOrDefault(f => value.Equals(f.GetValue(null)));
+            return field?.Name ?? value.ToString();
         }
 
         private static Dictionary<string, string> Load()

@@ -203,7 +203,7 @@ namespace PellaRa.BridaRa.View.UI
                 return;
             }
             var source = ExperimentFileHelper.Load(path);
-            var options = int.TryParse(AppHelper.UserConfig.GetValue("import_file_setup"), out var stored) ? (ImportFileSetupOptions)stored : ImportFileSetupOptions.All;
+            var options = ImportOptions();
             var exp = NewExperiment(source.Experiment_Property.ExperimentType, ExperimentPurpose.Normal);
             if (options.HasFlag(ImportFileSetupOptions.Target))
             {
@@ -225,9 +225,20 @@ namespace PellaRa.BridaRa.View.UI
             Open(PcrDocumentHelper.OpenPcrDocument(exp), null);
         }
 
+        private static ImportFileSetupOptions ImportOptions()
+        {
+            return int.TryParse(AppHelper.UserConfig.GetValue("import_file_setup"), out var stored) ? (ImportFileSetupOptions)stored : ImportFileSetupOptions.All;
+        }
+
         private void ImportFileSetting()
         {
+            // The window opens with the parts chosen last time.
+            var options = ImportOptions();
             var window = new ImportFileSetup_W();
+            window.cbPlateSetting.IsChecked = options.HasFlag(ImportFileSetupOptions.All);
+            window.cbTarget.IsChecked = options.HasFlag(ImportFileSetupOptions.Target);
+            window.cbSample.IsChecked = options.HasFlag(ImportFileSetupOptions.Sample);
+            window.cbRunmethod.IsChecked = options.HasFlag(ImportFileSetupOptions.Runmethod);
             if (ShowDialog(window) == true)
             {
                 AppHelper.UserConfig.Set("import_file_setup", ((int)window.ImportSetupOptions).ToString());
@@ -288,7 +299,10 @@ namespace PellaRa.BridaRa.View.UI
         {
             if (doc == null)
             {
-                MsgBoxHelper.MsgBox.ShowWarning(I18nHelper.GetMessage("MainWindow.TooManyDocumentsA", UIConsts.MaxAvailableDocuments));
+                // No document: too many are open, or the file's experiment type has no document.
+                MsgBoxHelper.MsgBox.ShowWarning(AppCommon.PcrDocuments.Count > UIConsts.MaxAvailableDocuments
+                    ? I18nHelper.GetMessage("MainWindow.TooManyDocumentsA", UIConsts.MaxAvailableDocuments)
+                    : I18nHelper.GetMessage("MainWindow.UnsupportedExperimentType"));
                 return;
             }
             doc.FilePath = path;

@@ -27,6 +27,8 @@ namespace PellaRa.BridaRa.View.UI
         private JLayer _layer;
         private UserLoginWindow_W _login;
         private InstrumentStatusController _statusController;
+        // Kept: the window procedure holds its hook only weakly.
+        private FileAssociationHelper _fileAssociation;
         private readonly DispatcherTimer _logoutTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(20) };
         private DateTime _lastInput = DateTime.Now;
 
@@ -58,7 +60,8 @@ namespace PellaRa.BridaRa.View.UI
         private void MainWindow_Loaded(object sender, RoutedEventArgs e)
         {
             // Files handed over by a second start of the program.
-            new FileAssociationHelper().Registry(this, path => Dispatcher.BeginInvoke(new Action(() => OpenFile(path))));
+            _fileAssociation = new FileAssociationHelper();
+            _fileAssociation.Registry(this, path => Dispatcher.BeginInvoke(new Action(() => OpenFile(path))));
             _statusController = new InstrumentStatusController(this);
             _statusController.SetInstrumentStatus(InstrumentStatus.Disconnect);
 
@@ -130,10 +133,18 @@ namespace PellaRa.BridaRa.View.UI
                 return;
             }
             // The plate of the document in front is the one the run-stage views draw.
-            var exp = (tabDocuments.SelectedItem as PcrDocument)?.Experiment;
-            if (exp != null)
+            var doc = tabDocuments.SelectedItem as PcrDocument;
+            if (doc?.Experiment != null)
             {
-                AppCommon.PlateType = exp.Plate.PlateType;
+                AppCommon.PlateType = doc.Experiment.Plate.PlateType;
+            }
+            if (doc?.ExperimentViewModel?.AnalysisSettingInfoModel.IsSettingChanged() == true)
+            {
+                SetAnalysisSettingChangedMsg();
+            }
+            else
+            {
+                ClearAnalysisSettingChangedMsg();
             }
             ResetDocumentPath();
         }
@@ -145,6 +156,15 @@ namespace PellaRa.BridaRa.View.UI
         public void ResetDocumentPath()
         {
             var doc = tabDocuments.SelectedItem as PcrDocument;
+            // A save can rename the experiment (Save as takes the file name).
+            if (doc?.Experiment != null)
+            {
+                doc.Title = doc.Experiment.Experiment_Property.Name;
+            }
+            else if (doc?.StudyViewModel != null)
+            {
+                doc.Title = doc.StudyViewModel.StudyName;
+            }
             var path = doc?.FilePath;
             txtPath.Text = !string.IsNullOrEmpty(path) && File.Exists(path) ? path : "";
             Title = doc == null || doc.DocumentType == PcrDocumentType.Home

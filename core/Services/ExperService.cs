@@ -212,7 +212,7 @@ namespace PellaRa.BridaRa.Services
             return new ExperFileInfo
             {
                 ExperName = exper.Experiment_Property.Name,
-                ExperType = exper.Experiment_Property.ExperimentType.ToString(),
+                ExperType = I18nHelper.GetEnumName(exper.Experiment_Property.ExperimentType),
                 Purpose = string.IsNullOrEmpty(exper.Experiment_Property.Purpose) ? ExperimentPurpose.Normal : exper.Experiment_Property.Purpose,
                 Notes = exper.Experiment_Property.Properties.Get("Notes"),
                 SerialNo = serialNo,
