@@ -27,8 +27,6 @@ namespace PellaRa.BridaRa.View.UI
         private JLayer _layer;
         private UserLoginWindow_W _login;
         private InstrumentStatusController _statusController;
-        // Kept: the window procedure holds its hook only weakly.
-        private FileAssociationHelper _fileAssociation;
         private readonly DispatcherTimer _logoutTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(20) };
         private DateTime _lastInput = DateTime.Now;
 
@@ -60,8 +58,7 @@ namespace PellaRa.BridaRa.View.UI
         private void MainWindow_Loaded(object sender, RoutedEventArgs e)
         {
             // Files handed over by a second start of the program.
-            _fileAssociation = new FileAssociationHelper();
-            _fileAssociation.Registry(this, path => Dispatcher.BeginInvoke(new Action(() => OpenFile(path))));
+            new FileAssociationHelper().Registry(this, path => Dispatcher.BeginInvoke(new Action(() => OpenFile(path))));
             _statusController = new InstrumentStatusController(this);
             _statusController.SetInstrumentStatus(InstrumentStatus.Disconnect);
 
