@@ -59,16 +59,14 @@ namespace PellaRa.BridaRa.View.UI.Controls
                 temps.AddRange(moreTemps);
             }
             int index = 0;
-            // The lazy Select is re-enumerated each time the list is read and keeps incrementing
-            // the shared counter, so Index values keep climbing on a second pass. _circleSize is 0
-            // until SetPlateType has been called.
+            // _circleSize is 0 until SetPlateType has been called.
             lvMain.ItemsSource = temps.Select(x => new RunningGradTempViewModel()
                 {
                     Index = ++index,
                     Temp = Math.Round(x, 1),
                     Color = _gradColor.GetMediaColor(x),
                     CircleSize = _circleSize
-                });
+                }).ToList();
         }
         #endregion
     }

@@ -26,6 +26,8 @@ namespace PellaRa.BridaRa.View.UI.Views
             if (watcher == null)
             {
                 flr.ExperimentViewModel = ExperimentViewModel;
+                // The plot refits to the curves only while wells are selected.
+                flr.SelectedWell = ExperimentViewModel.PlateSettingViewModel.Wells.SelectMany(r => r.RowWells).ToList();
                 watcher = new RunDataWatcher(Document, Dispatcher, AddReadings);
             }
             // Targets may have changed since the curves were drawn, so they are drawn anew.

@@ -73,8 +73,9 @@ namespace PellaRa.BridaRa.View.UI.Views
             }
             // Edits still open on the setup pages go into the experiment before it is sent.
             ExperimentViewModel.OnContentChanged();
-            btnStart.IsEnabled = false;
-            runHelper = new PcrRunHelper(Document);
+            // The button stays enabled: a start cancelled on the way (gain confirmation, drying) can be tried again; the
+            // helper's own worker refuses a second run while one is on.
+            runHelper = runHelper ?? new PcrRunHelper(Document);
             runHelper.StartRun(ShowState);
         }
     }

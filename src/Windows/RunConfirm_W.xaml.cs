@@ -256,6 +256,8 @@ namespace PellaRa.BridaRa.View.UI.Windows
             setting.CanEditGain = true;
             if (setting.ShowDialog() == true)
             {
+                // Show what the gain window set, so that OK here keeps it.
+                setDataContext(ExperimentViewModel);
             }
         }
 

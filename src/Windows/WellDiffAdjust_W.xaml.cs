@@ -31,7 +31,7 @@ namespace PellaRa.BridaRa.View.UI.Windows
 
         private void CurrentSettingWindow_ContentRendered(object sender, EventArgs e)
         {
-
+            CheckEnabled();
         }
 
         /// <summary>

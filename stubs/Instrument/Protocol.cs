@@ -66,6 +66,9 @@ namespace Instrument.Device
         public List<WellSpec> Wells { get; set; } = new List<WellSpec>();
         /// <summary>Per channel; 0 = the device's gain setting.</summary>
         public byte[] Gains { get; set; }
+        /// <summary>Without Gains, per channel: the gain is set so that the first reading of AutoGainWells (-1 = the brightest well) is this.</summary>
+        public double[] AutoGainTargets { get; set; }
+        public int[] AutoGainWells { get; set; }
     }
     public sealed class StartRun : Command { }
     public sealed class StopRun : Command { }

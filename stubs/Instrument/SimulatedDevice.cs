@@ -175,6 +175,7 @@ namespace Instrument.Device
                 own = settings[SettingId.Gain].Values;
             }
             var gains = Enumerable.Range(0, ChannelCount).Select(ch => run.Gains != null && ch < run.Gains.Length && run.Gains[ch] > 0 ? run.Gains[ch]
+                : run.Gains == null && ch < (run.AutoGainTargets?.Length ?? 0) && run.AutoGainTargets[ch] > 0 ? AutoGain(run, ch)
                 : ch < own.Length && own[ch] > 0 ? own[ch] : 100).ToArray();
             void Emit(int stage, int step, int cycle, double t, StepSpec spec, bool melt)
             {
@@ -265,7 +266,7 @@ namespace Instrument.Device
                 {
                     if (scan.Length > 1 && scan[0] == 0 && (scan[1] & (1 << (well / RowLength))) == 0) continue;
                     var spec = run.Wells.FirstOrDefault(w => w.Well == well && w.Channel == ch);
-                    double background = 900 + 35 * ch + (well * 37) % 97;
+                    double background = Background(well, ch);
                     double noise = 1 + ((Hash(well, ch, index) % 1000) - 500) / 100000.0;
                     double signal = 0;
                     var content = spec?.Content ?? WellContent.Empty;
@@ -288,6 +289,18 @@ namespace Instrument.Device
                 }
             }
             return result;
+        }
+
+        private static double Background(int well, int ch) => 900 + 35 * ch + (well * 37) % 97;
+
+        private static int AutoGain(LoadRun run, int ch)
+        {
+            int well = ch < (run.AutoGainWells?.Length ?? 0) ? run.AutoGainWells[ch] : -1;
+            if (well < 0 || well >= WellCount)
+            {
+                well = run.Wells.Where(w => w.Channel == ch).Select(w => w.Well).DefaultIfEmpty(0).OrderByDescending(w => Background(w, ch)).First();
+            }
+            return (int)Math.Max(1, Math.Min(255, Math.Round(100 * run.AutoGainTargets[ch] / Background(well, ch))));
         }
 
         private static int Hash(int a, int b, int c)

@@ -91,6 +91,78 @@ namespace PellaRa.BridaRa.Tests
         }
 
         [Fact]
+        public void RunThenAutoAnalysisGivesResultsTheSavedFileKeeps()
+        {
+            Connected();
+            var exp = AnalysisServiceTests.NewExperiment(ExperimentType.Absolute, "HBV:1");
+            var quantities = new[] { 1e3, 1e4, 1e5, 1e6 };
+            for (int i = 0; i < quantities.Length; i++)
+                AnalysisServiceTests.SetWell(exp, i, "Std" + i, AssayTaskType.Standard, quantities[i]);
+            AnalysisServiceTests.SetWell(exp, 10, "U1", AssayTaskType.Unknown, 0);
+            Assert.True(Services.ExperimentEditHelpers.ExperimentEditor.PrepareRunAndValidate(exp, PcrInstrument.Current).CanRun);
+            new RunExperimentController(exp).Run();
+            ServiceHelper.GetAnalysisService().AutoAnalyze(exp);
+
+            var result = exp.Analysis.Result;
+            Assert.InRange(result.StandardResults.Single().Slop, -3.5, -3.1);
+            // The stand-in gives an unknown in well 10 1e5 copies.
+            Assert.InRange(result.GetWcResult(10, 0).Concentration, 6e4, 1.6e5);
+            var path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            try
+            {
+                ExperimentFileHelper.Save(path, exp);
+                var loaded = ExperimentFileHelper.Load(path);
+                Assert.Equal(40, loaded.RawData.Count);
+                Assert.Equal(result.GetWcResult(0, 0).Ct, loaded.Analysis.Result.GetWcResult(0, 0).Ct);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        // Auto gain brings the chosen well's first reading to its target; other gain types send their gains.
+        [Theory]
+        [InlineData(GainType.Auto, 2000)]
+        [InlineData(GainType.Custom, 468.5)]
+        public void GainOfTheExperimentSetsTheReadings(GainType type, double expected)
+        {
+            Connected();
+            var exp = SmallExperiment(1);
+            exp.Calibration.Gain.GainType = type;
+            exp.Calibration.Gain.Gains[0] = 50;
+            exp.AutoGainTargetIntensities[0] = 2000;
+            exp.Calibration.Gain.AutoGainWellIndexes[0] = 1;
+            new RunExperimentController(exp).Run();
+            Assert.InRange(exp.RawData[0].Intensities[0][1], expected * 0.98, expected * 1.02);
+        }
+
+        [Fact]
+        public void ShippedSettingsOfferTheSimulatedInstrument()
+        {
+            var dir = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "src", "AppConfig.xml"))) dir = Path.GetDirectoryName(dir);
+            var temp = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(temp);
+            var previous = AppHelper.Config;
+            try
+            {
+                File.Copy(Path.Combine(dir, "src", "AppConfig.xml"), Path.Combine(temp, "AppConfig.xml"));
+                AppHelper.Config = AppConfig.Load(Path.Combine(temp, "AppConfig.xml"));
+                var ports = AppHelper.Config.Setting.Properties.Get("SimulatedInstrumentPorts").Split(';', ',', ' ');
+                var found = new List<string>();
+                PcrInstrument.EnumInstrument((serial, port) => found.Add(port), new CancelEventArgs());
+                Assert.NotEmpty(ports);
+                Assert.Subset(found.ToHashSet(), ports.ToHashSet());
+            }
+            finally
+            {
+                AppHelper.Config = previous;
+                Directory.Delete(temp, true);
+            }
+        }
+
+        [Fact]
         public async Task StopDuringRunEndsIt()
         {
             Connected();

@@ -7,7 +7,7 @@ namespace PellaRa.BridaRa.Services
     /// <summary>Where an instrument is reached. Ports named in the setting SimulatedInstrumentPorts open the simulated device.</summary>
     public class InstrumentAddress
     {
-        private static bool configured;
+        private static AppConfig configuredFor;
 
         private InstrumentAddress(string portName)
         {
@@ -38,9 +38,10 @@ namespace PellaRa.BridaRa.Services
 
         private static void Configure()
         {
-            if (configured) return;
-            configured = true;
-            var props = AppHelper.Config.Setting.Properties;
+            // Again when the program's settings were replaced (ports already set up stay).
+            if (configuredFor == AppHelper.Config) return;
+            configuredFor = AppHelper.Config;
+            var props = configuredFor.Setting.Properties;
             var ports = props.Get("SimulatedInstrumentPorts");
             if (!string.IsNullOrEmpty(ports)) SimulatedPorts.Configure(ports.Split(new[] { ';', ',', ' ' }, StringSplitOptions.RemoveEmptyEntries));
             if (double.TryParse(props.Get("SimulatedInstrumentTimeScale"), System.Globalization.NumberStyles.Float,

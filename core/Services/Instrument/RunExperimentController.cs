@@ -262,6 +262,11 @@ namespace PellaRa.BridaRa.Services
             }
             var gain = experiment.Calibration.Gain;
             if (gain.GainType != GainType.Auto) load.Gains = (byte[])gain.Gains.Clone();
+            else
+            {
+                load.AutoGainTargets = (double[])experiment.AutoGainTargetIntensities.Clone();
+                load.AutoGainWells = gain.AutoGainWellIndexes.Select(w => (int)w).ToArray();
+            }
             return load;
         }
     }
