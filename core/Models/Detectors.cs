@@ -18,6 +18,9 @@ namespace PellaRa.BridaRa.Models
         public bool IsEndogenousControl { get; set; }
 
         public int TubeCount => Assays.Select(a => a.TubeName).Distinct().Count();
+
+        /// <summary>The plate target picker shows a target by its object (check box content).</summary>
+        public override string ToString() => Name;
     }
 
     public class DetectorCollection : List<Detector>

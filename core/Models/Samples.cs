@@ -228,6 +228,8 @@ namespace PellaRa.BridaRa.Models
         public IEnumerable<ColumnDef> GetQueryCondColumns() => GetColumns("QueryCond");
 
         public IEnumerable<ColumnDef> GetMeltReportSettingColumns() => GetColumns("MeltReportSetting");
+
+        public ColumnSetting DeepClone() => ModelCopy.Clone(this);
     }
 
     public class SelectableColumn

@@ -64,10 +64,8 @@ namespace PellaRa.BridaRa.View.UI.Common
         /// </summary>
         public static void ShowAnalysisSettingsForNoResult(Models.Models.PcrDocument document)
         {
-            if (document.ExperimentViewModel.AnalysisSettingInfoModel.IsPlateSettingChanged(-1))
-            {
-                AnalysisHelper.PrepareAnalysisSettingForNoResult(document.Experiment);
-            }
+            // Without results the run program may have changed too, so the settings always follow plate and program.
+            AnalysisHelper.PrepareAnalysisSettingForNoResult(document.Experiment);
             
             // An empty plate has nothing to analyse, so the user is warned and the dialog is never
             // shown.

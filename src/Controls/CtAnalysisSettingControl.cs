@@ -358,8 +358,9 @@ namespace PellaRa.BridaRa.View.UI.Controls
             // SelectedValue is the algorithm Name, through SelectedValuePath.
             if ((string)this.cmbAlgorithmNames.SelectedValue != _ctSetting.AlgorithmName)
                 return true;
-            var ctStage = (KeyValuePair<int[], string>)this.cmbUsedStages.SelectedItem;
-            if (!ArrayHelper.AreEqual(ctStage.Key, _ctSetting.UsedStages))
+            // No stage is offered while the program has no reading cycling stage.
+            var ctStage = (KeyValuePair<int[], string>?)this.cmbUsedStages.SelectedItem;
+            if (ctStage != null && !ArrayHelper.AreEqual(ctStage.Value.Key, _ctSetting.UsedStages))
                 return true;
             // Per-detector threshold and baseline edits go into the view models as they are typed,
             // so their changes are reported here.
@@ -368,10 +369,10 @@ namespace PellaRa.BridaRa.View.UI.Controls
         public void AcceptChange()
         {
             string an = this.cmbAlgorithmNames.SelectedValue as string;
-            var ctStage = (KeyValuePair<int[], string>)this.cmbUsedStages.SelectedItem;
+            var ctStage = (KeyValuePair<int[], string>?)this.cmbUsedStages.SelectedItem;
 
             _ctSetting.AlgorithmName = an;
-            _ctSetting.UsedStages = ctStage.Key;
+            _ctSetting.UsedStages = ctStage?.Key ?? _ctSetting.UsedStages;
 
             if (this.chkUseS.IsChecked == true)
             {

@@ -750,6 +750,8 @@ namespace PellaRa.BridaRa.View.UI.Controls
       WellBackgroundColor = WellDetail.WellViewModel.WellBackgroundColor;
       SampleName = WellDetail.WellViewModel.SampleName;
       this.SetTaskTypeIcon();
+      // The items control has no item template: each target shows as its display name.
+      this.ic.DisplayMemberPath = "DisplayName";
       this.ic.ItemsSource = this.wdiLast;
       // The default view is shared by every control bound to the same collection instance.
       view = CollectionViewSource.GetDefaultView(this.wdiLast);

@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using PellaRa.BridaRa.Models;
 using PellaRa.BridaRa.View.Models.Models;
+using PellaRa.BridaRa.View.Models.ViewModels;
 using PellaRa.BridaRa.View.UI.Controls;
 
 namespace PellaRa.BridaRa.View.UI.Views
@@ -30,6 +31,10 @@ namespace PellaRa.BridaRa.View.UI.Views
             btnClearWells.Content = I18nHelper.GetMessage("Analysis.Plot.AllWells");
             channelSelect.OnDisplayItemChanged += curve.ctrlgtcsc_OnDisplayItemChanged;
             targetSelect.OnTargetSelectChanged += TargetChanged;
+            // The picker's other modes show the wells of one sample or of one task.
+            targetSelect.OnWellSelectChanged += item => plateBuilder.Clear();
+            targetSelect.OnSampleSelectChanged += item => ShowWells(w => w.SampleId == item.Text);
+            targetSelect.OnTaskSelectChanged += item => ShowWells(w => w.Well.FindAssayTasks(t => I18nHelper.GetEnumText(t.TaskType) == item.Text).Any());
             targetSelect.OnThresholdChanged += (s, e) => ShowThreshold(e.NewValue);
             targetSelect.OnAnalysisSettingChanged += (s, e) => ExperimentViewModel.AnalysisSettingInfoModel.CheckChanged();
             colorSelect.OnGraphColorDisplayChanged += t => curve.GraphColorDisplayType = t;
@@ -49,11 +54,14 @@ namespace PellaRa.BridaRa.View.UI.Views
             if (!bound)
             {
                 targetSelect.ExperimentViewModel = ExperimentViewModel;
+                targetSelect.sampleIds = Experiment.Plate.Wells.Where(w => !string.IsNullOrEmpty(w.SampleId)).Select(w => w.SampleId).Distinct().ToList();
+                targetSelect.tasks = Experiment.Plate.Wells.SelectMany(w => w.FindAssayTasks(t => t.Assay != null)).Select(t => I18nHelper.GetEnumText(t.TaskType)).Distinct().ToList();
                 colorSelect.Experiment = Experiment;
                 colorSelect.Detectors = ExperimentViewModel.BaseInfoViewModel.Detectors;
                 channelSelect.Experiment = Experiment;
                 curve.WellList = ExperimentViewModel.PlateSettingViewModel.Wells;
                 cmbScale.SelectedIndex = 0;
+                colorSelect.InitComboSelectValue();
                 bound = true;
             }
             curve.AnalysisSetting = Experiment.Analysis.Setting;
@@ -91,6 +99,11 @@ namespace PellaRa.BridaRa.View.UI.Views
             var holder = targetSelect.CurrentThresholdHolder;
             if (holder != null && !item.IsAll) ShowThreshold(holder.Threshold);
             else txtThreshold.Text = "";
+        }
+
+        private void ShowWells(System.Func<WellViewModel, bool> match)
+        {
+            curve.SelectedWell = ExperimentViewModel.PlateSettingViewModel.Wells.SelectMany(r => r.RowWells).Where(match).ToList();
         }
 
         private void ShowThreshold(double threshold)

@@ -90,8 +90,15 @@ namespace PellaRa.BridaRa.View.UI.Views
             int columns = rows.Count == 0 ? 0 : rows.Max(r => r.Cells.Count);
             for (int c = 0; c < columns; c++)
             {
-                var factory = new FrameworkElementFactory(typeof(WellNew));
-                factory.SetBinding(WellNew.WellDependency, new System.Windows.Data.Binding("Cells[" + c + "]"));
+                // The well's sample above its WellNew tile (which lists the targets).
+                var factory = new FrameworkElementFactory(typeof(DockPanel));
+                var sample = new FrameworkElementFactory(typeof(TextBlock));
+                sample.SetValue(DockPanel.DockProperty, Dock.Top);
+                sample.SetBinding(TextBlock.TextProperty, new System.Windows.Data.Binding("Cells[" + c + "].WellViewModel.SampleId"));
+                var well = new FrameworkElementFactory(typeof(WellNew));
+                well.SetBinding(WellNew.WellDependency, new System.Windows.Data.Binding("Cells[" + c + "]"));
+                factory.AppendChild(sample);
+                factory.AppendChild(well);
                 plate.Columns.Add(new DataGridTemplateColumn { Header = (c + 1).ToString(), Width = 64, CellTemplate = new DataTemplate { VisualTree = factory } });
             }
             plate.ItemsSource = rows;

@@ -62,7 +62,9 @@ namespace PellaRa.BridaRa.View.UI.Views
         {
             grid.CommitEdit(DataGridEditingUnit.Row, true);
             ViewModel.Commit();
-            var window = new SampleRangeAdd_W(Experiment.Plate.PlateType.WellCount) { StartSampleId = Experiment.Sample_Collection.LastOrDefault()?.SampleId };
+            // The range starts after the last sample, so each of its IDs is new.
+            var last = Experiment.Sample_Collection.LastOrDefault()?.SampleId;
+            var window = new SampleRangeAdd_W(Experiment.Plate.PlateType.WellCount) { StartSampleId = string.IsNullOrEmpty(last) ? "S1" : SampleHelper.GenerateSampleId(last, 2)[1] };
             if (window.ShowDialog() != true) return;
             foreach (var id in window.SampleIds.Where(id => !Experiment.Sample_Collection.Any(s => s.SampleId == id)))
                 AddSample(Experiment, ViewModel, id);

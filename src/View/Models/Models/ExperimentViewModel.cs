@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using PellaRa.BridaRa.Models;
 using PellaRa.BridaRa.Services;
 using PellaRa.BridaRa.View.UI.Common;
@@ -17,6 +18,9 @@ namespace PellaRa.BridaRa.View.Models.Models
         public ExperimentViewModel(Experiment experiment)
         {
             Experiment = experiment;
+            // A new experiment (or a file without its own) takes the program's sample columns.
+            if (!experiment.ColumnSetting.GetSampleColumns().Any())
+                experiment.ColumnSetting = ColumnHelper.ColumnSetting.DeepClone();
             BaseInfoViewModel = new BaseInfoViewModel(this);
             SampleInfoViewModel = new SampleInfoViewModel(this);
             PlateSettingViewModel = new PlateSettingViewModel(this);

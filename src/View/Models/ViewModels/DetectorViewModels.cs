@@ -3,6 +3,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Media;
 using PellaRa.BridaRa.Models;
+using PellaRa.BridaRa.Services.ExperimentEditHelpers;
 using PellaRa.BridaRa.View.Commons.Extension;
 
 namespace PellaRa.BridaRa.View.Models.ViewModels
@@ -147,8 +148,20 @@ namespace PellaRa.BridaRa.View.Models.ViewModels
             {
                 var dvm = new DetectorViewModel(detector);
                 foreach (var assay in detector.Assays)
-                    Items.Add(new DetectorDisplayViewModels(dyes, dvm, assay));
+                    Items.Add(Watch(new DetectorDisplayViewModels(dyes, dvm, assay)));
             }
+        }
+
+        /// <summary>The wells' task groups are named after their target: a renamed target renames them.</summary>
+        private DetectorDisplayViewModels Watch(DetectorDisplayViewModels row)
+        {
+            row.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName != nameof(DetectorDisplayViewModels.Name)) return;
+                foreach (var group in Experiment.Plate.Wells.SelectMany(w => w.Tasks).Where(g => g.AssayTasks.Any(t => t.Assay?.Detector == row.Detector)))
+                    group.DetectorName = row.Detector.Name;
+            };
+            return row;
         }
 
         public Experiment Experiment { get; }
@@ -159,13 +172,15 @@ namespace PellaRa.BridaRa.View.Models.ViewModels
                 Experiment.Detector_Collection.Add(item.Detector);
             if (!item.Detector.Assays.Contains(item.Assay))
                 item.Detector.Assays.Add(item.Assay);
-            base.InsertItem(index, item);
+            base.InsertItem(index, Watch(item));
         }
 
         protected override void RemoveItem(int index)
         {
             var item = this[index];
             base.RemoveItem(index);
+            // The wells lose the tasks of a removed assay.
+            foreach (var well in Experiment.Plate.Wells) WellTaskEditor.RemoveAssayTask(well, item.Assay);
             item.Detector.Assays.Remove(item.Assay);
             if (!this.Any(r => r.Detector == item.Detector))
                 Experiment.Detector_Collection.Remove(item.Detector);

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Data;
 using System.Linq;
@@ -71,6 +72,7 @@ namespace PellaRa.BridaRa.View.Models.ViewModels
             Samples.RemoveAt(i);
             SampleTable.Rows.RemoveAt(i);
             Experiment.Sample_Collection.Remove(sample.Sample);
+            foreach (var well in Experiment.Plate.Wells.Where(w => w.SampleId != null && w.SampleId == sample.SampleId)) well.SampleId = null;
         }
 
         /// <summary>Writes edited cells into their samples.</summary>
@@ -84,6 +86,9 @@ namespace PellaRa.BridaRa.View.Models.ViewModels
                     var cell = SampleTable.Rows[i][dc] as SampleCell;
                     if (cell != null && cell.IsChanged)
                     {
+                        // The wells of a sample follow a new sample ID.
+                        if (cell.Column.Name == KnownColumns.SampleId && !string.IsNullOrEmpty(sample.SampleId))
+                            foreach (var well in Experiment.Plate.Wells.Where(w => w.SampleId == sample.SampleId)) well.SampleId = cell.Value as string;
                         SetValue(sample, cell.Column, cell.Value);
                         cell.IsChanged = false;
                     }
@@ -236,5 +241,6 @@ namespace PellaRa.BridaRa.View.Models.ViewModels
         public RunStage Stage { get; }
         public RunStageType StageType => Stage.StageType;
         public int CycleCount => Stage.CycleCount;
+        public List<RunStep> Steps => Stage.Steps;
     }
 }

@@ -146,6 +146,7 @@ namespace PellaRa.BridaRa.View.Models.ViewModels
             Targets.Clear();
             LoadTargets();
             OnPropertyChanged("TaskName");
+            OnPropertyChanged(nameof(SampleId));
             OnPropertyChanged(nameof(Sample));
             OnPropertyChanged(nameof(SampleName));
             OnPropertyChanged(nameof(SampleColor));
