@@ -97,6 +97,9 @@ namespace PellaRa.BridaRa.View.UI.Views
         {
             var window = new TargetLibrary_W("project") { TargetLibraryEditor = new Models.ViewModels.TargetLibraryEditor(Type) };
             if (window.ShowDialog() != true || window.SelectedDetectors == null) return;
+            // As for a new target: an experiment without dyes first gets the program's dyes.
+            if (Experiment.Dye_Collection.Count == 0)
+                Experiment.Dye_Collection.AddRange(DyeHelper.UsedDyes.Select(d => new Dye { Name = d.Name, Channel = d.Channel }));
             foreach (var detector in window.SelectedDetectors)
             {
                 if (Experiment.Detector_Collection.Any(d => d.Name == detector.Name)) continue;

@@ -1290,6 +1290,25 @@ namespace PellaRa.BridaRa.View.UI.Windows
             }
         }
 
+        /// <summary>
+        /// The name cells are not bound: a target name (checked) and, where the assay column is its own (absolute), an
+        /// assay name are taken when the cell loses focus.
+        /// </summary>
+        private void txtName_LostFocus(object sender, RoutedEventArgs e)
+        {
+            var box = (TextBox)sender;
+            if (!(box.DataContext is TargetLibraryViewModel row)) return;
+            if (box.Name == "txtTargetName")
+            {
+                if (box.Text != row.TargetName && checkCanSetTargetName(row, box.Text)) row.TargetName = box.Text;
+                box.Text = row.TargetName;
+            }
+            else if (IsAbsolute && !string.IsNullOrEmpty(box.Text))
+            {
+                row.Assay.Name = box.Text;
+            }
+        }
+
         private bool checkCanSetTargetName(TargetLibraryViewModel targetVm, string targetName)
         {
             if (string.IsNullOrEmpty(targetName))
