@@ -280,6 +280,27 @@ namespace PellaRa.BridaRa.Tests
         }
 
         [Fact]
+        public void Analyze_FollowsTheManualThresholdAndWellBaselineOfTheSettings()
+        {
+            var exp = AbsoluteWithStandards();
+            service.AutoAnalyze(exp);
+            var s = exp.Analysis.Setting.CtSetting.AssaySettings.Single();
+            double autoCt = exp.Analysis.Result.GetWcResult(11, 0).Ct;
+            s.AutomaticThreshold = false;
+            s.Threshold *= 4;
+            s.WellSettings.Single(w => w.WellIndex == 10).AutoBaseline = false;
+            s.WellSettings.Single(w => w.WellIndex == 10).BaselineEnd = 35;
+
+            AnalysisHelper.PrepareAnalysisSetting(exp);
+            double threshold = s.Threshold;
+            service.Analyze(exp);
+
+            Assert.Equal(threshold, s.Threshold);
+            Assert.True(exp.Analysis.Result.GetWcResult(11, 0).Ct > autoCt + 0.5);
+            Assert.True(Math.Abs(exp.Analysis.Result.GetWcResult(10, 0).Ct - exp.Analysis.Result.GetWcResult(11, 0).Ct) > 0.5);
+        }
+
+        [Fact]
         public void PrepareAnalysisSetting_FollowsThePlateAndTheStagesWithData()
         {
             var exp = NewExperiment(ExperimentType.Absolute, "HBV:1", "IC:2");
