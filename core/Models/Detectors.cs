@@ -34,7 +34,21 @@ namespace PellaRa.BridaRa.Models
         /// <summary>0-based (the dye's channel - 1).</summary>
         public int ChannelIndex { get; set; }
         public string TubeName { get; set; }
-        public Dye Dye { get; set; }
+        /// <summary>Setting a dye also sets DyeName and ChannelIndex.</summary>
+        public Dye Dye
+        {
+            get { return dye; }
+            set
+            {
+                dye = value;
+                if (value != null)
+                {
+                    DyeName = value.Name;
+                    ChannelIndex = value.Channel - 1;
+                }
+            }
+        }
+        private Dye dye;
         public RenderSetting RenderSetting { get; set; } = new RenderSetting();
         /// <summary>The owning target; set again when an experiment is loaded.</summary>
         [XmlIgnore]

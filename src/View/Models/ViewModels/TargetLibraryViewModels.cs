@@ -35,14 +35,15 @@ namespace PellaRa.BridaRa.View.Models.ViewModels
 
         private bool IsSnp => ExperimentType == ExperimentType.SNP;
 
-        /// <summary>A new assay of the current target in the tube (not added to it; the caller picks its dye).</summary>
+        /// <summary>A new assay of the current target in the tube (not added to it), on the first channel the tube has free.</summary>
         public Assay CreateAssay(string tubeName, bool isSnp)
         {
             var detector = CurrentDetector;
             string prefix = isSnp ? I18nHelper.GetMessage("SetupView.Target.Allele") : I18nHelper.GetMessage("SetupView.Target.Object");
             int n = (detector?.Assays.Count ?? 0) + 1;
             while (detector != null && detector.Assays.Any(a => a.Name == prefix + n)) n++;
-            var assay = new Assay { Name = prefix + n, TubeName = tubeName, Detector = detector };
+            var used = detector?.Assays.Where(a => a.TubeName == tubeName).Select(a => a.ChannelIndex + 1).ToList() ?? new List<int>();
+            var assay = new Assay { Name = prefix + n, TubeName = tubeName, Detector = detector, Dye = Dyes.OrderBy(d => d.Channel).FirstOrDefault(d => !used.Contains(d.Channel)) };
             var colors = ColorTables.DetectorColors;
             assay.RenderSetting.BackColor = colors[(Detectors.Sum(d => d.Assays.Count) + n) % colors.Length];
             return assay;
@@ -197,8 +198,6 @@ namespace PellaRa.BridaRa.View.Models.ViewModels
         internal static void SetDye(Assay assay, Dye dye)
         {
             assay.Dye = dye;
-            assay.DyeName = dye.Name;
-            assay.ChannelIndex = dye.Channel - 1;
         }
     }
 }
