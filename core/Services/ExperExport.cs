@@ -212,7 +212,7 @@ namespace PellaRa.BridaRa.Services
                 if (perItem)
                 {
                     var name = item.FileName.Trim();
-                    File.WriteAllText(Path.Combine(path, Path.HasExtension(name) ? name : name + ".txt"), text, Encoding.UTF8);
+                    File.WriteAllText(Path.Combine(path, name.EndsWith(".txt", StringComparison.OrdinalIgnoreCase) ? name : name + ".txt"), text, Encoding.UTF8);
                 }
                 else
                 {

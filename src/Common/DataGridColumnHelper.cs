@@ -181,7 +181,7 @@ namespace PellaRa.BridaRa.View.UI.Common
             column.CellTemplate = cellTemplate;
             column.MinWidth = 30d;
             column.Width = 45d;
-            column.Binding = new Binding(path);
+            column.Binding = new Binding(path) { Mode = BindingMode.TwoWay };
             column.Header = header;
             return column;
         }

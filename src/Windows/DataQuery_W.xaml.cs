@@ -242,9 +242,11 @@ namespace PellaRa.BridaRa.View.UI.Windows
                     // grid order and its localized text.
                     columns.Add((string)col.Header);
                 }
+                // The rows are read on the UI thread; the wait box writes the file on a worker.
+                var rows = dgResult.ItemsSource;
                 WaitBoxHelper.WaitBox.Process((x) =>
                 {
-                    SampleHelper.ExportQueryToCsv(dgResult.ItemsSource, filePath, columns);
+                    SampleHelper.ExportQueryToCsv(rows, filePath, columns);
                 }, I18nHelper.GetMessage("DataQueryWindow.Export"));
             }
             catch (Exception ex)

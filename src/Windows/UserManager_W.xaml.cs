@@ -297,7 +297,8 @@ namespace PellaRa.BridaRa.View.UI.Windows
             if (dgUser.CurrentItem != null && dgUser.SelectedItem != null)
             {
                 if ((sender as ComboBox).SelectedItem == null) { return; }
-                AppUserModel userModel = dgUser.SelectedItem as AppUserModel;
+                // The row of this combo, not the selected row: a combo built while another row is selected writes its own user.
+                AppUserModel userModel = (sender as ComboBox).DataContext as AppUserModel;
                 DisabledItem item = ((ComboBox)sender).SelectedItem as DisabledItem;
                 // Setting UserDisabledInt raises PropertyChanged, and Model_PropertyChanged then
                 // saves the user.

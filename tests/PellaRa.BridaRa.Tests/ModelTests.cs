@@ -240,6 +240,8 @@ namespace PellaRa.BridaRa.Tests
             Assert.Equal("ok", rows[0].Properties.Get("Note"));
             Assert.False(rows[0].IsPrinted);
             Assert.Empty(exp.Report.MeltSampleReports);
+            ExperimentEditor.PrepareSampleCustom1Reports(exp);
+            Assert.Equal(new[] { "P2/HBV" }, exp.Report.Custom1SampleReports.Select(r => r.SampleId + "/" + r.DetectorName));
         }
 
         [Fact]

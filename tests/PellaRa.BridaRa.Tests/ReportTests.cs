@@ -158,6 +158,16 @@ namespace PellaRa.BridaRa.Tests
             Assert.Equal("Standard", name);
         }
 
+        // The consolidated report draws its amplification curves at a tenth of a cycle per point.
+        [Fact]
+        public void ConsolidatedReportCurve_TenPointsPerCycleThroughTheSmoothedValues()
+        {
+            var curve = Algorithms.Core.NumericsMethods.QuanBeautify(new[] { 1.0, 4, 1, 10 }, true);
+            Assert.Equal(31, curve.Length);
+            Assert.Equal(new[] { 1.0, 2, 5, 10 }, new[] { curve[0], curve[10], curve[20], curve[30] });
+            Assert.Equal(1.5, curve[5], 6);
+        }
+
         private static Experiment WithAllResults()
         {
             var exp = Analysed();
@@ -176,12 +186,12 @@ namespace PellaRa.BridaRa.Tests
         {
             var exp = WithAllResults();
             var available = ExperExportHelper.GetAvailableExportTextItems(exp);
-            var items = ExperExportHelper.GetAllExportItems().Where(i => available.HasFlag(i)).Select(i => new ExperExportSelectItem(i, "", true) { FileName = i.ToString() }).ToList();
+            var items = ExperExportHelper.GetAllExportItems().Where(i => available.HasFlag(i)).Select(i => new ExperExportSelectItem(i, "", true) { FileName = "v1.2 " + i }).ToList();
             Assert.Equal(ExperExportHelper.GetAllExportItems().Length, items.Count);
             var folder = Directory.CreateDirectory(Path.Combine(_dir, "text")).FullName;
             ExperExportToTextService.Export(exp, items, folder);
 
-            string[] Lines(ExperExportItems item) => File.ReadAllLines(Path.Combine(folder, item + ".txt"));
+            string[] Lines(ExperExportItems item) => File.ReadAllLines(Path.Combine(folder, "v1.2 " + item + ".txt"));
             Assert.Equal("Well\tSample ID\tSample Name\tTarget\tAssay\tDye\tTask\tQuantity", Lines(ExperExportItems.SampleSetup)[0]);
             Assert.Equal("A1\tP1\tP1\tHBV\tTarget1\tFAM\tStandard\t1000", Lines(ExperExportItems.SampleSetup)[1]);
             Assert.Equal("2\tCycling\t40\t2\t60\t30\tYes", Lines(ExperExportItems.RunMethod)[3]);

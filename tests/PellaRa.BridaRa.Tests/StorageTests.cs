@@ -233,6 +233,7 @@ namespace PellaRa.BridaRa.Tests
             Assert.Equal("A2", row["Well"]);
             Assert.Equal("HBV", row[KnownColumns.TestItem]);
             Assert.Equal("Unknown", row["TaskType"]);
+            Assert.Equal("Unknown", I18nHelper.GetMessage("DataQuery_W." + row["TaskType"]));
             Assert.Equal("30", row["Ct"]);
             Assert.Equal("2024-03-05 10:00:00", row["RunTime"]);
             Assert.Equal("Roe", row[KnownColumns.SampleName]);

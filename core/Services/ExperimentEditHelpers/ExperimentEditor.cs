@@ -156,27 +156,29 @@ namespace PellaRa.BridaRa.Services.ExperimentEditHelpers
 
         public static void PrepareSampleCustom1Reports(Experiment experiment)
         {
-            SyncReportRows(experiment, experiment.Report.Custom1SampleReports);
+            SyncReportRows(experiment, experiment.Report.Custom1SampleReports, true);
         }
 
         /// <summary>
         /// One row per sample and target set on the plate (skipped tasks and omitted wells aside), in plate order; rows
-        /// already there keep what was typed and the print flag, rows of pairs no longer on the plate go.
+        /// already there keep what was typed and the print flag, rows of pairs no longer on the plate go. The custom report has one
+        /// row per sample (its first target).
         /// </summary>
-        private static void SyncReportRows(Experiment experiment, List<ExperReportItem> rows)
+        private static void SyncReportRows(Experiment experiment, List<ExperReportItem> rows, bool perSample = false)
         {
             var wanted = new List<ExperReportItem>();
             foreach (var well in experiment.Plate.Wells.Where(w => !w.Omit && !string.IsNullOrEmpty(w.SampleId)))
             {
                 foreach (var group in well.Tasks.Where(g => g.AssayTasks.Any(t => t.TaskType != AssayTaskType.Skip)))
                 {
-                    if (wanted.Any(r => r.SampleId == well.SampleId && r.DetectorName == group.DetectorName))
+                    if (wanted.Any(r => r.SampleId == well.SampleId && (perSample || r.DetectorName == group.DetectorName)))
                     {
                         continue;
                     }
-                    var row = rows.FirstOrDefault(r => r.SampleId == well.SampleId && r.DetectorName == group.DetectorName)
+                    var row = rows.FirstOrDefault(r => r.SampleId == well.SampleId && (perSample || r.DetectorName == group.DetectorName))
                         ?? new ExperReportItem { SampleId = well.SampleId, DetectorName = group.DetectorName };
                     row.WellIndex = well.WellIndex;
+                    row.DetectorName = group.DetectorName;
                     wanted.Add(row);
                 }
             }

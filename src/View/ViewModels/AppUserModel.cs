@@ -23,6 +23,8 @@ namespace PellaRa.BridaRa.View.ViewModels
 
         public ObservableCollection<AppUserPermissionModel> PermissionModels { get; set; }
 
+        public string UserName => appUser.UserName;
+
         public string Permissions => appUser.Permission;
 
         public int DisplayIndex
