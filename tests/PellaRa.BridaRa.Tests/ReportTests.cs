@@ -138,6 +138,15 @@ namespace PellaRa.BridaRa.Tests
         }
 
         [Fact]
+        public void DefaultNegativeJudgement_ByCtUntilSaved_ThenTheSavedOne()
+        {
+            Assert.Equal(NegativeJudgementTargets.Ct, NegativeJudgementHelper.GetDefaultSetting().Judgement);
+            var saved = new NegativeJudgementSetting { Judgement = NegativeJudgementTargets.Concentration, ReferenceConcentration = 50 };
+            NegativeJudgementHelper.SaveDefaultSetting(saved);
+            Assert.True(saved.AreEqual(NegativeJudgementHelper.GetDefaultSetting()));
+        }
+
+        [Fact]
         public void PrintSettings_SavedAndLoaded_ShippedDefaultsFirst()
         {
             var shipped = ReportConfigHelper.LoadSetting(ReportType.AbsoluteReport, true);

@@ -81,6 +81,18 @@ namespace PellaRa.BridaRa.Tests
         }
 
         [Fact]
+        public void LogoutTime_NeverUntilSet_AndDeletedUsersAreGone()
+        {
+            var users = UserManager.Instance;
+            Assert.Equal(0, users.LogoutTime());
+            users.SetLogoutTime("15");
+            Assert.Equal(15, users.LogoutTime());
+            var op = AddUser("op", "pw", UserType.Operator);
+            users.DeleteUser(op.Id);
+            Assert.Equal(LoginResult.UserNotExist, users.Login("op", "pw", false));
+        }
+
+        [Fact]
         public void PermissionsAndPassword_RoundTripThroughUpdateUser()
         {
             var users = UserManager.Instance;
