@@ -81,6 +81,18 @@ namespace PellaRa.BridaRa.Tests
         }
 
         [Fact]
+        public void LogoutTime_NeverUntilSet_AndDeletedUsersAreGone()
+        {
+            var users = UserManager.Instance;
+            Assert.Equal(0, users.LogoutTime());
+            users.SetLogoutTime("15");
+            Assert.Equal(15, users.LogoutTime());
+            var op = AddUser("op", "pw", UserType.Operator);
+            users.DeleteUser(op.Id);
+            Assert.Equal(LoginResult.UserNotExist, users.Login("op", "pw", false));
+        }
+
+        [Fact]
         public void PermissionsAndPassword_RoundTripThroughUpdateUser()
         {
             var users = UserManager.Instance;
@@ -233,6 +245,7 @@ namespace PellaRa.BridaRa.Tests
             Assert.Equal("A2", row["Well"]);
             Assert.Equal("HBV", row[KnownColumns.TestItem]);
             Assert.Equal("Unknown", row["TaskType"]);
+            Assert.Equal("Unknown", I18nHelper.GetMessage("DataQuery_W." + row["TaskType"]));
             Assert.Equal("30", row["Ct"]);
             Assert.Equal("2024-03-05 10:00:00", row["RunTime"]);
             Assert.Equal("Roe", row[KnownColumns.SampleName]);
