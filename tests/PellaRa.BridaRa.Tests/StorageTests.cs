@@ -8,6 +8,9 @@ using PellaRa.BridaRa.Services;
 using PellaRa.BridaRa.Services.DataQuery;
 using Xunit;
 
+// Code under test in any class may write the log into the data folder a Config-replacing test is deleting.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace PellaRa.BridaRa.Tests
 {
     // Tests that replace AppHelper.Config share this collection so that they do not run at the same time.
