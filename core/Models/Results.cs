@@ -211,9 +211,9 @@ namespace PellaRa.BridaRa.Models
     public class GraphTooltipModel
     {
         public string SampleName { get; set; }
-        public bool IsShowSampleName { get; set; }
+        public bool IsShowSampleName { get; set; } = true;
         public string SampleId { get; set; }
-        public bool IsShowSampleId { get; set; }
+        public bool IsShowSampleId { get; set; } = true;
         public string CustomString { get; set; }
         public string XValue { get; set; }
         public string YValue { get; set; }

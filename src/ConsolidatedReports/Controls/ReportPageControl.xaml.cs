@@ -29,6 +29,7 @@ namespace PellaRa.BridaRa.View.UI.ConsolidatedReports.Controls
         public ReportPageControl(ExperimentViewModel experModel):this()
         {
             this.ExperModel = experModel;
+            tbTitle.Text = experModel.Experiment.Experiment_Property.Name;
         }
 
         /// <summary>

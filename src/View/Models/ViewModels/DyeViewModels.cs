@@ -39,7 +39,7 @@ namespace PellaRa.BridaRa.View.Models.ViewModels
         public void AcceptChanges()
         {
             dyes.Clear();
-            dyes.AddRange(Columns.Select(c => new Dye { Name = c.Name, Channel = c.Channel }));
+            dyes.AddRange(Columns.Select(c => new Dye { Name = c.Name, Channel = (byte)c.Channel }));
             if (ReferenceEquals(dyes, DyeHelper.UsedDyes))
                 DyeHelper.Save();
         }
@@ -49,9 +49,10 @@ namespace PellaRa.BridaRa.View.Models.ViewModels
     public class DyeColumnViewModel : ViewModelBase
     {
         private string name;
-        private byte channel;
+        private int channel;
 
-        public DyeColumnViewModel(string name, byte channel)
+        /// <summary>Channel as an int: the window's channel picker keys are ints.</summary>
+        public DyeColumnViewModel(string name, int channel)
         {
             this.name = name;
             this.channel = channel;
@@ -63,7 +64,7 @@ namespace PellaRa.BridaRa.View.Models.ViewModels
             set { Set(ref name, value); }
         }
 
-        public byte Channel
+        public int Channel
         {
             get { return channel; }
             set { Set(ref channel, value); }
