@@ -321,6 +321,8 @@ namespace PellaRa.BridaRa.View.UI
             if (doc != null && doc.CloseAble && doc.Close())
             {
                 AppCommon.PcrDocuments.Remove(doc);
+                // A popup about the closed document (e.g. "run over, save?") would act on it.
+                if (MessageManager.Instance.Message?.OwerDocument == doc) MessageManager.Instance.Message = null;
             }
         }
 

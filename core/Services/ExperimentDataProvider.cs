@@ -12,12 +12,19 @@ namespace PellaRa.BridaRa.Services
     {
         public static void SaveExperiment(Experiment experiment, string path)
         {
-            ExperimentFileHelper.Save(path, experiment);
+            // A run adds its readings on its own thread, under its context's lock.
+            lock ((PcrInstrument.Current.RunContext as ExperimentRunContext)?.SyncRoot ?? new object())
+            {
+                ExperimentFileHelper.Save(path, experiment);
+            }
         }
 
         public static void SaveAndroidExperiment(Experiment experiment, string path)
         {
-            ExperimentFileHelper.SaveAndroidExperiment(path, experiment);
+            lock ((PcrInstrument.Current.RunContext as ExperimentRunContext)?.SyncRoot ?? new object())
+            {
+                ExperimentFileHelper.SaveAndroidExperiment(path, experiment);
+            }
         }
 
         public static string[] GetTemplateCategries()

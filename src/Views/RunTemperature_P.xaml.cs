@@ -18,7 +18,7 @@ namespace PellaRa.BridaRa.View.UI.Views
         {
             temperature.SetPlateType(Experiment.Plate.PlateType);
             if (watcher == null) watcher = new RunDataWatcher(Document, Dispatcher, ShowTemperatures);
-            else ShowTemperatures();
+            ShowTemperatures();
         }
 
         private void ShowTemperatures()

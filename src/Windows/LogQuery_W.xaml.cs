@@ -191,7 +191,6 @@ namespace PellaRa.BridaRa.View.UI.Windows
                     using (PerformanceHelper.Start(this, "Query"))
                     {
                         var logs = OperatorLogManager.Instance.QueryLog(condQuery);
-                        appLogModels.Clear();
                         // The list is replaced, not refilled, so the grid and export see the new
                         // list only after ItemsSource is reset below.
                         appLogModels = logs.Select(x => new AppLogModel(x)).ToList();
