@@ -113,8 +113,9 @@ namespace PellaRa.BridaRa.View.UI
             Bind(Cmd.SampleColumnSet, p => ShowDialog(new SampleColumnSet_W()));
 
             // Analysis and reports
-            Bind(Cmd.AnalysisSettings, p => ShowAnalysisSettings(), () => CurrentDocument?.ExperimentViewModel != null || CurrentDocument?.StudyViewModel != null);
-            Bind(Cmd.Analyze, p => UIAnalysisHelper.Analyze(CurrentDocument, null, false), () => CurrentExperiment?.HasResult() == true);
+            // Not while the document runs: the run thread is still adding the readings the analysis reads.
+            Bind(Cmd.AnalysisSettings, p => ShowAnalysisSettings(), () => (CurrentDocument?.ExperimentViewModel != null || CurrentDocument?.StudyViewModel != null) && CurrentDocument?.IsRunning != true);
+            Bind(Cmd.Analyze, p => UIAnalysisHelper.Analyze(CurrentDocument, null, false), () => CurrentExperiment?.HasResult() == true && !CurrentDocument.IsRunning);
             Bind(Cmd.ReportPrintSetting, p => ShowDialog(new ReportPrintSetting_W
             {
                 ReportType = ReportConfigHelper.SnpOrAbsoluteReportType(CurrentExperiment?.Experiment_Property.ExperimentType ?? ExperimentType.Absolute)
