@@ -197,7 +197,8 @@ namespace PellaRa.BridaRa.View.UI.Windows
 
         private void btnAdd_Click(object sender, RoutedEventArgs e)
         {
-            var userManageAdd = new UserManager_Add_W();
+            // Owned, so that a message box (owned by the main window, which it activates on closing) leaves it in front.
+            var userManageAdd = new UserManager_Add_W { Owner = this };
             var boolval = userManageAdd.ShowDialog();
             // The list is reloaded only when the add dialog returns true.
             if (boolval == true)
