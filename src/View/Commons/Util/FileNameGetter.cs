@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using Microsoft.Win32;
 
 namespace PellaRa.BridaRa.View.Commons.Util
@@ -16,8 +15,7 @@ namespace PellaRa.BridaRa.View.Commons.Util
 
         public static string GetOpenFileName(string filter)
         {
-            var dialog = new OpenFileDialog { Filter = filter };
-            return dialog.ShowDialog() == true ? dialog.FileName : null;
+            return FileDlgHelper.Open(filter).GetFilename();
         }
 
         public static IEnumerable<string> GetOpenFileNames(string filter)
@@ -30,14 +28,7 @@ namespace PellaRa.BridaRa.View.Commons.Util
         {
             var options = new Options();
             configure?.Invoke(options);
-            var dialog = new SaveFileDialog { Filter = filter, OverwritePrompt = true };
-            if (!string.IsNullOrEmpty(options.DefaultFileName))
-            {
-                var folder = Path.GetDirectoryName(options.DefaultFileName);
-                if (!string.IsNullOrEmpty(folder) && Directory.Exists(folder)) dialog.InitialDirectory = folder;
-                dialog.FileName = Path.GetFileName(options.DefaultFileName);
-            }
-            return dialog.ShowDialog() == true ? dialog.FileName : null;
+            return FileDlgHelper.Save(filter, o => o.DefaultFileName = options.DefaultFileName).GetFilename();
         }
     }
 }
