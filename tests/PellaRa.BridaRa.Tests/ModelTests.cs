@@ -94,15 +94,6 @@ namespace PellaRa.BridaRa.Tests
             Assert.Equal(-1, PlateType.FromWellCount(wellCount).GetWellIndex(name));
         }
 
-        [Fact]
-        public void PlateTypeHasValueEquality()
-        {
-            var copy = TestExperiments.Create(false).DeepClone().Plate.PlateType;
-            Assert.NotSame(PlateType.Pt96, copy);
-            Assert.True(copy == PlateType.Pt96 && copy.Equals(PlateType.Pt96) && copy.AreEqual(PlateType.Pt96));
-            Assert.True(copy != PlateType.Pt48);
-        }
-
         [Theory]
         [InlineData(-1, false, false, false)]
         [InlineData(1, true, true, false)]

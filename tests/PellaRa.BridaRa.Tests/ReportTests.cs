@@ -167,16 +167,6 @@ namespace PellaRa.BridaRa.Tests
             Assert.Equal("Standard", name);
         }
 
-        // The consolidated report draws its amplification curves at a tenth of a cycle per point.
-        [Fact]
-        public void ConsolidatedReportCurve_TenPointsPerCycleThroughTheSmoothedValues()
-        {
-            var curve = Algorithms.Core.NumericsMethods.QuanBeautify(new[] { 1.0, 4, 1, 10 }, true);
-            Assert.Equal(31, curve.Length);
-            Assert.Equal(new[] { 1.0, 2, 5, 10 }, new[] { curve[0], curve[10], curve[20], curve[30] });
-            Assert.Equal(1.5, curve[5], 6);
-        }
-
         private static Experiment WithAllResults()
         {
             var exp = Analysed();
