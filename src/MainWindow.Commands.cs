@@ -64,6 +64,7 @@ namespace PellaRa.BridaRa.View.UI
             Bind(Cmd.ImportFileSetting, p => ImportFileSetting());
             Bind(Cmd.ExportToExcelCommand, p => ExperExportHandler.ExportToExcel(CurrentExperiment), HasExperiment);
             Bind(Cmd.ExportToTextCommand, p => ExperExportHandler.ExportToText(CurrentExperiment), HasExperiment);
+            Bind(Cmd.CrosstalkCorrectionParameterMeasurement, p => NewDocument(NewExperimentKinds.First(k => k.Purpose == ExperimentPurpose.CrosstalkCorrectionParameterMeasurement)));
             Bind(Cmd.ExpManagement, p => ShowDialog(new ExperManagement_W(false)));
             Bind(Cmd.ExpManagementDeleted, p => ShowDialog(new ExperManagement_W(true)));
             Bind(Cmd.TemplateManagement, p => ShowDialog(new TemplateManagement_W()));
@@ -111,6 +112,9 @@ namespace PellaRa.BridaRa.View.UI
             Bind(Cmd.HRMTargetLibrary, p => ShowTargetLibrary(ExperimentType.HighResolution));
             Bind(Cmd.CustomizeDye, p => ShowDialog(new CustomizeDye_W { DyeColumns = DyeHelper.UsedDyes }));
             Bind(Cmd.SampleColumnSet, p => ShowDialog(new SampleColumnSet_W()));
+            // The sample column window both adds custom columns and picks the columns shown.
+            Bind(Cmd.CustomizeColumn, p => ShowDialog(new SampleColumnSet_W()));
+            Bind(Cmd.SelectColumn, p => ShowDialog(new SampleColumnSet_W()));
 
             // Analysis and reports
             // Not while the document runs: the run thread is still adding the readings the analysis reads.
@@ -123,9 +127,16 @@ namespace PellaRa.BridaRa.View.UI
             Bind(Cmd.NegativeJudgementSetting, p => NegativeJudgementSetting(), HasExperiment);
             Bind(Cmd.ConsolidatedReports, p => ShowDialog(new ConsolidatedReport_W(CurrentDocument.ExperimentViewModel, CurrentDocument.FilePath)), HasExperiment);
             Bind(Cmd.DefaultNegativeJudgementSetting, p => ShowDialog(new DefaultNegativeJudgementSetting_W()));
+            BindReportPage(Cmd.QcSummary, UIConsts.Uri_Report_QcSummaryReportPage);
+            BindReportPage(Cmd.ReportTemplateDesign, UIConsts.Uri_Report_ReportDesignPage);
 
             // Data, users, tools
             Bind(Cmd.DataQueryBatch, p => ShowDialog(new DataQueryBatch_W()));
+            // The batch window holds the sample-result query and its CSV export.
+            Bind(Cmd.DataQuery, p => ShowDialog(new DataQueryBatch_W()));
+            Bind(Cmd.SampleResultQuery, p => ShowDialog(new DataQueryBatch_W()));
+            Bind(Cmd.ExportSampleResultToCsv, p => ShowDialog(new DataQueryBatch_W()));
+            Bind(Cmd.ExportSampleResultToDb, p => ShowDialog(new DataQueryScope_W { Title = I18nHelper.GetMessage("SelectColumnWindow.QueryScope") }));
             Bind(Cmd.Log, p => ShowDialog(new LogQuery_W()));
             Bind(Cmd.UserManager, p => ShowDialog(new UserManager_W()), IsAdministrator);
             Bind(Cmd.UserManagement, p => ShowDialog(new UserManager_W()), IsAdministrator);
@@ -143,6 +154,13 @@ namespace PellaRa.BridaRa.View.UI
         private void Bind(RoutedUICommand command, Action<object> execute, Func<bool> canExecute = null)
         {
             CommandBindings.Add(new CommandBinding(command, (s, e) => execute(e.Parameter), (s, e) => e.CanExecute = canExecute == null || canExecute()));
+        }
+
+        // Shows a page of the report group of the document in front, where that document offers it.
+        private void BindReportPage(RoutedUICommand command, string pageUri)
+        {
+            Func<PageInfo> page = () => CurrentDocument?.PcrPageNavigator?.GetPage(UIConsts.GroupName_Report, pageUri);
+            Bind(command, p => CurrentDocument.PcrPageNavigator.CheckPage(page()), () => page()?.IsAvailable == true);
         }
 
         private bool? ShowDialog(Window window)
