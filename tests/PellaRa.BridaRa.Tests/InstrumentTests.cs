@@ -121,10 +121,11 @@ namespace PellaRa.BridaRa.Tests
             }
         }
 
-        // Auto gain brings the chosen well's first reading to its target; other gain types send their gains.
+        // Auto gain brings the chosen well's first reading to its target; custom gains are sent as stored; reference gains are the instrument's own (120 on F1).
         [Theory]
         [InlineData(GainType.Auto, 2000)]
         [InlineData(GainType.Custom, 468.5)]
+        [InlineData(GainType.Reference, 1124.4)]
         public void GainOfTheExperimentSetsTheReadings(GainType type, double expected)
         {
             Connected();

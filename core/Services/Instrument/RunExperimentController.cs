@@ -261,13 +261,24 @@ namespace PellaRa.BridaRa.Services
                 }
             }
             var gain = experiment.Calibration.Gain;
-            if (gain.GainType != GainType.Auto) load.Gains = (byte[])gain.Gains.Clone();
+            if (gain.GainType == GainType.Reference) load.Gains = ReferenceGains();
+            else if (gain.GainType != GainType.Auto) load.Gains = (byte[])gain.Gains.Clone();
             else
             {
                 load.AutoGainTargets = (double[])experiment.AutoGainTargetIntensities.Clone();
                 load.AutoGainWells = gain.AutoGainWellIndexes.Select(w => (int)w).ToArray();
             }
             return load;
+        }
+
+        /// <summary>As the run confirmation picks them: the template's gains when it asks for them, else the instrument's reference gains; 0 = the default gain.</summary>
+        private byte[] ReferenceGains()
+        {
+            var serialNo = PcrInstrument.Current.SerialNo;
+            var template = experiment.TemplateSetting;
+            var gains = (template != null && template.IsUseTemplateGain ? TemplateReferenceGainHelper.GetGain(serialNo, template.TemplateCategory, template.TemplateName) : null)
+                ?? ReferenceGainHelper.GetReferenceGains(experiment, serialNo, out _);
+            return gains.Select(g => (byte)Math.Min(g == 0 ? AppConsts.DefaultGain : g, GainSettingConfig.MaxGainNum)).ToArray();
         }
     }
 }
