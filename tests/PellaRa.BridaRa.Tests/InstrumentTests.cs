@@ -90,6 +90,23 @@ namespace PellaRa.BridaRa.Tests
             Assert.Contains(context.BlockTemperatures, t => t.Value == 95);
         }
 
+        // In a melt stage the run stands at the stage's step on its one cycle; the melt readings are no cycles.
+        [Fact]
+        public void MeltStageRunsItsStepsOnce()
+        {
+            Connected();
+            var exp = SmallExperiment(3);
+            exp.Run_Program.Stages.Add(new RunStage
+            {
+                StageType = RunStageType.Melting,
+                Steps = { new RunStep { Temperature = 60, HoldTime = 15 }, new RunStep { Temperature = 95, HoldTime = 15, IsCollect = true } },
+            });
+            new RunExperimentController(exp).Run();
+
+            Assert.True(exp.RawData.Count(r => r.StageIndex == 2) > 1);
+            Assert.Equal((2, 1, 1), (exp.RuntimeInfo.RunStage, exp.RuntimeInfo.RunStep, exp.RuntimeInfo.CycleCount));
+        }
+
         [Fact]
         public void RunThenAutoAnalysisGivesResultsTheSavedFileKeeps()
         {

@@ -200,7 +200,6 @@ namespace PellaRa.BridaRa.Services
             var info = experiment.RuntimeInfo;
             info.RunStage = r.Stage;
             info.RunStep = r.Step;
-            info.CycleCount = r.Cycle + 1;
             var z = r.ZoneTemperatures;
             info.LeftTemp = z[0];
             info.MiddleTemp = z[1];
@@ -209,6 +208,8 @@ namespace PellaRa.BridaRa.Services
             info.Temp5 = z[4];
             info.Temp6 = z[5];
             var stage = experiment.Run_Program.Stages[r.Stage];
+            // A melt stage's readings are no cycles: it runs its steps once.
+            info.CycleCount = stage.StageType == RunStageType.Melting ? 1 : r.Cycle + 1;
             var step = stage.Steps[r.Step];
             bool cycling = stage.StageType == RunStageType.Cycling;
             context.TargetTemperatures.Add(new TempTimeModel { Time = r.Seconds, Value = step.Temperature + (cycling ? (step.LadderSet ?? 0) * r.Cycle : 0) });
