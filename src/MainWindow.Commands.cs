@@ -93,7 +93,7 @@ namespace PellaRa.BridaRa.View.UI
             Bind(Cmd.InstrumentCalibrationParameter, p => ShowDialog(new InstrumentCalibrationParameter_W()));
             Bind(Cmd.WellDiffMeasurement, p => ShowDialog(new WellDiffAdjust_W()));
             Bind(Cmd.FirmwareUpgrade, p => ShowDialog(new FirmwareUpgrade_W()), IsIdle);
-            Bind(Cmd.AdjustXAxis, p => ShowDialog(new AdjustXAxis_W()));
+            Bind(Cmd.AdjustXAxis, p => Instrument(() => { var window = new AdjustXAxis_W(); if (ShowDialog(window) == true) PcrInstrument.Current.AdjustXAxis(window.SelectedChannels); }), IsConnected);
             Bind(Cmd.SystemMaintain, p =>
             {
                 var password = AppHelper.Config.Setting.Properties.Get("SystemMaintainPassword") ?? "";

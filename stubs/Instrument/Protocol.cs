@@ -74,6 +74,8 @@ namespace Instrument.Device
     public sealed class StopRun : Command { }
     public sealed class PollRun : Command { }
     public sealed class StartDry : Command { }
+    /// <summary>The optics of these 0-based channels find the well centres along the X axis (channel 0's is where the others are measured from).</summary>
+    public sealed class AdjustXAxis : Command { public int[] Channels { get; set; } }
     public sealed class Login : Command { public int WellCount { get; set; } }
     public sealed class SendFile : Command
     {

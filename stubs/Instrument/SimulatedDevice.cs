@@ -24,6 +24,8 @@ namespace Instrument.Device
         private double runSeconds, secondsSinceDry, pendingMs;
         private byte[] image;
         private int imageReceived;
+        /// <summary>Per channel, 0.1 mm between its optics and the well centres along the X axis, until that channel's X axis is adjusted.</summary>
+        private readonly int[] xOffsets = { 0, 4, -3, 2 };
 
         public SimulatedDevice(string portName)
         {
@@ -94,6 +96,10 @@ namespace Instrument.Device
                         var dry = new LoadRun();
                         dry.Stages.Add(new StageSpec { Steps = { new StepSpec { Temperature = 95, HoldSeconds = 600 } } });
                         Start(DeviceState.Drying, dry);
+                        return new Reply();
+                    case AdjustXAxis x:
+                        if (state != DeviceState.Idle) return Busy();
+                        foreach (var ch in x.Channels) xOffsets[ch] = 0;
                         return new Reply();
                     case StopRun _:
                         if (state == DeviceState.Running || state == DeviceState.Drying)
@@ -261,7 +267,7 @@ namespace Instrument.Device
             {
                 result[ch] = new double[WellCount];
                 if (!run.Wells.Any(w => w.Channel == ch)) continue;
-                double scale = gains[ch] / 100.0;
+                double scale = gains[ch] / 100.0 * Alignment(ch);
                 for (int well = 0; well < WellCount; well++)
                 {
                     if (scan.Length > 1 && scan[0] == 0 && (scan[1] & (1 << (well / RowLength))) == 0) continue;
@@ -293,14 +299,17 @@ namespace Instrument.Device
 
         private static double Background(int well, int ch) => 900 + 35 * ch + (well * 37) % 97;
 
-        private static int AutoGain(LoadRun run, int ch)
+        /// <summary>The share of a well's light the channel's optics take in, off its centre by the channel's X offset.</summary>
+        private double Alignment(int ch) => Math.Exp(-Math.Pow(xOffsets[ch] / 10.0, 2));
+
+        private int AutoGain(LoadRun run, int ch)
         {
             int well = ch < (run.AutoGainWells?.Length ?? 0) ? run.AutoGainWells[ch] : -1;
             if (well < 0 || well >= WellCount)
             {
                 well = run.Wells.Where(w => w.Channel == ch).Select(w => w.Well).DefaultIfEmpty(0).OrderByDescending(w => Background(w, ch)).First();
             }
-            return (int)Math.Max(1, Math.Min(255, Math.Round(100 * run.AutoGainTargets[ch] / Background(well, ch))));
+            return (int)Math.Max(1, Math.Min(255, Math.Round(100 * run.AutoGainTargets[ch] / (Background(well, ch) * Alignment(ch)))));
         }
 
         private static int Hash(int a, int b, int c)

@@ -313,6 +313,20 @@ namespace PellaRa.BridaRa.Tests
             Assert.Throws<ArgumentException>(() => instrument.ReadSetting<object>());
         }
 
+        // Adjusting the X axis of F2 puts its optics over the well centres: its wells read more than before.
+        [Fact]
+        public void AdjustedXAxisRaisesTheChannelsReadings()
+        {
+            var instrument = Connected();
+            var before = SmallExperiment(1);
+            new RunExperimentController(before).Run();
+            instrument.AdjustXAxis(new byte[] { 0, 1 });
+            var after = SmallExperiment(1);
+            new RunExperimentController(after).Run();
+
+            Assert.True(after.RawData[0].Intensities[1][3] > before.RawData[0].Intensities[1][3] * 1.1);
+        }
+
         [Fact]
         public async Task FirmwareUploadSucceedsAndCanBeAborted()
         {

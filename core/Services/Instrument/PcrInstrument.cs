@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.IO;
+using System.Linq;
 using Instrument.Device;
 using PellaRa.BridaRa.Models.Plugin;
 
@@ -135,6 +136,12 @@ namespace PellaRa.BridaRa.Services
         public void WriteSerialNo(string serialNo)
         {
             Send(new WriteSetting { Id = SettingId.SerialNo, Text = serialNo });
+        }
+
+        /// <summary>The instrument finds the well centres along the X axis for the 0-based channels.</summary>
+        public void AdjustXAxis(byte[] channels)
+        {
+            Send(new AdjustXAxis { Channels = channels.Select(c => (int)c).ToArray() });
         }
 
         internal Reply Send(Command command)
