@@ -93,7 +93,7 @@ namespace PellaRa.BridaRa.View.UI
             Dispatcher.BeginInvoke(new Action(() => _login.txtPassword.Focus()), DispatcherPriority.Input);
         }
 
-        // Logs the user out after UserManager's logout time (minutes, 0 = never) without mouse or key input.
+        // Logs the user out after UserManager's logout time (minutes, 0 = never) without mouse or key input; the dialogs it owns close.
         private void LogoutTimer_Tick(object sender, EventArgs e)
         {
             if (UserManager.Instance.LoginUser == null)
@@ -103,6 +103,7 @@ namespace PellaRa.BridaRa.View.UI
             var minutes = UserManager.Instance.LogoutTime();
             if (minutes > 0 && DateTime.Now - _lastInput >= TimeSpan.FromMinutes(minutes))
             {
+                foreach (Window window in OwnedWindows) window.Close();
                 UserManager.Instance.Logout();
                 ShowLogin();
             }
