@@ -10,7 +10,7 @@ namespace PellaRa.BridaRa.View.UI.Common
     /// <summary>The export commands: the options window, then the export of the chosen items.</summary>
     public static class ExperExportHandler
     {
-        /// <summary>cmd ExportToExcelCommand: a workbook named after the experiment, in the chosen folder (merged: the experiment's own folder).</summary>
+        /// <summary>cmd ExportToExcelCommand: a workbook named after the experiment, in the folder the window's folder box holds.</summary>
         public static void ExportToExcel(Experiment experiment)
         {
             var items = ExperExportHelper.GetAvailableExportTextItems(experiment);
@@ -20,8 +20,7 @@ namespace PellaRa.BridaRa.View.UI.Common
                 return;
             }
             var name = FileHelper.AsFileName(experiment.Experiment_Property.Name);
-            var folder = window.IsMergedIntoOneFolder ? window.ExportNewPath : window.ExportOldPath;
-            var path = FileHelper.GetNotExistsFilePath(Path.Combine(folder, (name.Length > 0 ? name : DateTime.Now.ToString("yyyyMMddHHmmss")) + ".xlsx"));
+            var path = FileHelper.GetNotExistsFilePath(Path.Combine(window.txtDir.Text, (name.Length > 0 ? name : DateTime.Now.ToString("yyyyMMddHHmmss")) + ".xlsx"));
             Run(() => ExperExportToExcelService.Export(experiment, window.ExportItems, window.WellArrangeMethod, window.IsNotExportEmptyWell, path), path);
         }
 
