@@ -90,6 +90,23 @@ namespace PellaRa.BridaRa.Tests
             Assert.Contains(context.BlockTemperatures, t => t.Value == 95);
         }
 
+        // In a melt stage the run stands at the stage's step on its one cycle; the melt readings are no cycles.
+        [Fact]
+        public void MeltStageRunsItsStepsOnce()
+        {
+            Connected();
+            var exp = SmallExperiment(3);
+            exp.Run_Program.Stages.Add(new RunStage
+            {
+                StageType = RunStageType.Melting,
+                Steps = { new RunStep { Temperature = 60, HoldTime = 15 }, new RunStep { Temperature = 95, HoldTime = 15, IsCollect = true } },
+            });
+            new RunExperimentController(exp).Run();
+
+            Assert.True(exp.RawData.Count(r => r.StageIndex == 2) > 1);
+            Assert.Equal((2, 1, 1), (exp.RuntimeInfo.RunStage, exp.RuntimeInfo.RunStep, exp.RuntimeInfo.CycleCount));
+        }
+
         [Fact]
         public void RunThenAutoAnalysisGivesResultsTheSavedFileKeeps()
         {
@@ -121,10 +138,11 @@ namespace PellaRa.BridaRa.Tests
             }
         }
 
-        // Auto gain brings the chosen well's first reading to its target; other gain types send their gains.
+        // Auto gain brings the chosen well's first reading to its target; custom gains are sent as stored; reference gains are the instrument's own (120 on F1).
         [Theory]
         [InlineData(GainType.Auto, 2000)]
         [InlineData(GainType.Custom, 468.5)]
+        [InlineData(GainType.Reference, 1124.4)]
         public void GainOfTheExperimentSetsTheReadings(GainType type, double expected)
         {
             Connected();
@@ -293,6 +311,20 @@ namespace PellaRa.BridaRa.Tests
             Assert.Equal(new[] { 40, 30, 20, 10 }, new[] { read[1].F1, read[1].F2, read[1].F3, read[1].F4 });
             Assert.Equal(8, instrument.ReadSetting<InstrumentGainSetting>().Gains.Length);
             Assert.Throws<ArgumentException>(() => instrument.ReadSetting<object>());
+        }
+
+        // Adjusting the X axis of F2 puts its optics over the well centres: its wells read more than before.
+        [Fact]
+        public void AdjustedXAxisRaisesTheChannelsReadings()
+        {
+            var instrument = Connected();
+            var before = SmallExperiment(1);
+            new RunExperimentController(before).Run();
+            instrument.AdjustXAxis(new byte[] { 0, 1 });
+            var after = SmallExperiment(1);
+            new RunExperimentController(after).Run();
+
+            Assert.True(after.RawData[0].Intensities[1][3] > before.RawData[0].Intensities[1][3] * 1.1);
         }
 
         [Fact]

@@ -200,7 +200,6 @@ namespace PellaRa.BridaRa.Services
             var info = experiment.RuntimeInfo;
             info.RunStage = r.Stage;
             info.RunStep = r.Step;
-            info.CycleCount = r.Cycle + 1;
             var z = r.ZoneTemperatures;
             info.LeftTemp = z[0];
             info.MiddleTemp = z[1];
@@ -209,6 +208,8 @@ namespace PellaRa.BridaRa.Services
             info.Temp5 = z[4];
             info.Temp6 = z[5];
             var stage = experiment.Run_Program.Stages[r.Stage];
+            // A melt stage's readings are no cycles: it runs its steps once.
+            info.CycleCount = stage.StageType == RunStageType.Melting ? 1 : r.Cycle + 1;
             var step = stage.Steps[r.Step];
             bool cycling = stage.StageType == RunStageType.Cycling;
             context.TargetTemperatures.Add(new TempTimeModel { Time = r.Seconds, Value = step.Temperature + (cycling ? (step.LadderSet ?? 0) * r.Cycle : 0) });
@@ -261,13 +262,24 @@ namespace PellaRa.BridaRa.Services
                 }
             }
             var gain = experiment.Calibration.Gain;
-            if (gain.GainType != GainType.Auto) load.Gains = (byte[])gain.Gains.Clone();
+            if (gain.GainType == GainType.Reference) load.Gains = ReferenceGains();
+            else if (gain.GainType != GainType.Auto) load.Gains = (byte[])gain.Gains.Clone();
             else
             {
                 load.AutoGainTargets = (double[])experiment.AutoGainTargetIntensities.Clone();
                 load.AutoGainWells = gain.AutoGainWellIndexes.Select(w => (int)w).ToArray();
             }
             return load;
+        }
+
+        /// <summary>As the run confirmation picks them: the template's gains when it asks for them, else the instrument's reference gains; 0 = the default gain.</summary>
+        private byte[] ReferenceGains()
+        {
+            var serialNo = PcrInstrument.Current.SerialNo;
+            var template = experiment.TemplateSetting;
+            var gains = (template != null && template.IsUseTemplateGain ? TemplateReferenceGainHelper.GetGain(serialNo, template.TemplateCategory, template.TemplateName) : null)
+                ?? ReferenceGainHelper.GetReferenceGains(experiment, serialNo, out _);
+            return gains.Select(g => (byte)Math.Min(g == 0 ? AppConsts.DefaultGain : g, GainSettingConfig.MaxGainNum)).ToArray();
         }
     }
 }
