@@ -441,6 +441,7 @@ namespace PellaRa.BridaRa.Tests
             Assert.Equal(new[] { SnpGenotype.Homo1, SnpGenotype.Homo2, SnpGenotype.Hetero, SnpGenotype.NTC }, calls);
         }
 
+        /// <summary>Melt reads (stage 1); tm(well) gives the product's Tm, null for a flat curve with small noise.</summary>
         private static void AddMelt(Experiment exp, Func<int, double?> tm)
         {
             exp.Run_Program.Stages.Add(new RunStage
@@ -451,7 +452,7 @@ namespace PellaRa.BridaRa.Tests
             for (int i = 0; i < 60; i++)
             {
                 var t = 65.5 + 0.5 * i;
-                var read = new[] { Enumerable.Range(0, 96).Select(w => tm(w) is double m ? 1000 + 8000 / (1 + Math.Exp((t - m) / 0.7)) : 1000.0).ToArray() };
+                var read = new[] { Enumerable.Range(0, 96).Select(w => tm(w) is double m ? 1000 + 8000 / (1 + Math.Exp((t - m) / 0.7)) : 1000 + 3 * Math.Sin(7 * i + w)).ToArray() };
                 exp.RawData.Add(new RawFlrData { StageIndex = 1, CycleIndex = i, Intensities = read });
             }
         }
@@ -477,6 +478,20 @@ namespace PellaRa.BridaRa.Tests
             Assert.Equal(100, hrm[0].Normalized[0], 0);
             Assert.True(hrm[0].Differences[35] < -5 && hrm[3].Differences[35] > 5);
             Assert.Equal(66.5, exp.Analysis.Setting.HRMSetting.HRMAssaySettings[0].PreMeltStop, 6);
+        }
+
+        [Fact]
+        public void Melt_FlatWellBesideAProductGetsNoPeak()
+        {
+            var exp = NewExperiment(ExperimentType.Melting, "Gene:1");
+            SetWell(exp, 0, "P0", AssayTaskType.Unknown, 0);
+            SetWell(exp, 1, "NTC", AssayTaskType.Unknown, 0);
+            AddMelt(exp, w => w == 0 ? 80 : (double?)null);
+            service.AutoAnalyze(exp);
+
+            var wells = exp.Analysis.Result.MeltResult.AssayResults.Single().WcResults;
+            Assert.InRange(wells[0].Peaks.Single().Temp, 79.8, 80.2);
+            Assert.Empty(wells[1].Peaks);
         }
     }
 }

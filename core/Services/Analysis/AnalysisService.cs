@@ -448,6 +448,9 @@ namespace PellaRa.BridaRa.Services
                         Peaks = Melt.Peaks(temps, derivative).Select(p => new MeltPeakInfo { Temp = p.Temp, Derivative = p.Derivative }).ToList(),
                     });
                 }
+                // A peak is weighed against the product peaks of the assay, so a well without product (flat) gets none.
+                double top = assayResult.WcResults.Select(w => w.Derivatives.Max()).DefaultIfEmpty(0).Max();
+                assayResult.WcResults.ForEach(w => w.Peaks.RemoveAll(p => p.Derivative < 0.1 * top));
                 result.MeltResult.AssayResults.Add(assayResult);
                 if (hrm && assayResult.WcResults.Count > 0)
                     AnalyzeHrm(setting.HRMSetting, assayResult, temps, result);
