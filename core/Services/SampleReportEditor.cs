@@ -121,7 +121,7 @@ namespace PellaRa.BridaRa.Services
 
     /// <summary>
     /// The results of one assay of a report row: mean Ct and concentration of the sample's wells, the negative judgement
-    /// (the assay's own, else the experiment's default), melt peaks with the positive judgement, and whether it is printed.
+    /// (the assay's own, else the experiment's default, else the program's), melt peaks with the positive judgement, and whether it is printed.
     /// </summary>
     public class AqReportAssayModel : INotifyPropertyChanged
     {
@@ -142,7 +142,7 @@ namespace PellaRa.BridaRa.Services
                 .SelectMany(r => r.WcResults).Where(r => wells.Contains(r.WellIndex)).SelectMany(r => r.Peaks).Select(p => p.Temp).OrderBy(t => t).ToArray();
             Judge(assay.Judgement != NegativeJudgementTargets.None
                 ? new NegativeJudgementSetting { Judgement = assay.Judgement, ReferenceConcentration = assay.ReferenceConcentration, ReferenceCt = assay.ReferenceCt, PrintReferenceValue = assay.PrintReferenceValue }
-                : experiment.AnalysisSetting2.DefaultNegativeJudgementSetting, setting);
+                : experiment.AnalysisSetting2.DefaultNegativeJudgementSetting ?? NegativeJudgementHelper.GetDefaultSetting(), setting);
             MeltJudgement = JudgeMelt(assay);
         }
 

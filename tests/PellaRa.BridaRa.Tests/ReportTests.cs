@@ -80,7 +80,7 @@ namespace PellaRa.BridaRa.Tests
         [InlineData(NegativeJudgementTargets.Ct, null, null, 38.0, false)]
         [InlineData(NegativeJudgementTargets.Concentration, null, "20", 33.0, true)]
         [InlineData(NegativeJudgementTargets.Concentration, 5.0, "20", 33.0, false)]
-        [InlineData(NegativeJudgementTargets.None, null, null, 0.0, false)]
+        [InlineData(NegativeJudgementTargets.None, null, null, 0.0, true)]
         public void NegativeJudgement_RulesAndReferenceFromPrintSetting(NegativeJudgementTargets by, double? reference, string printSettingReference, double ct, bool negative)
         {
             var exp = Analysed();
@@ -138,12 +138,17 @@ namespace PellaRa.BridaRa.Tests
         }
 
         [Fact]
-        public void DefaultNegativeJudgement_ByCtUntilSaved_ThenTheSavedOne()
+        public void DefaultNegativeJudgement_ByCtUntilSaved_ThenTheSavedOne_WhichReportsFollow()
         {
             Assert.Equal(NegativeJudgementTargets.Ct, NegativeJudgementHelper.GetDefaultSetting().Judgement);
             var saved = new NegativeJudgementSetting { Judgement = NegativeJudgementTargets.Concentration, ReferenceConcentration = 50 };
             NegativeJudgementHelper.SaveDefaultSetting(saved);
             Assert.True(saved.AreEqual(NegativeJudgementHelper.GetDefaultSetting()));
+
+            var exp = Analysed();
+            ExperimentEditor.PrepareSampleReports(exp);
+            var rows = new SampleReportEditor(exp).GetReportSamples(ReportType.AbsoluteReport).ToArray();
+            Assert.Equal("Negative", Assay(rows, "P2", "HBV").GetValue(ColumnHelper.Concentration));
         }
 
         [Fact]
