@@ -29,7 +29,7 @@ namespace PellaRa.BridaRa.Services
 
     /// <summary>
     /// Builds the printed form of a report from the experiment's report rows, its print setting and a template: the rows
-    /// marked for print, one line per printed assay; one sheet per assay when the setting asks for it.
+    /// marked for print, one line per printed assay (per row in the SNP report); one sheet per assay when the setting asks for it.
     /// </summary>
     public static class ReportSheetBuilder
     {
@@ -55,7 +55,7 @@ namespace PellaRa.BridaRa.Services
             var lines = new List<(SampleReport Row, AqReportAssayModel Assay)>();
             foreach (var row in editor.GetReportSamples(type).Where(r => r.Report.IsPrinted != false))
             {
-                if (custom || row.AqTestItems.Length == 0)
+                if (custom || type == ReportType.Snapshot || row.AqTestItems.Length == 0)
                 {
                     if (!custom || !lines.Any(l => l.Row.Report.SampleId == row.Report.SampleId))
                     {

@@ -138,6 +138,20 @@ namespace PellaRa.BridaRa.Tests
         }
 
         [Fact]
+        public void SnpReport_OneLinePerSampleWithItsGenotype()
+        {
+            var exp = AnalysisServiceTests.NewExperiment(ExperimentType.SNP, "rs123:1,2");
+            AnalysisServiceTests.SetWell(exp, 0, "P1", AssayTaskType.Unknown, 0);
+            AnalysisServiceTests.SetWell(exp, 1, "P2", AssayTaskType.Unknown, 0);
+            exp.Analysis.Result.SnpResult.WdResults.Add(new SnpWdResult { WellIndex = 0, DetectorName = "rs123", Genotype = SnpGenotype.Homo1 });
+            exp.Analysis.Result.SnpResult.WdResults.Add(new SnpWdResult { WellIndex = 1, DetectorName = "rs123", Genotype = SnpGenotype.Hetero });
+            ExperimentEditor.PrepareSampleReports(exp);
+
+            var sheet = ReportSheetBuilder.Build(exp, ReportType.Snapshot, ReportConfigHelper.LoadTemplate(ReportType.Snapshot, "Standard")).Single();
+            Assert.Equal(new[] { "P1 rs123 Homozygote 1", "P2 rs123 Heterozygote" }, sheet.Rows.Select(r => r[0] + " " + r[3] + " " + r[4]));
+        }
+
+        [Fact]
         public void DefaultNegativeJudgement_ByCtUntilSaved_ThenTheSavedOne_WhichReportsFollow()
         {
             Assert.Equal(NegativeJudgementTargets.Ct, NegativeJudgementHelper.GetDefaultSetting().Judgement);
