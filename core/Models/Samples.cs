@@ -180,7 +180,7 @@ namespace PellaRa.BridaRa.Models
                 case DateTime t:
                     return t.ToString(DataType == ColumnDataType.Date ? DateFormat : DateTimeFormat, CultureInfo.CurrentCulture);
                 case double d:
-                    return d.ToString("0.####", CultureInfo.CurrentCulture);
+                    return d.ToString(d != 0 && Math.Abs(d) < 1e-2 ? "0.00E+0" : "0.####", CultureInfo.CurrentCulture);
                 case Color c:
                     return "#" + c.ToArgb().ToString("X8", CultureInfo.InvariantCulture);
                 default:

@@ -166,7 +166,7 @@ namespace PellaRa.BridaRa.Tests
         }
 
         [Fact]
-        public void DateColumnsKeepTheirFormAndUnreadableTextGivesNull()
+        public void DateAndSmallNumberColumnsKeepTheirFormAndUnreadableTextGivesNull()
         {
             var date = new ColumnDef { DataType = ColumnDataType.Date };
             var time = new ColumnDef { DataType = ColumnDataType.DateTime };
@@ -175,6 +175,7 @@ namespace PellaRa.BridaRa.Tests
             Assert.Equal(when.Date, date.Parse("2024-03-05 14:30:00"));
             Assert.Equal(when, time.Parse(time.AsString(when)));
             Assert.Equal("2024-03-05 14:30:00", time.Format("2024-03-05 14:30:00"));
+            Assert.Equal("4.00E-5", new ColumnDef { DataType = ColumnDataType.Double }.Format(4e-5));
             Assert.Null(new ColumnDef { DataType = ColumnDataType.Int }.Parse("x"));
             Assert.Equal("x", new ColumnDef { DataType = ColumnDataType.Int }.Format("x"));
             Assert.Equal(Color.FromArgb(255, 1, 2, 3), new ColumnDef { DataType = ColumnDataType.Color }.Parse("#FF010203"));
