@@ -110,7 +110,10 @@ namespace PellaRa.BridaRa.Models
             }
         }
 
-        /// <summary>Stored text to typed value; null when empty or not readable as the column's type.</summary>
+        /// <summary>
+        /// Stored text to typed value; null when empty or not readable as the column's type. A number is also read in the current
+        /// culture, as the print-setting editors write it.
+        /// </summary>
         public object Parse(string text)
         {
             if (string.IsNullOrEmpty(text))
@@ -125,7 +128,7 @@ namespace PellaRa.BridaRa.Models
                 case ColumnDataType.Long:
                     return long.TryParse(text, NumberStyles.Integer, inv, out long l) ? (object)l : null;
                 case ColumnDataType.Double:
-                    return double.TryParse(text, NumberStyles.Float, inv, out double d) ? (object)d : null;
+                    return double.TryParse(text, NumberStyles.Float, inv, out double d) || double.TryParse(text, NumberStyles.Float, CultureInfo.CurrentCulture, out d) ? (object)d : null;
                 case ColumnDataType.Boolean:
                     return bool.TryParse(text, out bool b) ? (object)b : null;
                 case ColumnDataType.Date:

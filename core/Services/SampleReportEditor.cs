@@ -213,7 +213,7 @@ namespace PellaRa.BridaRa.Services
             else
             {
                 var reference = judgement.ReferenceConcentration;
-                if (reference == null && double.TryParse(setting?.Properties.Get(KnownColumns.ReferenceConcentration), NumberStyles.Float, CultureInfo.InvariantCulture, out var r))
+                if (reference == null && new ColumnDef { DataType = ColumnDataType.Double }.Parse(setting?.Properties.Get(KnownColumns.ReferenceConcentration)) is double r)
                 {
                     reference = r;
                 }
@@ -244,12 +244,21 @@ namespace PellaRa.BridaRa.Services
             return aliases.Count > 0 ? string.Join(", ", aliases) : I18nHelper.GetMessage("Report.Ct.Negative");
         }
 
+        // The ends are written in the current culture, whose decimal separator may be the comma too ("80,5,84"): the text is
+        // split at the comma that leaves two numbers, the low one first.
         private static bool TryRange(string text, out double lo, out double hi)
         {
             lo = hi = 0;
             var parts = (text ?? "").Split(',');
-            return parts.Length == 2 && double.TryParse(parts[0], NumberStyles.Float, CultureInfo.CurrentCulture, out lo)
-                && double.TryParse(parts[1], NumberStyles.Float, CultureInfo.CurrentCulture, out hi);
+            for (int k = 1; k < parts.Length; k++)
+            {
+                if (double.TryParse(string.Join(",", parts, 0, k), NumberStyles.Float, CultureInfo.CurrentCulture, out lo)
+                    && double.TryParse(string.Join(",", parts, k, parts.Length - k), NumberStyles.Float, CultureInfo.CurrentCulture, out hi) && lo <= hi)
+                {
+                    return true;
+                }
+            }
+            return false;
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using NPOI.XSSF.UserModel;
@@ -81,8 +82,11 @@ namespace PellaRa.BridaRa.Tests
         [InlineData(NegativeJudgementTargets.Concentration, null, "20", 33.0, true)]
         [InlineData(NegativeJudgementTargets.Concentration, 5.0, "20", 33.0, false)]
         [InlineData(NegativeJudgementTargets.None, null, null, 0.0, true)]
-        public void NegativeJudgement_RulesAndReferenceFromPrintSetting(NegativeJudgementTargets by, double? reference, string printSettingReference, double ct, bool negative)
+        [InlineData(NegativeJudgementTargets.Concentration, null, "12,5", 33.0, true, "de-DE")]
+        public void NegativeJudgement_RulesAndReferenceFromPrintSetting(NegativeJudgementTargets by, double? reference, string printSettingReference, double ct, bool negative, string culture = null)
         {
+            var before = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = culture == null ? before : new CultureInfo(culture);
             var exp = Analysed();
             exp.Analysis.Result.WcResults.Single(r => r.WellIndex == 13 && r.ChannelIndex == 0).Ct = ct;
             var hbv = exp.Detector_Collection[0].Assays[0];
@@ -92,6 +96,7 @@ namespace PellaRa.BridaRa.Tests
             exp.Report.Setting.Properties.Set(KnownColumns.ReferenceConcentration, printSettingReference);
             ExperimentEditor.PrepareSampleReports(exp);
             var rows = new SampleReportEditor(exp).GetReportSamples(ReportType.AbsoluteReport).ToArray();
+            CultureInfo.CurrentCulture = before;
             Assert.Equal(negative, Assay(rows, "P2", "HBV").IsNegative);
         }
 
@@ -100,8 +105,11 @@ namespace PellaRa.BridaRa.Tests
         [InlineData(90.0, "Mut-80,84;WT-86,88", null, "Negative")]
         [InlineData(82.0, "Mut-80,84", "70,75", "Invalid")]
         [InlineData(82.0, "", null, null)]
-        public void MeltReport_PositiveRangesJudgeThePeaks(double tm, string positives, string quality, string expected)
+        [InlineData(82.0, "Mut-80,5,84", "81,5,90", "Mut", "de-DE")]
+        public void MeltReport_PositiveRangesJudgeThePeaks(double tm, string positives, string quality, string expected, string culture = null)
         {
+            var before = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = culture == null ? before : new CultureInfo(culture);
             var exp = Analysed();
             var hbv = exp.Detector_Collection[0].Assays[0];
             hbv.PositiveTemp = positives;
@@ -111,6 +119,7 @@ namespace PellaRa.BridaRa.Tests
             exp.Analysis.Result.MeltResult.AssayResults.Add(melt);
             ExperimentEditor.PrepareSampleMeltReports(exp);
             var rows = new SampleReportEditor(exp).GetReportSamples(ReportType.SnpReport).ToArray();
+            CultureInfo.CurrentCulture = before;
             Assert.Equal(expected, Assay(rows, "P2", "HBV").GetValue(SampleReportEditor.MeltResult));
         }
 
