@@ -198,7 +198,7 @@ namespace PellaRa.BridaRa.Tests
                 var sample = new Sample(wells[i].Id) { SampleName = wells[i].SampleName };
                 sample.Properties.Set("Age", wells[i].Age);
                 e.Sample_Collection.Add(sample);
-                e.Analysis.Result.WcResults.Add(new CtWcResult { WellIndex = i, Ct = wells[i].Ct, Concentration = double.NaN });
+                e.Analysis.Result.WcResults.Add(new CtWcResult { WellIndex = i, Ct = wells[i].Ct, Concentration = 0 });
             }
             return e;
         }
@@ -209,14 +209,14 @@ namespace PellaRa.BridaRa.Tests
             new ExperToDbExporter(new List<Experiment>
             {
                 Exper("covid run", new DateTime(2024, 3, 5, 10, 0, 0), true, ("S1", "Doe, J", 20, "40"), ("S2", "Roe", 30, "60")),
-                Exper("hbv", new DateTime(2024, 3, 6, 10, 0, 0), true, ("S3", "Poe", 25, "50")),
+                Exper("hbv", new DateTime(2024, 3, 6, 10, 0, 0), true, ("S3", "Poe", 25, "50"), ("N1", "NTC", 0, "45")),
                 Exper("not run", new DateTime(2024, 3, 6), false, ("S4", "Moe", 22, "30"))
             }, accessor).BatchExecute();
             return accessor;
         }
 
         [Theory]
-        [InlineData(null, null, null, "S1,S2,S3")]
+        [InlineData(null, null, null, "S1,S2,S3,N1")]
         [InlineData("ExperName", "like", "cov", "S1,S2")]
         [InlineData("SampleId", "=", "S3", "S3")]
         [InlineData("Ct", ">", "20", "S2,S3")]
@@ -225,7 +225,7 @@ namespace PellaRa.BridaRa.Tests
         [InlineData("Ct", "<=", "25", "S1,S3")]
         [InlineData("Age", ">=", "50", "S2,S3")]
         [InlineData("RunTime", "=", "2024-03-05", "S1,S2")]
-        [InlineData("RunTime", ">", "2024-03-05", "S3")]
+        [InlineData("RunTime", ">", "2024-03-05", "S3,N1")]
         [InlineData("RunTime", "<=", "2024-03-05", "S1,S2")]
         public void Rdb_FromTwoExperiments_AnswersEachOperator(string column, string op, string value, string expected)
         {

@@ -47,8 +47,8 @@ namespace PellaRa.BridaRa.Services.DataQuery
                                 case ColumnHelper.Well: return exper.Plate.GetWellName(well.WellIndex);
                                 case KnownColumns.TestItem: return target;
                                 case ColumnHelper.TaskType: return TaskTypeName(task.TaskType);
-                                case ColumnHelper.Ct: return Finite(result?.Ct);
-                                case ColumnHelper.Concentration: return Finite(result?.Concentration);
+                                case ColumnHelper.Ct: return Measured(result?.Ct);
+                                case ColumnHelper.Concentration: return Measured(result?.Concentration);
                                 case KnownColumns.Genotype: return genotype == null ? null : GenotypeName(genotype.Genotype);
                                 case KnownColumns.ReferenceConcentration: return task.Assay.ReferenceConcentration;
                                 case KnownColumns.SampleId: return well.SampleId;
@@ -89,7 +89,8 @@ namespace PellaRa.BridaRa.Services.DataQuery
             }
         }
 
-        private static double? Finite(double? v) => v.HasValue && !double.IsNaN(v.Value) && !double.IsInfinity(v.Value) ? v : null;
+        // A missing Ct or concentration (0 or NaN) is left empty, as the Excel export does.
+        private static double? Measured(double? v) => v > 0 && !double.IsInfinity(v.Value) ? v : null;
 
         // Enum members spelled several ways share a value: these are the names the data query shows.
         private static string TaskTypeName(AssayTaskType t) => t == AssayTaskType.Standard ? "Standard" : t == AssayTaskType.Skip ? "Skip" : "Unknown";
