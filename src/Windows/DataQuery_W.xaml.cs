@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using PellaRa.BridaRa.Models;
 using PellaRa.BridaRa.Services;
 using PellaRa.BridaRa.Services.DataQuery;
@@ -173,6 +174,10 @@ namespace PellaRa.BridaRa.View.UI.Windows
                 // Rows with no field, no operator or an empty value are skipped, so an empty set
                 // of conditions means query everything. The method always returns true.
                 if (cond == null || string.IsNullOrEmpty(cond.Name) || string.IsNullOrEmpty(cond.Operator) || cond.Value == null || cond.Value.ToString() == string.Empty) continue;
+                // Enum cells show as their text ("DataQuery_W." + stored name), so a value typed as shown is turned back into the stored name.
+                if (ColumnHelper.ColumnSetting.GetQueryCondColumns().Any(c => c.Name == cond.Name && c.DataType == ColumnDataType.Enum))
+                    cond.Value = Enum.GetNames(typeof(AssayTaskType)).Concat(Enum.GetNames(typeof(SnpGenotype)))
+                        .FirstOrDefault(n => I18nHelper.GetMessage($"{this.GetType().Name}.{n}") == cond.Value.ToString()) ?? cond.Value;
                 conds.Add(cond);
             }
             return true;
