@@ -110,7 +110,10 @@ namespace PellaRa.BridaRa.Models
             }
         }
 
-        /// <summary>Stored text to typed value; null when empty or not readable as the column's type.</summary>
+        /// <summary>
+        /// Stored text to typed value; null when empty or not readable as the column's type. A number is also read in the current
+        /// culture, as the print-setting editors write it.
+        /// </summary>
         public object Parse(string text)
         {
             if (string.IsNullOrEmpty(text))
@@ -125,7 +128,7 @@ namespace PellaRa.BridaRa.Models
                 case ColumnDataType.Long:
                     return long.TryParse(text, NumberStyles.Integer, inv, out long l) ? (object)l : null;
                 case ColumnDataType.Double:
-                    return double.TryParse(text, NumberStyles.Float, inv, out double d) ? (object)d : null;
+                    return double.TryParse(text, NumberStyles.Float, inv, out double d) || double.TryParse(text, NumberStyles.Float, CultureInfo.CurrentCulture, out d) ? (object)d : null;
                 case ColumnDataType.Boolean:
                     return bool.TryParse(text, out bool b) ? (object)b : null;
                 case ColumnDataType.Date:
@@ -180,7 +183,7 @@ namespace PellaRa.BridaRa.Models
                 case DateTime t:
                     return t.ToString(DataType == ColumnDataType.Date ? DateFormat : DateTimeFormat, CultureInfo.CurrentCulture);
                 case double d:
-                    return d.ToString("0.####", CultureInfo.CurrentCulture);
+                    return d.ToString(d != 0 && Math.Abs(d) < 1e-2 ? "0.00E+0" : "0.####", CultureInfo.CurrentCulture);
                 case Color c:
                     return "#" + c.ToArgb().ToString("X8", CultureInfo.InvariantCulture);
                 default:

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using NPOI.XSSF.UserModel;
@@ -80,9 +81,12 @@ namespace PellaRa.BridaRa.Tests
         [InlineData(NegativeJudgementTargets.Ct, null, null, 38.0, false)]
         [InlineData(NegativeJudgementTargets.Concentration, null, "20", 33.0, true)]
         [InlineData(NegativeJudgementTargets.Concentration, 5.0, "20", 33.0, false)]
-        [InlineData(NegativeJudgementTargets.None, null, null, 0.0, false)]
-        public void NegativeJudgement_RulesAndReferenceFromPrintSetting(NegativeJudgementTargets by, double? reference, string printSettingReference, double ct, bool negative)
+        [InlineData(NegativeJudgementTargets.None, null, null, 0.0, true)]
+        [InlineData(NegativeJudgementTargets.Concentration, null, "12,5", 33.0, true, "de-DE")]
+        public void NegativeJudgement_RulesAndReferenceFromPrintSetting(NegativeJudgementTargets by, double? reference, string printSettingReference, double ct, bool negative, string culture = null)
         {
+            var before = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = culture == null ? before : new CultureInfo(culture);
             var exp = Analysed();
             exp.Analysis.Result.WcResults.Single(r => r.WellIndex == 13 && r.ChannelIndex == 0).Ct = ct;
             var hbv = exp.Detector_Collection[0].Assays[0];
@@ -92,6 +96,7 @@ namespace PellaRa.BridaRa.Tests
             exp.Report.Setting.Properties.Set(KnownColumns.ReferenceConcentration, printSettingReference);
             ExperimentEditor.PrepareSampleReports(exp);
             var rows = new SampleReportEditor(exp).GetReportSamples(ReportType.AbsoluteReport).ToArray();
+            CultureInfo.CurrentCulture = before;
             Assert.Equal(negative, Assay(rows, "P2", "HBV").IsNegative);
         }
 
@@ -100,8 +105,11 @@ namespace PellaRa.BridaRa.Tests
         [InlineData(90.0, "Mut-80,84;WT-86,88", null, "Negative")]
         [InlineData(82.0, "Mut-80,84", "70,75", "Invalid")]
         [InlineData(82.0, "", null, null)]
-        public void MeltReport_PositiveRangesJudgeThePeaks(double tm, string positives, string quality, string expected)
+        [InlineData(82.0, "Mut-80,5,84", "81,5,90", "Mut", "de-DE")]
+        public void MeltReport_PositiveRangesJudgeThePeaks(double tm, string positives, string quality, string expected, string culture = null)
         {
+            var before = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = culture == null ? before : new CultureInfo(culture);
             var exp = Analysed();
             var hbv = exp.Detector_Collection[0].Assays[0];
             hbv.PositiveTemp = positives;
@@ -111,6 +119,7 @@ namespace PellaRa.BridaRa.Tests
             exp.Analysis.Result.MeltResult.AssayResults.Add(melt);
             ExperimentEditor.PrepareSampleMeltReports(exp);
             var rows = new SampleReportEditor(exp).GetReportSamples(ReportType.SnpReport).ToArray();
+            CultureInfo.CurrentCulture = before;
             Assert.Equal(expected, Assay(rows, "P2", "HBV").GetValue(SampleReportEditor.MeltResult));
         }
 
@@ -138,12 +147,31 @@ namespace PellaRa.BridaRa.Tests
         }
 
         [Fact]
-        public void DefaultNegativeJudgement_ByCtUntilSaved_ThenTheSavedOne()
+        public void SnpReport_OneLinePerSampleWithItsGenotype()
+        {
+            var exp = AnalysisServiceTests.NewExperiment(ExperimentType.SNP, "rs123:1,2");
+            AnalysisServiceTests.SetWell(exp, 0, "P1", AssayTaskType.Unknown, 0);
+            AnalysisServiceTests.SetWell(exp, 1, "P2", AssayTaskType.Unknown, 0);
+            exp.Analysis.Result.SnpResult.WdResults.Add(new SnpWdResult { WellIndex = 0, DetectorName = "rs123", Genotype = SnpGenotype.Homo1 });
+            exp.Analysis.Result.SnpResult.WdResults.Add(new SnpWdResult { WellIndex = 1, DetectorName = "rs123", Genotype = SnpGenotype.Hetero });
+            ExperimentEditor.PrepareSampleReports(exp);
+
+            var sheet = ReportSheetBuilder.Build(exp, ReportType.Snapshot, ReportConfigHelper.LoadTemplate(ReportType.Snapshot, "Standard")).Single();
+            Assert.Equal(new[] { "P1 rs123 Homozygote 1", "P2 rs123 Heterozygote" }, sheet.Rows.Select(r => r[0] + " " + r[3] + " " + r[4]));
+        }
+
+        [Fact]
+        public void DefaultNegativeJudgement_ByCtUntilSaved_ThenTheSavedOne_WhichReportsFollow()
         {
             Assert.Equal(NegativeJudgementTargets.Ct, NegativeJudgementHelper.GetDefaultSetting().Judgement);
             var saved = new NegativeJudgementSetting { Judgement = NegativeJudgementTargets.Concentration, ReferenceConcentration = 50 };
             NegativeJudgementHelper.SaveDefaultSetting(saved);
             Assert.True(saved.AreEqual(NegativeJudgementHelper.GetDefaultSetting()));
+
+            var exp = Analysed();
+            ExperimentEditor.PrepareSampleReports(exp);
+            var rows = new SampleReportEditor(exp).GetReportSamples(ReportType.AbsoluteReport).ToArray();
+            Assert.Equal("Negative", Assay(rows, "P2", "HBV").GetValue(ColumnHelper.Concentration));
         }
 
         [Fact]
