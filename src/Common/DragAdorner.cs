@@ -83,7 +83,7 @@ namespace PellaRa.BridaRa.View.UI.Common
             _border.BorderBrush = new SolidColorBrush(Colors.DeepSkyBlue);
             _border.BorderThickness = new Thickness(1.5, 1.5, 1.5, 1.5);
          
-            AdornedElement.RenderSize= _border.RenderSize;
+            AdornedElement.RenderSize= new Size(width, height);
             this.Cursor = Cursors.SizeAll;
         }
 
@@ -144,7 +144,7 @@ namespace PellaRa.BridaRa.View.UI.Common
         public void SetBottomMove()
         {
             // Stops when the block's bottom edge reaches row 8, the last row of an 8-row plate.
-            if (numX+rowCnt == 8) return;
+            if (numX+rowCnt >= 8) return;
             TopOffset = TopOffset + (AdornedElement.RenderSize.Height + 1);
             numX++;
             rowChange++;
@@ -162,7 +162,7 @@ namespace PellaRa.BridaRa.View.UI.Common
         {
             // Stops when the right edge reaches column 12; for example, a 4-column block stops
             // with its left column at 8.
-            if (numY + colCnt == 12)
+            if (numY + colCnt >= 12)
                 return;
             LeftOffset = LeftOffset + (AdornedElement.RenderSize.Width);
             numY++;
