@@ -145,7 +145,7 @@ namespace PellaRa.BridaRa.View.UI.Common
                 {
                     foreach (WellViewModel w in SelectedWell)
                     {
-                        if (fgvm.WellInfo.WellIndex == w.WellIndex)
+                        if (fgvm.WellInfo != null && fgvm.WellInfo.WellIndex == w.WellIndex)
                         {
                             result = true;
                             break;
