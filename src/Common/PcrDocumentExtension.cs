@@ -196,9 +196,10 @@ namespace PellaRa.BridaRa.View.UI.Common
             }
             else if (doc.StudyViewModel != null)
             {
-                // For studies the default file name becomes the study name before validation, so
-                // an empty default name always fails here.
-                doc.StudyViewModel.StudyName = defaultFileName;
+                // For studies a non-empty default file name becomes the study name before
+                // validation; an empty one keeps the current study name.
+                if (!string.IsNullOrEmpty(defaultFileName))
+                    doc.StudyViewModel.StudyName = defaultFileName;
                 if (string.IsNullOrWhiteSpace(doc.StudyViewModel.StudyName))//检查方案名是否为空
                 {
                     MsgBox.ShowError(I18nHelper.GetMessage("File.StudyNameNotNull"));
@@ -247,7 +248,8 @@ namespace PellaRa.BridaRa.View.UI.Common
             }
             else if (doc.StudyViewModel != null)
             {
-                doc.StudyViewModel.StudyName = defaultFileName;
+                if (!string.IsNullOrEmpty(defaultFileName))
+                    doc.StudyViewModel.StudyName = defaultFileName;
                 if (string.IsNullOrWhiteSpace(doc.StudyViewModel.StudyName))//检查方案名是否为空
                 {
                     MsgBox.ShowError(I18nHelper.GetMessage("File.StudyNameNotNull"));
@@ -261,7 +263,8 @@ namespace PellaRa.BridaRa.View.UI.Common
             {
                 doc.FilePath = filePath;
                 string fileName = Path.GetFileNameWithoutExtension(filePath);
-                doc.ExperimentViewModel.BaseInfoViewModel.ExperimentName = fileName;
+                if (doc.ExperimentViewModel != null)
+                    doc.ExperimentViewModel.BaseInfoViewModel.ExperimentName = fileName;
 
                 return doc.SaveAndroid();
             }
