@@ -307,7 +307,7 @@ namespace PellaRa.BridaRa.View.UI.Common {
                             confirmWin.Messages = runRes.Messages;
                             confirmWin.ExperimentViewModel = this.Document.ExperimentViewModel;
 
-                            if (!confirmWin.ShowDialog().GetValueOrDefault()) {
+                            if ("True".ToUpper().Equals(AppHelper.Config.Setting.Properties.Get("ShowGainWin")?.ToUpper()) && !confirmWin.ShowDialog().GetValueOrDefault()) {
                             }
                             else {
                                 if (!bw.IsBusy) {
@@ -354,13 +354,9 @@ namespace PellaRa.BridaRa.View.UI.Common {
                         // Gain is set to automatic before the dialog is shown; the user may change
                         // it in the dialog.
                         Document.ExperimentViewModel.Experiment.Calibration.Gain.GainType = GainType.AutoCalculate;
-                        //检查是否配置文件中 showgainwin为true
-                        if ("True".ToUpper().Equals(AppHelper.Config.Setting.Properties.Get("ShowGainWin")?.ToUpper()))
-                        {
-                            // The upload and run only happen inside showConfirWindow, so with
-                            // ShowGainWin off the run is not started after drying.
-                            Application.Current.Dispatcher.BeginInvoke(showConfirWindow, DispatcherPriority.Normal);
-                        }
+                        // The upload and run only happen inside showConfirWindow, which shows the
+                        // dialog only when ShowGainWin is on.
+                        Application.Current.Dispatcher.BeginInvoke(showConfirWindow, DispatcherPriority.Normal);
                     }
                     catch (ApplicationException ex) {
                         MsgBox.ShowInformation(ex.Message);
@@ -376,6 +372,7 @@ namespace PellaRa.BridaRa.View.UI.Common {
                 RunExperimentController.SendDry(action);
             }
             catch (Exception ex) {
+                MainPage.StopBusy();
                 MsgBox.ShowError(ex.Message);
             }
         }
