@@ -227,10 +227,9 @@ namespace PellaRa.BridaRa.View.UI.Common
                 results = results.OrderBy(x => x.SampleId).ThenBy(x => x.DetectorName).ToList();
 
                 // For this theme, when samples carry a SamplingTime property, the reference sample
-                // comes first and the rest follow in sampling-time order. Only the first sample is
-                // checked for the key, so another sample without it throws on the dictionary
-                // lookup.
-                if (ThemeHelper.IsCalvetix() && rqResult.Samples.Count() > 0 && rqResult.Samples.FirstOrDefault().Properties.ContainsKey("SamplingTime"))
+                // comes first and the rest follow in sampling-time order. Every sample must carry
+                // the key; otherwise the default order is kept.
+                if (ThemeHelper.IsCalvetix() && rqResult.Samples.Count() > 0 && rqResult.Samples.All(x => x.Properties.ContainsKey("SamplingTime")))
                 {
                     var newresults = new List<RqSdResult>();
                     var newsamples = new List<Sample>();
