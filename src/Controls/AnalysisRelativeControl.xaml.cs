@@ -48,15 +48,14 @@ namespace PellaRa.BridaRa.View.UI.Controls {
 
 		public AnalysisRelativeControl() {
 			InitializeComponent();
-			// Raising OnZoomIn with no subscriber throws a NullReferenceException, so a host must
-			// subscribe before the plotter zooms in.
+			// The plotter's OnZoomIn is forwarded only when a host has subscribed.
 			plotter.OnZoomIn += delegate(object s, EventArgs e) {
-			                    	OnZoomIn(s, e);
+			                    	if (OnZoomIn != null) OnZoomIn(s, e);
 			                    };
-			// Same for OnZoomOut: the control forwards the plotter's event and needs a subscriber
+			// Same for OnZoomOut: the control forwards the plotter's event when a subscriber is
 			// attached.
 			plotter.OnZoomOut += delegate(object s, EventArgs e) {
-			                     	OnZoomOut(s, e);
+			                     	if (OnZoomOut != null) OnZoomOut(s, e);
 			                     };
 			cmbGraphType.DisplayMemberPath = "Text";
 			cmbGraphType.SelectedValuePath = "Value";
