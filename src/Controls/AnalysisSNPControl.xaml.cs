@@ -244,8 +244,8 @@ namespace PellaRa.BridaRa.View.UI.Controls
                     clearOldData();
                     DrawLineGraph();
                     DrawGraph();
-                    createDetails();
                     ShowHiddenGraphs();
+                    createDetails();
                     plotter.FitToView();
 
                     ddbCallBool = false;
@@ -544,6 +544,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
                 sldCyc.AutoToolTipPlacement = System.Windows.Controls.Primitives.AutoToolTipPlacement.TopLeft;
                 sldCyc.SmallChange = 1;
                 sldCyc.LargeChange = 5;
+                lastSldValue = -1;
                 setCyccount = false;
             }
         }
@@ -864,8 +865,8 @@ namespace PellaRa.BridaRa.View.UI.Controls
         }
 
         /// <summary>
-        /// The hit test uses the raw channel values, not the edge-substituted plot positions. A
-        /// point drawn at the axis edge because of a zero value is therefore tested at zero.
+        /// The hit test uses the plotted positions, so a zero channel value is tested at the axis
+        /// edge where DrawGraph draws it.
         /// </summary>
         private void SelectionMouseNavigation_OnRangeSelected(GraphSelectedRange selectedRange)
         {
@@ -873,6 +874,11 @@ namespace PellaRa.BridaRa.View.UI.Controls
             foreach (var item in pointGraphViewModelList)
             {
                 var data = new Point(item.WdSnpAnalysisResult.Data[0], item.WdSnpAnalysisResult.Data[1]);
+                if (!IsSnpAnalysisDataKindFluorescence)
+                {
+                    if (data.X == 0) data.X = GetGenotypeMaxData()[0];
+                    if (data.Y == 0) data.Y = GetGenotypeMaxData()[1];
+                }
                 if (selectedRange.ContainsData(data))
                 {
                     selectedValue.Add(item.WdSnpAnalysisResult);
@@ -1099,6 +1105,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
             clearDataForCycleChanged();
             SetGenotypeResult();
             DrawGraph();
+            createDetails();
             if (OnCycleChangedReAnalysised != null)
             {
                 OnCycleChangedReAnalysised(this, new EventArgs());
@@ -1122,6 +1129,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
             clearDataForCycleChanged();
             SetGenotypeResult();
             DrawGraph();
+            createDetails();
             if (OnCycleChangedReAnalysised != null)
             {
                 OnCycleChangedReAnalysised(this, new EventArgs());
