@@ -53,19 +53,15 @@ namespace PellaRa.BridaRa.View.UI.Controls
         {
             if (points.Count < 2) return;
 
-            // When the last point equals the first, the first point is appended again; this
-            // permanently grows the shared list on every render.
-            if (points[points.Count - 1].Equals(points[0]))
-            {
-                points.Add(points[0]);
-            }
             // A new geometry per render replaces the one exposed by Geometry, so callers must read
             // Geometry after the latest render.
             pathLines = new PathGeometry();
             pathLines.Figures.Clear();
 
 
+            // The figure is closed back to the first point without adding to the shared list.
             var figure = new PathFigure();
+            figure.IsClosed = true;
             figure.StartPoint = points[0];
             for (int i = 1; i < points.Count; i++)
             {
@@ -73,8 +69,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
             }
 
             pathLines.Figures.Add(figure);
-            // Fewer than two points draws nothing; the fill closes the area implicitly even if the
-            // path is open.
+            // Fewer than two points draws nothing.
             dc.DrawGeometry(Fill, Pen, pathLines);
         }
 
