@@ -94,8 +94,19 @@ namespace PellaRa.BridaRa.View.UI.Controls
                     // ElementAt throws.
                     double minTemp = meltResult.SelectMany(r => r.WcResults).ElementAt(i).StartTemp; //最小温度
                     double maxTemp = meltResult.SelectMany(r => r.WcResults).ElementAt(i).EndTemp; // 最大温度
-                    // double.Parse throws on empty or non-numeric text in any region field;
-                    // nothing here catches it.
+                    // Empty or non-numeric text in any region field is reported before the
+                    // values are parsed below.
+                    double parsedValue;
+                    if (!double.TryParse(chooseAssayRegions[i].PreMeltStart, out parsedValue) || !double.TryParse(chooseAssayRegions[i].PreMeltStop, out parsedValue))
+                    {
+                        MsgBox.ShowError(I18nHelper.GetMessage("HRMAnalysisSettingControl.Set.Error.PreMelt"));
+                        return false;
+                    }
+                    if (!double.TryParse(chooseAssayRegions[i].PostMeltStart, out parsedValue) || !double.TryParse(chooseAssayRegions[i].PostMeltStop, out parsedValue))
+                    {
+                        MsgBox.ShowError(I18nHelper.GetMessage("HRMAnalysisSettingControl.Set.Error.PostMelt"));
+                        return false;
+                    }
                     if (double.Parse(chooseAssayRegions[i].PreMeltStart) >= double.Parse(chooseAssayRegions[i].PreMeltStop))
                     {
                         MsgBox.ShowError(I18nHelper.GetMessage("HRMAnalysisSettingControl.Set.Error.PreMelt"));
@@ -155,7 +166,9 @@ namespace PellaRa.BridaRa.View.UI.Controls
         private void dg_target_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // With single selection this takes the newly added row. AddedItems is empty when the
-            // selection is cleared, so indexing [0] would throw then.
+            // selection is cleared, so the handler returns then.
+            if (e.AddedItems.Count == 0)
+                return;
             selectedItem = (HRMAssayAnalysisSettingViewModel)e.AddedItems[0];
             var chooseAssayRegions = (List<HRMAssayAnalysisSettingViewModel>)dgHRMAssays.ItemsSource;
             for (int i = 0; i < chooseAssayRegions.Count(); i++)
