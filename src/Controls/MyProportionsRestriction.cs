@@ -90,10 +90,10 @@ namespace PellaRa.BridaRa.View.UI.Controls
             Rect result;
             double minHeight = getMinHeight();
             double height = Math.Max(minHeight, newDataRect.Height);
-            double halfHeightDiff = Math.Abs((double)(newDataRect.Height - minHeight)) / 2.0;
+            double halfHeightDiff = (double)(height - newDataRect.Height) / 2.0;
             double minWidth = getMinWidth();
             double width = Math.Max(minWidth, newDataRect.Width);
-            double halfWidthDiff = Math.Abs((double)(newDataRect.Width - minWidth)) / 2.0;
+            double halfWidthDiff = (double)(width - newDataRect.Width) / 2.0;
             double bottom = Math.Min((double)(newDataRect.Bottom + halfHeightDiff), this.Rect.Bottom);
             double top = Math.Max((double)(newDataRect.Top - halfHeightDiff), this.Rect.Top);
             double left = Math.Max((double)(newDataRect.Left - halfWidthDiff), this.Rect.Left);
