@@ -45,9 +45,19 @@ namespace PellaRa.BridaRa.View.UI.Controls
 
         private static void ContentChangedCallback(DependencyObject property, DependencyPropertyChangedEventArgs args)
         {
-            // The callback reads WellDetail.WellViewModel directly, so setting the property to
-            // null throws here.
+            // Once the handler is attached it moves with the bound well, and a null well leaves
+            // the tile as it is.
             var control = (PadWellNew)property;
+            if (!control._isFristLoad)
+            {
+                var oldWell = args.OldValue as AnalysisResultWellViewModel;
+                if (oldWell != null)
+                    oldWell.WellViewModel.PropertyChanged -= control.WellDetail_PropertyChanged;
+                if (control.WellDetail != null)
+                    control.RegEvetns();
+            }
+            if (control.WellDetail == null)
+                return;
             control.setDataContext();
         }
 
@@ -55,12 +65,15 @@ namespace PellaRa.BridaRa.View.UI.Controls
         {
             txbWellName.Text = WellDetail.WellViewModel.WellName;
             
-            // The sample panel is only shown here and never hidden, so a well changed to one
-            // without a sample ID keeps the earlier ID on screen.
+            // The sample panel is shown for a well with a sample ID and hidden otherwise.
             if (WellDetail.WellViewModel.SampleId != string.Empty && WellDetail.WellViewModel.SampleId != null)
             {
                 txbSampleId.Text = WellDetail.WellViewModel.SampleId;
                 stackPanelSample.Visibility = Visibility.Visible;
+            }
+            else
+            {
+                stackPanelSample.Visibility = Visibility.Collapsed;
             }
         }
 
