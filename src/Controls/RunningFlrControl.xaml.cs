@@ -77,7 +77,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
                 foreach (ObservableCollection<SingleFlrLine> lines in singleFlrLineArray)
                 {
                     if (lines == null) continue;
-                    while (lines.Count > changedIndex) lines.RemoveAt(changedIndex);
+                    while (lines.Count > 0 && lines[lines.Count - 1].FlrHorIndex > changedIndex) lines.RemoveAt(lines.Count - 1);
                 }
             }
             for (int idx = changedIndex; idx < RawFlrDataList.Count; idx++)
@@ -303,7 +303,10 @@ namespace PellaRa.BridaRa.View.UI.Controls
             set
             {
                 defalutGrahpFilter = value;
-                ShowHiddenGraphs(defalutGrahpFilter);
+                if (defalutGrahpFilter != null)
+                {
+                    ShowHiddenGraphs(defalutGrahpFilter);
+                }
             }
         }
 
