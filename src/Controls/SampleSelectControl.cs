@@ -56,7 +56,11 @@ namespace PellaRa.BridaRa.View.UI.Controls
             // attaching it twice, which would insert every new sample twice.
             samples.CollectionChanged -= samples_CollectionChanged;
             samples.CollectionChanged += samples_CollectionChanged;
+            // Clearing the list may clear the reference combo's selection, which resets the
+            // stored reference sample id, so the id is read first and restored afterwards.
+            var referenceSampleId = ExperimentViewModel.Experiment.GetReferenceSampleId();
             sampleList.Clear();
+            ExperimentViewModel.Experiment.SetReferenceSampleId(referenceSampleId);
             foreach (var item in samples)
             {
                 sampleList.Add(new SampleSelectViewModel(item));
@@ -137,6 +141,8 @@ namespace PellaRa.BridaRa.View.UI.Controls
         }
         private void setDisplayCol(String colName)
         {
+            if (ExperimentViewModel == null)
+                return;
             var cols = SampleColumns;
             var col = cols.FirstOrDefault(c => c.Name == colName);
             // An unknown column name leaves both the header and the display names unchanged.
@@ -222,14 +228,10 @@ namespace PellaRa.BridaRa.View.UI.Controls
             // and are ignored.
             if (!canRaiseCheckEvent)
                 return;
-            if (dg_sample.SelectedIndex == -1)
-            {
-                return;
-            }
-            // Indexing sampleList by the grid's SelectedIndex is valid because the grid's
-            // ItemsSource is sampleList, so row positions match list positions.
-            CheckSample = sampleList[dg_sample.SelectedIndex];
+            // The sample is taken from the checkbox's own row, whatever row is selected and
+            // however the grid is sorted.
             CheckBox selectedCheck = sender as CheckBox;
+            CheckSample = selectedCheck.DataContext as SampleSelectViewModel;
             // A rejected check is reverted here and no Sample_Checked event is raised for it.
             // Unchecking always raises the event.
             if (selectedCheck.IsChecked == true && CheckCanSelect != null && !CheckCanSelect(CheckSample))
