@@ -120,8 +120,8 @@ namespace PellaRa.BridaRa.View.UI.Controls
         }
 
         /// <summary>
-        /// An empty box is always restored first, whatever the trigger mode; range checks here only
-        /// run in lostFocus mode.
+        /// An empty box is always restored first, whatever the trigger mode; range checks here run
+        /// in lostFocus mode, and in propertyChanged mode only when the value left is out of range.
         /// </summary>
         private void ScrollAbleNumberTextBox_LostFocus(object sender, RoutedEventArgs e)
         {
@@ -129,11 +129,11 @@ namespace PellaRa.BridaRa.View.UI.Controls
             {
                 this.Text = foucsText;
             }
-            if (ValidTrigger == ValidTrigger.propertyChanged)
+            if (ValidTrigger == ValidTrigger.propertyChanged && IsValidOnLeave(this.Text))
             {
                 return;
             }
-            if (!this.CheckValid(this.Text))
+            if (!IsValidOnLeave(this.Text))
             {
                 if (ValidValueResetMode == ValidValueResetMode.LastValidValue)
                 {
@@ -363,6 +363,13 @@ namespace PellaRa.BridaRa.View.UI.Controls
             }
             else
                 return true;
+        }
+
+        private bool IsValidOnLeave(string text)
+        {
+            double val;
+            return CheckValid(text)
+                && (!Double.TryParse(text, out val) || (val >= MinValue && val <= MaxValue));
         }
     }
 
