@@ -155,13 +155,13 @@ namespace PellaRa.BridaRa.View.UI.Controls
 
         protected virtual void StartSelect(MouseButtonEventArgs e)
         {
-            // The press point is recorded even outside the output area; it stays in the list and
-            // becomes the first point of the next shape.
+            // The press point is recorded only inside the output area, where it becomes the first
+            // point of the shape.
             this.selectStartPoint = e.GetPosition(this);
-            points.Add(selectStartPoint);
 
             if (Viewport.Output.Contains(this.selectStartPoint))
             {
+                points.Add(selectStartPoint);
                 isSelecting = true;
 
                 AddSelectionAdorner();
@@ -246,7 +246,8 @@ namespace PellaRa.BridaRa.View.UI.Controls
 
         private void OnMouseDown(object sender, MouseButtonEventArgs e)
         {
-            StartSelect(e);
+            if (e.ChangedButton == MouseButton.Left)
+                StartSelect(e);
             (this.Parent as FrameworkElement).Focus();
         }
 
@@ -295,6 +296,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
 
                 RemoveSelectionAdorner();
             }
+            selectRect = null;
             ReleaseMouseCapture();
 
             base.OnLostFocus(e);
