@@ -26,6 +26,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
     public partial class TargetSelectControl : System.Windows.Controls.UserControl
     {
         private Experiment experiment;
+        private DetectorViewModels boundDetectors;
 
         /// <summary>
         /// While true, tm_PropertyChanged ignores detector changes, so values set through the Set*
@@ -59,8 +60,12 @@ namespace PellaRa.BridaRa.View.UI.Controls
                 var detectorInfo = addItemToCurrentList(dvm);
             }
             // Later Add and Remove changes on dm keep the rows in step; Reset, Replace and Move
-            // are ignored. Each call adds a further handler and never unsubscribes the earlier
-            // one.
+            // are ignored. Each call detaches the handler from the previously bound model first.
+            if (boundDetectors != null)
+            {
+                boundDetectors.CollectionChanged -= dm_CollectionChanged;
+            }
+            boundDetectors = dm;
             dm.CollectionChanged += dm_CollectionChanged;
             setTaskTypeDataTemplate();
             dg_target.ItemsSource = DetectorList;
@@ -323,9 +328,11 @@ namespace PellaRa.BridaRa.View.UI.Controls
                 {
                     SetItemCheckStatus(asvm.DetectorSelectViewModel, null);
                 }
-                // The assay-level check handler fires the event with no null test, so the host has
-                // to subscribe to OnTargetCheckChanged before any assay checkbox is toggled.
-                OnTargetCheckChanged.Invoke(asvm.DetectorSelectViewModel);
+                // The assay-level check handler fires the event only when the host has subscribed.
+                if (OnTargetCheckChanged != null)
+                {
+                    OnTargetCheckChanged.Invoke(asvm.DetectorSelectViewModel);
+                }
             }
         }
         private void tm_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
