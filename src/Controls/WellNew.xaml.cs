@@ -971,7 +971,8 @@ namespace PellaRa.BridaRa.View.UI.Controls
     }
     private void Border_Loaded(object sender, RoutedEventArgs e)
     {
-      AnalysisEnter();
+      if (WellDetail != null)
+        AnalysisEnter();
       // Event registration and the initial drawing happen only once, so handlers are not attached
       // again when the control is reloaded.
       if (_isFristLoad)
