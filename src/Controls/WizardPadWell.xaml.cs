@@ -44,11 +44,34 @@ namespace PellaRa.BridaRa.View.UI.Controls
             WizardPadWellNew element = (WizardPadWellNew)property;
 
             element.setDataContext();
+            if (!element._isFristLoad)
+            {
+                element.rebindWell(args.OldValue as AnalysisResultWellViewModel);
+            }
+        }
+
+        private void rebindWell(AnalysisResultWellViewModel oldWell)
+        {
+            if (oldWell != null)
+            {
+                oldWell.WellViewModel.PropertyChanged -= WellDetail_PropertyChanged;
+                oldWell.WellViewModel.Targets.CollectionChanged -= Targets_CollectionChanged;
+                foreach (TargetSelectViewModel target in oldWell.WellViewModel.Targets)
+                {
+                    target.PropertyChanged -= WellDetail_PropertyChanged;
+                }
+            }
+            wdiLast.Clear();
+            if (WellDetail != null)
+            {
+                regEvetns();
+                drawWhenFirstLoad();
+            }
         }
 
         private void setDataContext()
         {
-            this.txbWellName.Text = this.WellDetail.WellViewModel.WellName;
+            this.txbWellName.Text = this.WellDetail == null ? string.Empty : this.WellDetail.WellViewModel.WellName;
         }
 
         public bool IsForAnalysis
@@ -356,9 +379,10 @@ namespace PellaRa.BridaRa.View.UI.Controls
                 WellDrawInfo wdi = new WellDrawInfo(target);
                 this.wdiLast.Add(wdi);
             }
-            // Runs once, from the first Loaded with a non-null WellDetail; later target changes
-            // reach wdiLast only through Targets_CollectionChanged, so this must not be called
-            // again or every target would appear twice.
+            // Runs from the first Loaded with a non-null WellDetail, and again after wdiLast is
+            // cleared when the well changes; otherwise target changes reach wdiLast only through
+            // Targets_CollectionChanged, so this must not be called without clearing wdiLast or
+            // every target would appear twice.
             Resetmargin(wdiLast);
         }
 
