@@ -220,9 +220,9 @@ namespace PellaRa.BridaRa.View.UI.Controls
                 }
                 var taskList = item.Well.Tasks.SelectMany(t => t.AssayTasks.Select(at => at.TaskType)).Distinct().ToList();
                 var equalTask = model.DisplayedTaskType.Any(m => taskList.Contains(m));
-                // A row is blanked when none of its well's task types is in the displayed set, it
-                // has no assay, or its dye name is not among the displayed dyes.
-                if (!equalTask || item.Assay == null || model.DisplayedDyes.Where(d => d == item.Assay.DyeName).Count() == 0)
+                // A row is blanked when its well is omitted, none of its well's task types is in the
+                // displayed set, it has no assay, or its dye name is not among the displayed dyes.
+                if (item.Well.Omit || !equalTask || item.Assay == null || model.DisplayedDyes.Where(d => d == item.Assay.DyeName).Count() == 0)
                 {
                     resetDisplayString(item, false);
                 }
@@ -392,9 +392,9 @@ namespace PellaRa.BridaRa.View.UI.Controls
 
         private static void AddMeltTooltip(AnalysisWellCellRowDspViewModel item, StringBuilder sb)
         {
-            // Requires MeltPeaks to be non-null; each extra peak starts a new line repeating the
+            // Adds nothing when MeltPeaks is null; each extra peak starts a new line repeating the
             // assay name so every line reads on its own.
-            for (int intPeak = 0; intPeak < item.MeltPeaks.Length; intPeak++)
+            for (int intPeak = 0; item.MeltPeaks != null && intPeak < item.MeltPeaks.Length; intPeak++)
             {
                 if (intPeak > 0)
                 {
