@@ -84,9 +84,9 @@ namespace PellaRa.BridaRa.View.UI
             if (adornerLayer != null)
             {
                 Adorner[] adorners= adornerLayer.GetAdorners(AdornedElement);
-                // The overlay is added to the adorner layer only when the element has no adorners
-                // yet; otherwise the layer is only refreshed.
-                if (adorners == null)
+                // The overlay is added to the adorner layer only when it is not among the element's
+                // adorners yet; otherwise the layer is only refreshed.
+                if (adorners == null || !adorners.Contains(this))
                 {
                     adornerLayer.Add(this);
                 }
