@@ -247,11 +247,13 @@ namespace PellaRa.BridaRa.View.UI
             }
             // A selection is replaced by the key pressed, but a selection containing a colon is
             // kept so the time separators stay in place.
+            bool selectionRemoved = false;
             if (_TextBuffBox.SelectionLength > 0)
             {
                 if (!buff.Substring(CursorPos, _TextBuffBox.SelectionLength).Contains(":"))
                 {
                     buff = buff.Remove(CursorPos, _TextBuffBox.SelectionLength);
+                    selectionRemoved = true;
                 }
             }
             if (e.Command == PlusOrMinusKeyboard.Cmd1)
@@ -319,6 +321,13 @@ namespace PellaRa.BridaRa.View.UI
             }
             else if (e.Command == PlusOrMinusKeyboard.CmdBackspace)
             {
+                if (selectionRemoved)
+                {
+                    Buff = buff;
+                    _TextBuffBox.SelectionStart = CursorPos;
+                    _TextBuffBox.Focus();
+                    return;
+                }
                 // Nothing left of the caret to delete; the text is set again so any selection
                 // removed above is undone.
                 if (_cursorPos == 0)
@@ -509,7 +518,7 @@ namespace PellaRa.BridaRa.View.UI
         {
             if (_CurrentControl != null && _InstanceObject != null)
             {
-                // The primary screen size in pixels over the virtual screen size in DIPs gives the
+                // The primary screen size in pixels over the primary screen size in DIPs gives the
                 // scale factor; dividing by it turns screen pixels into window units. At 1920
                 // pixels over 1280 units the factor is 1.5, so pixel X 900 becomes 600.
                 double sWidth = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width;
@@ -520,7 +529,7 @@ namespace PellaRa.BridaRa.View.UI
                 // Three units below the bottom edge of the control.
                 Point lParentPoint = new Point(0, _CurrentControl.ActualHeight + 3);
                 Point lPoint = _CurrentControl.PointToScreen(lParentPoint);
-                Point camera_location = new Point(lPoint.X / (sWidth / desWidth), lPoint.Y / (sHeight / desHeight));
+                Point camera_location = new Point(lPoint.X / (sWidth / System.Windows.SystemParameters.PrimaryScreenWidth), lPoint.Y / (sHeight / System.Windows.SystemParameters.PrimaryScreenHeight));
 
                 // If the window would pass the right edge it is moved left by the overflow: width
                 // 230 at X 1200 on a 1280-wide desktop overflows by 150, so Left becomes 1050.
@@ -570,7 +579,7 @@ namespace PellaRa.BridaRa.View.UI
         }
 
         /// <summary>
-        /// Handlers are added on every change, including a change to false, and are never removed.
+        /// Handlers are added when the value becomes true and removed when it becomes false.
         /// </summary>
         private static void PlusOrMinusKeyboardSwitchPropertyChanged(DependencyObject sender,
             DependencyPropertyChangedEventArgs e)
@@ -578,8 +587,13 @@ namespace PellaRa.BridaRa.View.UI
             FrameworkElement element = sender as FrameworkElement;
             if (element != null)
             {
-                element.GotFocus += OnGotFocus;
-                element.LostFocus += OnLostFocus;
+                element.GotFocus -= OnGotFocus;
+                element.LostFocus -= OnLostFocus;
+                if ((bool)e.NewValue)
+                {
+                    element.GotFocus += OnGotFocus;
+                    element.LostFocus += OnLostFocus;
+                }
             }
         }
 
@@ -652,8 +666,8 @@ namespace PellaRa.BridaRa.View.UI
                 else
                 {
                     // In time controls the last two characters, the last time part, start
-                    // selected; this assumes the value is at least two characters long.
-                    _TextBuffBox.Select(value.Length - 2, 2);
+                    // selected; a shorter value starts with nothing selected.
+                    if (value != null && value.Length >= 2) _TextBuffBox.Select(value.Length - 2, 2);
                     _TextBuffBox.PreviewMouseLeftButtonUp += OnMouseLeftButtonUp;
                     _TextBuffBox.PreviewTouchUp += OnTouchUp;
                 }
