@@ -294,6 +294,13 @@ namespace PellaRa.BridaRa.View.UI
 
                 if (!string.IsNullOrEmpty(str))
                 {
+                    if (str.Length < _TextBuffBox.Text.Length)
+                    {
+                        _TextBuffBox.Focus();
+                        Buff = str;
+                        _TextBuffBox.SelectionStart = CursorPos;
+                        return;
+                    }
                     // In time controls, backspace refuses to delete a non-digit such as a colon.
                     // The text is still written back, so a removed selection stays removed, and
                     // the caret is restored.
@@ -459,8 +466,8 @@ namespace PellaRa.BridaRa.View.UI
         }
         /// <summary>
         /// Places the keypad 3 units below the control's bottom-left corner. PointToScreen gives
-        /// device pixels, which are scaled by the primary screen's pixel size over the virtual
-        /// screen size. For a 1920 px screen reported as 1280 units, the ratio is 1.5, so 960 px
+        /// device pixels, which are scaled by the primary screen's pixel size over its size in
+        /// units. For a 1920 px screen reported as 1280 units, the ratio is 1.5, so 960 px
         /// becomes 640.
         /// </summary>
         static void syncchild()
@@ -474,7 +481,7 @@ namespace PellaRa.BridaRa.View.UI
                 Point p = new Point(0, _CurrentControl.ActualHeight + 3);
                 Point realp = _CurrentControl.PointToScreen(p);
                 //修复wpf正屏下的坐标
-                Point wpfRealp = new Point(realp.X / (ScreenWidth / OrSystemScreenWidth), realp.Y / (ScreenHeight / (OrSystemScreenHeight)));
+                Point wpfRealp = new Point(realp.X / (ScreenWidth / SystemParameters.PrimaryScreenWidth), realp.Y / (ScreenHeight / (SystemParameters.PrimaryScreenHeight)));
 
                 // Overflow to the right shifts the keypad left. With width 230, x 1200 and a
                 // screen width of 1280, the overflow is 150, so Left is 1050.
@@ -521,8 +528,7 @@ namespace PellaRa.BridaRa.View.UI
         }
 
         /// <summary>
-        /// Handlers are attached on every change of the value, whether true or false, and are not
-        /// detached here.
+        /// Handlers are attached when the value becomes true and detached when it becomes false.
         /// </summary>
         private static void TouchScreenKeyboardSwitchPropertyChanged(DependencyObject sender,
             DependencyPropertyChangedEventArgs e)
@@ -530,8 +536,13 @@ namespace PellaRa.BridaRa.View.UI
             FrameworkElement c = sender as FrameworkElement;
             if (c != null)
             {
-                c.GotFocus += new RoutedEventHandler(OnGotFocus);
-                c.LostFocus += new RoutedEventHandler(OnLostFocus);
+                c.GotFocus -= new RoutedEventHandler(OnGotFocus);
+                c.LostFocus -= new RoutedEventHandler(OnLostFocus);
+                if ((bool)e.NewValue)
+                {
+                    c.GotFocus += new RoutedEventHandler(OnGotFocus);
+                    c.LostFocus += new RoutedEventHandler(OnLostFocus);
+                }
             }
         }
 
@@ -608,9 +619,9 @@ namespace PellaRa.BridaRa.View.UI
                 }
                 else
                 {
-                    // Time controls start with the last two characters selected. This assumes the
-                    // value has at least two characters.
-                    _TextBuffBox.Select(valueToEdit.Length - 2, 2);
+                    // Time controls start with the last two characters selected. Shorter values
+                    // are selected whole.
+                    _TextBuffBox.Select(Math.Max(0, _TextBuffBox.Text.Length - 2), Math.Min(2, _TextBuffBox.Text.Length));
                     _TextBuffBox.PreviewMouseLeftButtonUp += OnMouseLeftButtonUp;
                     _TextBuffBox.PreviewTouchUp += OnTouchUp;
                 }
