@@ -405,8 +405,8 @@ namespace PellaRa.BridaRa.View.UI.Views
                 {
                     // Setting each assay raises assay_PropertyChanged; since all assays then
                     // agree, the row value set here is left as it is.
-                    AqReportAssayModel[] assays = (AqReportAssayModel[])data["Assays"];
-                    foreach (AqReportAssayModel assay in assays)
+                    AqReportAssayModel[] assays = data["Assays"] as AqReportAssayModel[];
+                    foreach (AqReportAssayModel assay in assays ?? new AqReportAssayModel[0])
                     {
                         assay.IsPrinted = (bool)v;
                     }
