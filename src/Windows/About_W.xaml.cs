@@ -24,7 +24,10 @@ namespace PellaRa.BridaRa.View.UI.Windows
                 var encoder = new System.Windows.Media.Imaging.BmpBitmapEncoder();
                 encoder.Frames.Add(System.Windows.Media.Imaging.BitmapFrame.Create(png));
                 encoder.Save(ms);
-                bitmap = new System.Drawing.Bitmap(ms);
+                using (var source = new System.Drawing.Bitmap(ms))
+                {
+                    bitmap = new System.Drawing.Bitmap(source);
+                }
             }
 
             // The version comes from the resource assembly, so it reflects the entry application's
