@@ -67,7 +67,7 @@ namespace PellaRa.BridaRa.View.UI.Windows
                 queryCond.Name = Transform[CombProject1.SelectedIndex];
                 queryCond.Operator = CombSelect1.SelectedItem.ToString();
                 // The text wins only when no date is picked. If both are set, the date is used,
-                // for example a row left with old text after switching the field to Start Time.
+                // although switching the field of a row clears the value of the other kind.
                 if (TextResult1.Text != string.Empty && !dateResult1.SelectedDate.HasValue) queryCond.Value = TextResult1.Text;
                 else queryCond.Value = dateResult1.SelectedDate;
 
@@ -210,6 +210,7 @@ namespace PellaRa.BridaRa.View.UI.Windows
                 CombSelect1.Items.Add("=");
                 CombSelect1.SelectedIndex = 0;
                 TextResult1.Text = string.Empty;
+                dateResult1.SelectedDate = null;
                 TextResult1.Visibility = Visibility.Visible;
                 dateResult1.Visibility = Visibility.Hidden;
             }
@@ -223,6 +224,7 @@ namespace PellaRa.BridaRa.View.UI.Windows
                 CombSelect1.Items.Add("<=");
                 CombSelect1.Items.Add("<");
                 CombSelect1.SelectedIndex = 0;
+                TextResult1.Text = string.Empty;
                 dateResult1.Visibility = Visibility.Visible;
                 TextResult1.Visibility = Visibility.Hidden;
             }
@@ -244,6 +246,7 @@ namespace PellaRa.BridaRa.View.UI.Windows
                 CombSelect2.Items.Add("=");
                 CombSelect2.SelectedIndex = 0;
                 TextResult2.Text = string.Empty;
+                dateResult2.SelectedDate = null;
                 TextResult2.Visibility = Visibility.Visible;
                 dateResult2.Visibility = Visibility.Hidden;
             }
@@ -257,6 +260,7 @@ namespace PellaRa.BridaRa.View.UI.Windows
                 CombSelect2.Items.Add("<=");
                 CombSelect2.Items.Add("<");
                 CombSelect2.SelectedIndex = 0;
+                TextResult2.Text = string.Empty;
                 dateResult2.Visibility = Visibility.Visible;
                 TextResult2.Visibility = Visibility.Hidden;
             }
@@ -278,6 +282,7 @@ namespace PellaRa.BridaRa.View.UI.Windows
                 CombSelect3.Items.Add("=");
                 CombSelect3.SelectedIndex = 0;
                 TextResult3.Text = string.Empty;
+                dateResult3.SelectedDate = null;
                 TextResult3.Visibility = Visibility.Visible;
                 dateResult3.Visibility = Visibility.Hidden;
             }
@@ -291,6 +296,7 @@ namespace PellaRa.BridaRa.View.UI.Windows
                 CombSelect3.Items.Add("<=");
                 CombSelect3.Items.Add("<");
                 CombSelect3.SelectedIndex = 0;
+                TextResult3.Text = string.Empty;
                 dateResult3.Visibility = Visibility.Visible;
                 TextResult3.Visibility = Visibility.Hidden;
             }
