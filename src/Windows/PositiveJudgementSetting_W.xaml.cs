@@ -175,12 +175,12 @@ namespace PellaRa.BridaRa.View.UI.Windows
             // one matches.
             _AssayViewModel assayViewModel = _dataGrid.Where(x => x.TargetName == selectValue.TargetName && x.DyeName == selectValue.DyeName).FirstOrDefault();
 
-            // Existing values are passed to the edit dialog only when PositiveTemp is non-null, so
-            // an assay without positives opens with an empty range as well.
-            if (assayViewModel != null && assayViewModel.Assay.PositiveTemp != null)
+            // Existing values are passed to the edit dialog; PositiveTemp only when it is non-null.
+            if (assayViewModel != null)
             {
                 positiveEdit_W.QualityTemp = assayViewModel.Assay.QualityTemp;
-                positiveEdit_W.PositiveTemp = assayViewModel.Assay.PositiveTemp;
+                if (assayViewModel.Assay.PositiveTemp != null)
+                    positiveEdit_W.PositiveTemp = assayViewModel.Assay.PositiveTemp;
             }
 
             if (positiveEdit_W.ShowDialog() == true)
