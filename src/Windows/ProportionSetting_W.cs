@@ -65,7 +65,7 @@ namespace PellaRa.BridaRa.View.UI.Windows
         }
         private void BtnClose_Click(object sender, RoutedEventArgs e)
         {
-            // Every answer to the prompt ends with the window closing; only Yes saves and sets
+            // Cancel keeps the window open; the other answers close it, and only Yes saves and sets
             // DialogResult to true.
             if (this.ProportionInfoViewModel.HasChanged() == true)
             {
@@ -78,7 +78,7 @@ namespace PellaRa.BridaRa.View.UI.Windows
                 }
                 else if (result == MsgBoxResult.Cancel)
                 {
-                    Close();
+                    return;
                 }
             }
             this.Close();
