@@ -770,9 +770,8 @@ namespace PellaRa.BridaRa.View.UI.Windows
             // 绝对值报告设置需要同时删除
             string[] absoluteReportSetting = ColumnHelper.ColumnSetting.GetColumns(ColumnHelper.Categoies.AbsoluteReportSetting).
                 Where(c => !noNotImportColumns.Contains(c.Name)).Select(col => col.Name).ToArray();
-            // The unchecked ones are removed, then appended again, so in this layout they move to
-            // the end instead of being dropped.
-            string[] updateColumnSetting = MergeArray(absoluteReportSetting, noNotImportColumns);
+            // Same add and remove rule as the absolute report.
+            string[] updateColumnSetting = MergeArray(absoluteReportSetting, notImportColumns);
             ColumnHelper.ColumnSetting.SetColumnNames(ColumnHelper.Categoies.AbsoluteReportSetting, updateColumnSetting);
 
             string[] snpReport = ColumnHelper.ColumnSetting.GetColumns(ColumnHelper.Categoies.SnpReport).
@@ -982,9 +981,9 @@ namespace PellaRa.BridaRa.View.UI.Windows
                                 }
                             }
                         }
-                        // Runs for every entry in sourceList. Only the current column's entry has
-                        // anything in strLists to filter out.
-                        var itemInColumn = item.Column.SelectItems.Where(x => !strLists.Contains(x)).ToList();
+                        // Runs for every entry in sourceList, but only the current column's entry
+                        // is filtered.
+                        var itemInColumn = item.Column.SelectItems.Where(x => !item.Name.Equals(txtName.Text) || !strLists.Contains(x)).ToList();
                         item.Column.SelectItems = itemInColumn;
                     }
                     i--;
