@@ -267,13 +267,12 @@ namespace PellaRa.BridaRa.View.UI.Windows
             if (e.Command == ManagedDocumentCommands.SelectColorCommand)
             {
                 FrameworkElement parameter = e.Parameter as FrameworkElement;
-                // The colour is applied to the grid's selected row, not looked up from the clicked
-                // button's row.
-                TargetLibraryViewModel detector = (TargetLibraryViewModel)(((TargetLibrary_W)(sender)).dgTarget.SelectedItem);
                 if (parameter == null)
                 {
                     parameter = e.OriginalSource as FrameworkElement;
                 }
+                // The colour is applied to the row of the clicked button.
+                TargetLibraryViewModel detector = parameter.DataContext as TargetLibraryViewModel ?? (TargetLibraryViewModel)(((TargetLibrary_W)(sender)).dgTarget.SelectedItem);
                 ColorSelect_W colorSelect_W = new ColorSelect_W(parameter, 8, 420);
                 List<Color> colors = new List<Color>();
                 foreach (System.Drawing.Color currentColor in ColorTables.DetectorColors)
@@ -287,7 +286,8 @@ namespace PellaRa.BridaRa.View.UI.Windows
                 // The chosen colour is read back from the clicked button's Background after the
                 // colour dialog closes.
                 var brush = (Brush)parameter.GetType().GetProperty("Background").GetValue(parameter, null);
-                detector.Color = (Color)ColorConverter.ConvertFromString(brush.ToString());
+                if (detector != null)
+                    detector.Color = (Color)ColorConverter.ConvertFromString(brush.ToString());
             }
 
             else if (e.Command == ManagedDocumentCommands.btnAddTubeCommand)
@@ -345,7 +345,7 @@ namespace PellaRa.BridaRa.View.UI.Windows
                         {
                             if (IsSNP)
                             {
-                                if (item.Detector.Assays.Count > 2)
+                                if (item.Detector.Assays.Count > 2 && this.dgTarget.SelectedItems.Cast<TargetLibraryViewModel>().All(t => t.Detector == item.Detector))
                                 {
                                     e.CanExecute = true;
                                     break;
@@ -840,7 +840,7 @@ namespace PellaRa.BridaRa.View.UI.Windows
                     //snp detector（target）的最小阈值为2个assay
                     if (IsSNP)
                     {
-                        if (item.Detector.Assays.Count == 2)
+                        if (item.Detector.Assays.Count - this.dgTarget.SelectedItems.Cast<TargetLibraryViewModel>().Count(t => t.Detector == item.Detector) < 2)
                         {
                             return false;
                         }
@@ -1258,8 +1258,8 @@ namespace PellaRa.BridaRa.View.UI.Windows
 
         /// <summary>
         /// For Relative and HRM, the assay name doubles as the target name. A name already used by
-        /// a row is reverted to the selected row's target name. The handler writes to the selected
-        /// row, whichever row's box raised it.
+        /// another row is reverted to this row's target name. The handler writes to the row whose
+        /// box raised it.
         /// </summary>
         private void TxtAssayName_TextChanged(object sender, TextChangedEventArgs e)
         {
@@ -1272,16 +1272,17 @@ namespace PellaRa.BridaRa.View.UI.Windows
                         return;
                     }
                     string assayName = ((TextBox)sender).Text;
+                    TargetLibraryViewModel row = ((TextBox)sender).DataContext as TargetLibraryViewModel ?? (TargetLibraryViewModel)this.dgTarget.SelectedItem;
                     foreach (TargetLibraryViewModel d in this.TargetLibraryViewModelList)
                     {
-                        if (d.AssayName == assayName)
+                        if (d != row && d.AssayName == assayName)
                         {
-                            ((TextBox)sender).Text = ((TargetLibraryViewModel)this.dgTarget.SelectedItem).TargetName;
+                            ((TextBox)sender).Text = row.TargetName;
                             return;
                         }
 
                     }
-                    ((TargetLibraryViewModel)this.dgTarget.SelectedItem).TargetName = assayName;
+                    row.TargetName = assayName;
                 }
                 catch (Exception ex)
                 {
@@ -1338,15 +1339,16 @@ namespace PellaRa.BridaRa.View.UI.Windows
             }
             else
             {
-                // The selected row gets the dye even if the combo box belongs to another row.
-                if (((TargetLibraryViewModel)this.dgTarget.SelectedItem).DyeName != ((Dye)((ComboBox)sender).SelectedItem).Name)
+                // The dye goes to the row that owns the combo box.
+                TargetLibraryViewModel row = ((ComboBox)sender).DataContext as TargetLibraryViewModel ?? (TargetLibraryViewModel)this.dgTarget.SelectedItem;
+                if (row.DyeName != ((Dye)((ComboBox)sender).SelectedItem).Name)
                 {
-                    ((TargetLibraryViewModel)this.dgTarget.SelectedItem).DyeName = ((Dye)((ComboBox)sender).SelectedItem).Name;
+                    row.DyeName = ((Dye)((ComboBox)sender).SelectedItem).Name;
                 }
 
                     foreach (TargetLibraryViewModel t in this.TargetLibraryViewModelList)
                     {
-                        if (t==(TargetLibraryViewModel)this.dgTarget.SelectedItem)
+                        if (t==row)
                         {
                             t.DyeName = ((Dye)((ComboBox)sender).SelectedItem).Name;
                         }
@@ -1379,7 +1381,7 @@ namespace PellaRa.BridaRa.View.UI.Windows
         }
 
         /// <summary>
-        /// The remark goes to the selected row, whichever row's box raised the event.
+        /// The remark goes to the row whose box raised the event.
         /// </summary>
         public void Text_ChangedEvent(object sender, TextChangedEventArgs e)
         {
@@ -1390,7 +1392,8 @@ namespace PellaRa.BridaRa.View.UI.Windows
                     return;
                 }
                 string assayName = ((TextBox)sender).Text;
-                ((TargetLibraryViewModel)this.dgTarget.SelectedItem).Remark = assayName;
+                TargetLibraryViewModel row = ((TextBox)sender).DataContext as TargetLibraryViewModel ?? (TargetLibraryViewModel)this.dgTarget.SelectedItem;
+                row.Remark = assayName;
             }
             catch (Exception ex)
             {
