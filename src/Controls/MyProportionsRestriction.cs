@@ -54,12 +54,12 @@ namespace PellaRa.BridaRa.View.UI.Controls
         {
             // True while the zoom factor on this axis stays below Ratio; a zero-width new rect
             // gives infinity and fails the check.
-            return this.Rect.Width / (double)newRect.Width < this.Ratio;
+            return this.Rect.Width / newRect.Width < this.Ratio;
         }
 
         private bool isRatioVOk(Rect newRect)
         {
-            return this.Rect.Height / (double)newRect.Height < this.Ratio;
+            return this.Rect.Height / newRect.Height < this.Ratio;
         }
 
         private double pixelPerWidth(Rect outPut, Rect curentRect)
@@ -90,14 +90,14 @@ namespace PellaRa.BridaRa.View.UI.Controls
             Rect result;
             double minHeight = getMinHeight();
             double height = Math.Max(minHeight, newDataRect.Height);
-            double halfHeightDiff = (double)(height - newDataRect.Height) / 2.0;
+            double halfHeightDiff = (height - newDataRect.Height) / 2.0;
             double minWidth = getMinWidth();
             double width = Math.Max(minWidth, newDataRect.Width);
-            double halfWidthDiff = (double)(width - newDataRect.Width) / 2.0;
-            double bottom = Math.Min((double)(newDataRect.Bottom + halfHeightDiff), this.Rect.Bottom);
-            double top = Math.Max((double)(newDataRect.Top - halfHeightDiff), this.Rect.Top);
-            double left = Math.Max((double)(newDataRect.Left - halfWidthDiff), this.Rect.Left);
-            double right = Math.Min((double)(newDataRect.Right + halfWidthDiff), this.Rect.Right);
+            double halfWidthDiff = (width - newDataRect.Width) / 2.0;
+            double bottom = Math.Min(newDataRect.Bottom + halfHeightDiff, this.Rect.Bottom);
+            double top = Math.Max(newDataRect.Top - halfHeightDiff, this.Rect.Top);
+            double left = Math.Max(newDataRect.Left - halfWidthDiff, this.Rect.Left);
+            double right = Math.Min(newDataRect.Right + halfWidthDiff, this.Rect.Right);
 
             // A negative span after clipping means the zoomed rect lies outside Rect, so the
             // request is returned unchanged.

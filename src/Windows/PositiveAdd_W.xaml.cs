@@ -142,7 +142,7 @@ namespace PellaRa.BridaRa.View.UI.Windows
                 // value is first set to 0, so Up then gives 1 (or 0.1).
                 if (sp.Name == "duGradVisible1" || sp.Name == "duGradVisible2"
                     || sp.Name == "duGradVisible3")
-                    sp.Value = sp.Value + (double)0.1;
+                    sp.Value = sp.Value + 0.1;
                 else
                     sp.Value = sp.Value + 1;
             }
@@ -157,7 +157,7 @@ namespace PellaRa.BridaRa.View.UI.Windows
                     sp.Value = 0;
                 if (sp.Name == "duGradVisible1" || sp.Name == "duGradVisible2"
                     || sp.Name == "duGradVisible3")
-                    sp.Value = sp.Value - (double)0.1;
+                    sp.Value = sp.Value - 0.1;
                 else
                     sp.Value = sp.Value - 1;
             }
