@@ -160,10 +160,6 @@ namespace PellaRa.BridaRa.View.UI.Common {
                 if (RunExperimentController.IsNeedDry) {
                     MsgBoxResult r = MsgBox.ShowYesNo(I18nHelper.GetMessage("InstrumentNeedDryDoIt"));
                     if (r == MsgBoxResult.Yes) {
-                        Action drytimeAction = () => {
-                            doDry();
-                        };
-
                         MainPage.StartBusy(I18nHelper.GetMessage("Drying"));
                         doDry();
                     }
