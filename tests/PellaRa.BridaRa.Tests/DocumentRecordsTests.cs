@@ -10,22 +10,8 @@ namespace PellaRa.BridaRa.Tests
 {
     // Start, experiment and template records, archive folder: the parts of the shell jobs that run without WPF.
     [Collection("AppHelper.Config")]
-    public class DocumentRecordsTests : IDisposable
+    public class DocumentRecordsTests : ConfigInTempFolder
     {
-        private readonly string _dir = Path.Combine(Path.GetTempPath(), "records-" + Guid.NewGuid().ToString("N"));
-
-        public DocumentRecordsTests()
-        {
-            var config = AppConfig.Load(Path.Combine(_dir, "AppConfig.xml"));
-            config.Setting.DataDir = _dir;
-            AppHelper.Config = config;
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(_dir, true);
-        }
-
         [Fact]
         public void Start_TakesTheCultureOfTheProgramSetting_OrTheSystemOne()
         {

@@ -13,22 +13,8 @@ using Xunit;
 namespace PellaRa.BridaRa.Tests
 {
     [Collection("AppHelper.Config")]
-    public class ReportTests : IDisposable
+    public class ReportTests : ConfigInTempFolder
     {
-        private readonly string _dir = Path.Combine(Path.GetTempPath(), "reports-" + Guid.NewGuid().ToString("N"));
-
-        public ReportTests()
-        {
-            var config = AppConfig.Load(Path.Combine(_dir, "AppConfig.xml"));
-            config.Setting.DataDir = _dir;
-            AppHelper.Config = config;
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(_dir, true);
-        }
-
         // P1 on wells 0 and 1, P2 on well 13; targets HBV (channel 1) and IC (channel 2), results set as an analysis would.
         private static Experiment Analysed()
         {

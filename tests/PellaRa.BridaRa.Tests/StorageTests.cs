@@ -15,21 +15,11 @@ namespace PellaRa.BridaRa.Tests
 {
     // Tests that replace AppHelper.Config share this collection so that they do not run at the same time.
     [Collection("AppHelper.Config")]
-    public class StorageTests : IDisposable
+    public class StorageTests : ConfigInTempFolder
     {
-        private readonly string _dir = Path.Combine(Path.GetTempPath(), "storage-" + Guid.NewGuid().ToString("N"));
-
         public StorageTests()
         {
-            var config = AppConfig.Load(Path.Combine(_dir, "AppConfig.xml"));
-            config.Setting.DataDir = _dir;
-            AppHelper.Config = config;
             UserManager.Instance.Logout();
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(_dir, true);
         }
 
         private static AppUser AddUser(string name, string pwd, UserType type, string permission = "D00", bool disabled = false)
