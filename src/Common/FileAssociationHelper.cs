@@ -46,8 +46,9 @@ namespace PellaRa.BridaRa.View.UI.Common
                 case WM_COPYDATA:
                     CopyDataStruct dataStruct = (CopyDataStruct)System.Runtime.InteropServices.Marshal.PtrToStructure(lParam, typeof(CopyDataStruct));
                     // The marker must match the value sent in ProcessBeforeStartup; other
-                    // WM_COPYDATA messages pass through unhandled.
-                    if (dataStruct.dwData == 20130920)
+                    // WM_COPYDATA messages pass through unhandled, and so does a message whose
+                    // file an earlier message has already read and deleted.
+                    if (dataStruct.dwData == 20130920 && File.Exists(FileAssociationHelper.GetOpenFilePath()))
                     {
                         string filePath = FileAssociationHelper.GetOpenFilePath();
 

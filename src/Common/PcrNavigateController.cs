@@ -1,4 +1,5 @@
 using PellaRa.BridaRa.View.Models.Models;
+using System.Linq;
 
 namespace PellaRa.BridaRa.View.UI.Common {
     public static class PcrNavigateController {
@@ -49,7 +50,8 @@ namespace PellaRa.BridaRa.View.UI.Common {
         }
 
         public static void ShowAnalysispages(PcrDocument pcrDoc) {
-            ((ISubMainWindowPage)pcrDoc.MainPage).NavigateToRun(pcrDoc);
+            var page = pcrDoc.PcrPageNavigator.GetPageGroup(UIConsts.GroupName_Analysis)?.Pages.FirstOrDefault(p => p.IsAvailable);
+            if(page != null) pcrDoc.PcrPageNavigator.NavigateToOtherDocument(pcrDoc, UIConsts.GroupName_Analysis, page.PageUri);
         }
 
         /// <summary>

@@ -216,8 +216,8 @@ namespace PellaRa.BridaRa.View.UI.Controls
             if (_currentDetectorCtSetting != null)
             {
                 double value;
-                // Unparseable values leave the previous Threshold in place.
-                if (double.TryParse(e.NewValue.ToString(), out value))
+                // Unparseable or cleared values leave the previous Threshold in place.
+                if (double.TryParse(e.NewValue?.ToString(), out value))
                     _currentDetectorCtSetting.Threshold = value;
             }
         }
@@ -229,7 +229,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
                 // The value comes from a DoubleUpDown but is parsed as int. Text such as "3.5"
                 // fails to parse and leaves BaselineStart unchanged, while "3" is stored. Parsing
                 // uses the current culture.
-                if (int.TryParse(e.NewValue.ToString(), out value))
+                if (int.TryParse(e.NewValue?.ToString(), out value))
                     _currentDetectorCtSetting.BaselineStart = value;
             }
         }
@@ -239,7 +239,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
             {
                 int value;
                 // Same int parse as BaselineStart; fractional values are ignored.
-                if (int.TryParse(e.NewValue.ToString(), out value))
+                if (int.TryParse(e.NewValue?.ToString(), out value))
                     _currentDetectorCtSetting.BaselineEnd = value;
             }
         }

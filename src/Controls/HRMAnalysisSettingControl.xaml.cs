@@ -89,11 +89,11 @@ namespace PellaRa.BridaRa.View.UI.Controls
                 if (chooseAssayRegions[i].Used==false)
                 {
                     var meltResult = Experiment.Analysis.Result.MeltResult.AssayResults;
-                    // The temperature bounds are taken by position across the flattened WcResults
-                    // of all assay results, so row i must line up with the i-th entry, or
-                    // ElementAt throws.
-                    double minTemp = meltResult.SelectMany(r => r.WcResults).ElementAt(i).StartTemp; //最小温度
-                    double maxTemp = meltResult.SelectMany(r => r.WcResults).ElementAt(i).EndTemp; // 最大温度
+                    // The temperature bounds are those of the first well result of this row's
+                    // assay; every well of one melt stage shares them.
+                    var wcResult = meltResult.Where(r => r.DetectorName == chooseAssayRegions[i].DisplayName).SelectMany(r => r.WcResults).First();
+                    double minTemp = wcResult.StartTemp; //最小温度
+                    double maxTemp = wcResult.EndTemp; // 最大温度
                     // Empty or non-numeric text in any region field is reported before the
                     // values are parsed below.
                     double parsedValue;

@@ -28,8 +28,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
         }
 
         /// <summary>
-        /// Called after every button's own action; AddButton does not check it for null, so it must
-        /// be set before any button is clicked.
+        /// Called after every button's own action, when set.
         /// </summary>
         public System.Action<PopupButtons> ButtonClickAction;
         public PopupMessageCloseEventHandler OnClose;
@@ -173,7 +172,7 @@ namespace PellaRa.BridaRa.View.UI.Controls
             btn.Click += (object sender, RoutedEventArgs e) =>
                 {
                     clickAction(clickedButton);
-                    ButtonClickAction(clickedButton);
+                    ButtonClickAction?.Invoke(clickedButton);
                 };
             this.stpButton.Children.Add(btn);
         }

@@ -60,14 +60,10 @@ namespace PellaRa.BridaRa.View.UI.Views
 
         public UserControl CurrentPage { get; private set; }
 
-        /// <summary>Brings the document forward on its analysis pages, or on its run pages when it has none to show.</summary>
+        /// <summary>Brings the document forward on its run pages.</summary>
         public void NavigateToRun(PcrDocument pcrDoc)
         {
-            var analysis = navigator.GetPageGroup(UIConsts.GroupName_Analysis)?.Pages.FirstOrDefault(p => p.IsAvailable);
-            if (analysis != null)
-                navigator.NavigateToOtherDocument(pcrDoc, UIConsts.GroupName_Analysis, analysis.PageUri);
-            else
-                navigator.NavigateToOtherDocument(pcrDoc, UIConsts.GroupName_ProgramRunning, UIConsts.Uri_RunFlrGraphPage);
+            navigator.NavigateToOtherDocument(pcrDoc, UIConsts.GroupName_ProgramRunning, UIConsts.Uri_RunFlrGraphPage);
         }
 
         public void StartBusy(string message)
